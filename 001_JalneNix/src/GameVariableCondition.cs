@@ -1,0 +1,19 @@
+using UnityEngine;
+using JalneNix;
+using JalneNix.Gimmick;
+
+/// <summary>
+/// Component with no behaviour; Start and Update are both empty.
+/// </summary>
+public class GameVariableCondition : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace JalneNix.Settings
+{
+    public class SettingsPages : MonoBehaviour
+    {
+        /// <summary>
+        /// The body is empty; calling it changes no pages.
+        /// </summary>
+        [SerializeField]
+        public void DeactiveAllPages(){}
+    }
+}

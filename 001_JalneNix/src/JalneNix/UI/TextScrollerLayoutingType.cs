@@ -1,0 +1,8 @@
+namespace JalneNix.UI
+{
+    public enum TextScrollerLayoutingType
+    {
+        None,
+        Hidden
+    }
+}
