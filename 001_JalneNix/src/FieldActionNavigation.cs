@@ -1,5 +1,4 @@
 using UnityEngine;
-using JalneNix.Navigation;
 using Cysharp.Threading.Tasks;
 using JalneNix;
 using JalneNix.Operation;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using JalneNix;
-using JalneNix.Gimmick;
 
 /// <summary>
 /// Component with no behaviour; Start and Update are both empty.

@@ -157,7 +157,7 @@ namespace JalneNix
                 {
                     // All components start at once and run side by side. The factory is disposed
                     // after WhenAll returns.
-                    using var multipleTaskFactory = new Skeu.Utilities.CompositeUniTaskFactory();
+                    using var multipleTaskFactory = new global::Skeu.Utilities.CompositeUniTaskFactory();
                     foreach (var c in Initializables)
                     {
                         if (!c) // -- ditto --
@@ -295,7 +295,7 @@ namespace JalneNix
                 {
                     // An existing but uninitialized main system is started with this scene. In any
                     // other state nothing happens.
-                    if (MainSystem.Instance.Status.Value == MainSystem.Status.NoInitialized)
+                    if (MainSystem.Instance.Status.Value == MainSystemStatus.None)
                         MainSystem.Instance.InitializeAtDebug(gameObject.scene.name).Forget();
                 }
             }

@@ -15,8 +15,8 @@ namespace JalneNix
         [SerializeField] private State evSuppressionEffectOn;
         [SerializeField] private State evSuppressionEffectOff;
 
-        [SerializeField] private Event evPlayBgmMain;
-        [SerializeField] private Event evStopBgmMain;
+        [SerializeField] private AK.Wwise.Event evPlayBgmMain;
+        [SerializeField] private AK.Wwise.Event evStopBgmMain;
 
         [SerializeField] private State stNone;
 

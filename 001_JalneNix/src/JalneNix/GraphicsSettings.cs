@@ -36,7 +36,7 @@ namespace JalneNix
             }
         }
 
-        public static void Set(DisplaySettingsSet set, bool withSetResolution)
+        public static void Set(DisplaySettingsSet set, bool withSetResolution = false)
         {
             if (withSetResolution) ScreenManager.Set(set);
 

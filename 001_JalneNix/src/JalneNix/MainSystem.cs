@@ -7,8 +7,6 @@ using JalneNix.Audio;
 using JalneNix.EventSystem;
 using JalneNix.ItemSystem;
 using JalneNix.MainSystems.Save;
-using JalneNix.MainSystems.Save.Legacy;
-using JalneNix.MainSystems.Save.Legacy.ItemSaveUnit;
 using JalneNix.UI;
 using JalneNix.UI.UIOperation;
 using Seldemex.Utilities;

@@ -9,7 +9,7 @@ namespace JalneNix
         /// Scaled follows Time.timeScale. Unscaled ignores it and keeps advancing while timeScale
         /// is 0. Any other value throws.
         /// </summary>
-        public static float GetDeltaTime(UpdateMode updateMode)
+        public static float GetDeltaTime(this UpdateMode updateMode)
         {
             switch (updateMode)
             {
@@ -24,7 +24,7 @@ namespace JalneNix
             }
         }
         
-        public static float GetTime(UpdateMode updateMode)
+        public static float GetTime(this UpdateMode updateMode)
         {
             switch (updateMode)
             {

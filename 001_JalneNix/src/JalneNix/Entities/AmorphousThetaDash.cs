@@ -474,7 +474,7 @@ namespace JalneNix.Entities
                 if (a < -1f) validPress = true;
             } while (!(a > 10));
 
-            InteractionEffectSpawner.Instance.ShakeCamera(dropAttackCameraShakeGain, costastropheLevel: true);
+            InteractionEffectSpawner.Instance.ShakeCamera(dropAttackCameraShakeGain, impactSound: true);
 
             evImpact.Post(gameObject);
         }

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using JalneNix.Illusion;
 using JalneNix.Interaction;
 using JalneNix.Operation;
 using System.Threading;

@@ -1,7 +1,6 @@
 using System;
 using Cysharp.Threading.Tasks;
 using ORLL.Unity;
-using JalneNix.DataTypes;
 using JalneNix.MainSystems.Save;
 using JalneNix.Operation;
 using JalneNix.UI;

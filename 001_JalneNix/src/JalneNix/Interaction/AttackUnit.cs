@@ -18,6 +18,7 @@ namespace JalneNix.Interaction
         private float _Radius;
         private LayerMask _Target;
         private bool EnableHitStop = true;
+        private bool DestroyOnNoHit;
 
         /// <summary>
         /// Each Execute reports at most 20 overlapping colliders, and any beyond that are ignored.
@@ -77,8 +78,9 @@ namespace JalneNix.Interaction
         /// <summary>
         /// Call this before Execute, or Execute logs a warning and returns false.
         /// </summary>
-        public void Initialize(Attack attack, float radius, LayerMask target, bool enableHitStop = true)
+        public void Initialize(Attack attack, float radius, LayerMask target, bool enableHitStop = true, bool destroyOnNoHit = false)
         {
+            DestroyOnNoHit = destroyOnNoHit;
             _Attack = attack;
             _Radius = radius;
             _Target = target;
@@ -124,6 +126,8 @@ namespace JalneNix.Interaction
                     }
                 }
             }
+            // A unit that missed everything is removed at once when asked for.
+            if (!isSucceeded && DestroyOnNoHit) Destroy(gameObject);
             return isSucceeded;
         }
 

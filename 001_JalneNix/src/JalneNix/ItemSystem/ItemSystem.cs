@@ -4,7 +4,6 @@ using System.Linq;
 using MessagePack;
 using UnityEngine;
 using UniRx;
-using JalneNix.Systems;
 using Seldemex.Utilities;
 using JalneNix.MainSystems.Save;
 using JalneNix.UI.UIOperation;

@@ -1,7 +1,6 @@
 using JalneNix.UI.UIOperation;
 using UnityEngine;
 using UnityEngine.UI;
-using JalneNix.MessageSystem;
 
 namespace JalneNix.ItemSystem
 {

@@ -1,5 +1,5 @@
 using Ixrolor;
-using JalneNix.EventSystem.Letterbox;
+using static JalneNix.EventSystem.Letterbox;
 using UnityEngine;
 using UniRx;
 

@@ -1,5 +1,6 @@
 using Ixrolor;
 using System;
+using JalneNix.Operation;
 using UnityEngine;
 
 namespace JalneNix.Ixrolor

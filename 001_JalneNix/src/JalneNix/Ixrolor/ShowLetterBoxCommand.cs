@@ -1,8 +1,7 @@
 using System;
 using Ixrolor;
 using JalneNix;
-using JalneNix.EventSystem;
-using JalneNix.EventSystem.Letterbox;
+using static JalneNix.EventSystem.Letterbox;
 using UnityEngine;
 using UniRx;
 

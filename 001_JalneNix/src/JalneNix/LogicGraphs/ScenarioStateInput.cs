@@ -12,7 +12,7 @@ namespace JalneNix.LogicGraphs
     {
         public ScenarioStateInput()
         {
-            ports = new[] { new LogicGraphPort(global::LogicGraphs.PortType.Output, "Fulfilled") };
+            ports = new[] { new LogicGraphPort(global::LogicGraphs.PortType.Output, "Fulfilled", -1) };
         }
 
         [SerializeField] [ScenarioStateSelector]

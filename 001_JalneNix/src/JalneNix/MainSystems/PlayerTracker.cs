@@ -1,4 +1,3 @@
-using JalneNix.Character.Player;
 using Seldemex.Utilities;
 using UnityEngine;
 using UnityEngine.InputSystem;

@@ -1,6 +1,5 @@
 using System;
 using Cysharp.Threading.Tasks;
-using JalneNix.CameraControl;
 using JalneNix.Operation;
 using UnityEngine;
 

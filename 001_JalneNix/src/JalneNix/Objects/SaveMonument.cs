@@ -2,7 +2,6 @@ using AK.Wwise;
 using Cysharp.Threading.Tasks;
 using JalneNix.MainSystems.Save;
 using JalneNix.Operation;
-using JalneNix.Serialize;
 using UniRx;
 using UnityEngine;
 using InstAnime;

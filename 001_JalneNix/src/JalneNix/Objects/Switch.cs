@@ -1,7 +1,5 @@
 using JalneNix.Circuit;
 using JalneNix.MainSystems.Save;
-using JalneNix.Serialize;
-using JalneNix.Effects.PostPro;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Cysharp.Threading.Tasks;

@@ -8,7 +8,6 @@ namespace JalneNix.Settings
         /// <summary>
         /// The body is empty; calling it changes no pages.
         /// </summary>
-        [SerializeField]
         public void DeactiveAllPages(){}
     }
 }

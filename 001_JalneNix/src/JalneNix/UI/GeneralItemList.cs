@@ -5,7 +5,6 @@ using UniRx;
 using UnityEngine;
 using System.Linq;
 using System;
-using JalneNix.ItemSystem.Attributes;
 
 namespace JalneNix.UI
 {

@@ -160,7 +160,7 @@ namespace JalneNix.UI
     /// </summary>
     public class RegularItemListViewItem : DynamicMenuItem
     {
-        public IItem Item { get; private set; }
+        public ItemSystem.IItem Item { get; private set; }
         private Action<RegularItemListViewItem> OnPreview { get; set; }
         private Action<RegularItemListViewItem> OnSelected { get; set; }
 

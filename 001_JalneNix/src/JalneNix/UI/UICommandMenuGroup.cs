@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace JalneNix.UI
 {
-    public class UICommandMenuGroup : Skeu.SkeuMenuGroup
+    public class UICommandMenuGroup : global::Skeu.SkeuMenuGroup
     {
         [SerializeField] private GameObject menuItemPrefab;
 
@@ -83,7 +83,7 @@ namespace JalneNix.UI
         public abstract void Submit();
     }
 
-    public class UICommandMenuItem : Skeu.SkeuMenuItem
+    public class UICommandMenuItem : global::Skeu.SkeuMenuItem
     {
         [SerializeField] private UnityEngine.UI.Text labelText;
 

@@ -10,7 +10,7 @@ namespace JalneNix.UI
     /// Pools item views: items are reused in order, created on demand, and deactivated rather than
     /// destroyed. Each item's events are forwarded into the group's streams.
     /// </summary>
-    public abstract class UIListViewBase<T> : Skeu.SkeuMenuGroup
+    public abstract class UIListViewBase<T> : global::Skeu.SkeuMenuGroup
     {
         [SerializeField] private GameObject listViewItemPrefab;
         [SerializeField] private RectTransform itemRoot;
@@ -74,7 +74,7 @@ namespace JalneNix.UI
         }
     }
 
-    public abstract class UIListViewItemBase<T> : Skeu.SkeuMenuItem
+    public abstract class UIListViewItemBase<T> : global::Skeu.SkeuMenuItem
     {
         protected Subject<T> OnSubmitItemSubject { get; } = new Subject<T>();
         protected Subject<T> OnPreviewItemSubject { get; } = new Subject<T>();

@@ -13,7 +13,7 @@ namespace JalneNix.UI
         [SerializeField] private ShiftMode shiftMode = ShiftMode.Index;
 
         [SerializeField] private bool isGlobal;
-        [SerializeField] private Skeu.SkeuMenuGroup menuGroup;
+        [SerializeField] private global::Skeu.SkeuMenuGroup menuGroup;
         [SerializeField] private RectTransform rectTransform;
 
         [SerializeField] private Seldemex.Utilities.Math.UpdateMode updateMode;
@@ -79,7 +79,7 @@ namespace JalneNix.UI
             }
         }
         
-        private void OnSelectionChanged(Skeu.SkeuMenuItem newValue)
+        private void OnSelectionChanged(global::Skeu.SkeuMenuItem newValue)
         {
             //自身が対象でない項目の場合無視
             if (newValue == null) return;

@@ -2,7 +2,7 @@ using System.Threading;
 using Cysharp.Threading.Tasks;
 using JalneNix.ItemSystem;
 using ORLL.Unity;
-using Seldemex.Utilities.Math;
+using static Seldemex.Utilities.Math;
 using Skeu;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,7 +26,7 @@ namespace JalneNix.UI
         /// Unscaled time keeps the fade moving when the time scale is zero, as it is in a paused
         /// menu.
         /// </summary>
-        private float DeltaTime => updateMode == UpdateMode.Normal ? Time.deltaTime : Time.unscaledDeltaTime;
+        private float DeltaTime => updateMode == UpdateMode.Scaled ? Time.deltaTime : Time.unscaledDeltaTime;
 
         private IItem bindedItem;
         private float fade = 0f;

@@ -15,10 +15,10 @@ namespace Seldemex.Utilities
         private T tempValue;
         private int propertyKey;
 
-        public void Initialize(Material material, string property, ref T value)
+        public void Initialize(Material material, string concreteParameterName, ref T value)
         {
             target = material;
-            propertyKey = Shader.PropertyToID(property);
+            propertyKey = Shader.PropertyToID(concreteParameterName);
 
             // Seeds the cache from the material, so the first Update doesn't push the field's old
             // value into it.

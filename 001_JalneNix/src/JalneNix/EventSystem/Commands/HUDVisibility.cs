@@ -1,4 +1,3 @@
-using JalneNix.MainSystems.HUDManagement;
 using UniRx;
 using System;
 

@@ -13,7 +13,7 @@ using JalneNix.Ixrolor;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using JalneNix.ItemSystem;
-using JalneNix.Unit.Interactable;
+using Debug = UnityEngine.Debug;
 
 namespace JalneNix.MainSystems.Save
 {

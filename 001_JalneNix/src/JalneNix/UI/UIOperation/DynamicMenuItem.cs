@@ -155,7 +155,7 @@ namespace JalneNix.UI.UIOperation
             {
                 UniRx.Observable.NextFrame().Subscribe(_ =>
                 {
-                    if (EventSystem.current.currentSelectedGameObject == null && IsSelected && IsSelectable)
+                    if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject == null && IsSelected && IsSelectable)
                     {
                         Select();
                     }

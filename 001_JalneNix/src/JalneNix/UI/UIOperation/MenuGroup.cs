@@ -63,7 +63,7 @@ namespace JalneNix.UI.UIOperation {
                     // when the group is activated before its Start runs.
                     EnsureInitialized();
                     // アクティブにするときは一度選択しているコントロールを外す
-                    EventSystem.current.SetSelectedGameObject(null);
+                    UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
                     SetSelectableAllNode();
 
                     if (AutoSelectDefaultNode) {
@@ -96,7 +96,7 @@ namespace JalneNix.UI.UIOperation {
         /// </summary>
         private void SelectDefaultNode() {
             //If item is already selected
-            if (EventSystem.current.currentSelectedGameObject != null) return;
+            if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != null) return;
 
             if (KeepSelectedOnDeactivate && LastSelectedItem) {
                 LastSelectedItem.Select();
@@ -113,7 +113,7 @@ namespace JalneNix.UI.UIOperation {
                 }
             }
 
-            if (EventSystem.current.currentSelectedGameObject == null)
+            if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject == null)
                 Observable.NextFrame().Subscribe(_ => {
                     SelectDefaultNode();
                 });

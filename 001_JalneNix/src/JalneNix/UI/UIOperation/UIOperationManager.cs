@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ORLL.Discord.Presences.KeyHolder;
 using Skeu;
 using UniRx;
 using UnityEngine.EventSystems;
@@ -131,7 +130,7 @@ namespace JalneNix.UI.UIOperation {
                 Debug.Log($"[UIOperationManager] Active MenuGroup is: {ActiveMenuGroup.gameObject.name}", ActiveMenuGroup);
             }
             if (GUILayout.Button("Print Active MenuItem")) {
-                Debug.Log($"[UIOperationManager] Active MenuItem is: {EventSystem.current.currentSelectedGameObject.name}", EventSystem.current.currentSelectedGameObject);
+                Debug.Log($"[UIOperationManager] Active MenuItem is: {UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.name}", UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
             }
         }
     }
