@@ -1,0 +1,11 @@
+using System;
+
+namespace Ixrolor
+{
+    public class ScriptExecutionException : Exception
+    {
+        public ScriptExecutionException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for UniRx's ReactiveCollection<T> and IReadOnlyReactiveCollection<T>; callers only use it as a list (no Observe* is called).
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace UniRx
+{
+    public interface IReadOnlyReactiveCollection<T> : IEnumerable<T>
+    {
+        int Count { get; }
+
+        T this[int index] { get; }
+    }
+
+    public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>
+    {
+    }
+}

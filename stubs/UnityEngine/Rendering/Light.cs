@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Light: values kept, nothing lit.
+namespace UnityEngine
+{
+    public class Light : Behaviour
+    {
+        public float intensity { get; set; } = 1f;
+
+        public Color color { get; set; } = Color.white;
+    }
+}
