@@ -32,7 +32,7 @@ namespace LogicGraphs
             // Only the first link is read. An unlinked input sends false.
             var input = InputPort.Others.FirstOrDefault()?.GetValue(context) ?? false;
 
-            var c = target.Resolve(context.Resolver);
+            var c = this.target.Resolve(context.Resolver);
 
             // Created once and reused. Value is refreshed on every pass.
             if (tempEvent == null) tempEvent = new LogicGraphOutputEventData(EventSystem.current, input);

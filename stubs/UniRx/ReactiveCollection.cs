@@ -6,9 +6,6 @@ namespace UniRx
 {
     public interface IReadOnlyReactiveCollection<T> : IEnumerable<T>
     {
-        int Count { get; }
-
-        T this[int index] { get; }
     }
 
     public class ReactiveCollection<T> : Collection<T>, IReadOnlyReactiveCollection<T>

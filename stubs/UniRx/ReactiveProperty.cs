@@ -19,11 +19,6 @@ namespace UniRx
         private T value;
         private bool hasValue;
 
-        public ReactiveProperty()
-            : this(default(T))
-        {
-        }
-
         public ReactiveProperty(T initialValue)
         {
             value = initialValue;

@@ -16,11 +16,6 @@ namespace UniRx.Triggers
             return ObservableDestroyTrigger.Of(gameObject).OnDestroyAsObservable();
         }
 
-        public static IObservable<Unit> OnDestroyAsObservable(this Component component)
-        {
-            return OnDestroyAsObservable(component == null ? null : component.gameObject);
-        }
-
         /// <summary>A value at each Update of the GameObject; completes when it is destroyed.</summary>
         public static IObservable<Unit> UpdateAsObservable(this Component component)
         {

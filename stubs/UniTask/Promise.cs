@@ -69,13 +69,6 @@ namespace Cysharp.Threading.Tasks
     {
         private T result;
 
-        public static Promise<T> FromException(Exception exception)
-        {
-            var promise = new Promise<T>();
-            promise.TrySetException(exception);
-            return promise;
-        }
-
         public bool TrySetResult(T value)
         {
             if (IsCompleted)

@@ -260,8 +260,6 @@ namespace Cysharp.Threading.Tasks
             this.result = result;
         }
 
-        public UniTaskStatus Status => promise?.Status ?? UniTaskStatus.Succeeded;
-
         public Awaiter GetAwaiter() => new Awaiter(this);
 
         public static implicit operator UniTask(UniTask<T> self) => new UniTask(self.promise);

@@ -20,8 +20,6 @@ namespace Cysharp.Threading.Tasks
                 awaiter.UnsafeOnCompleted(() => Observe(awaiter));
         }
 
-        public static void Forget<T>(this UniTask<T> task) => Forget((UniTask)task);
-
         /// <summary>The stand-in's tasks may be awaited any number of times already.</summary>
         public static UniTask Preserve(this UniTask task) => task;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using JalneNix.Operation;
 
 namespace JalneNix
 {

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.AddressableAssets: loads by key/GUID from UnityEngine.StandIn.AssetRegistry, which the host fills.
-// Operations finish on a later frame, at Engine.PreUpdate; scenes load through SceneManager.
+// Stand-in for UnityEngine.AddressableAssets: loads from StandIn.AssetRegistry (filled by the host) on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,6 +26,7 @@ namespace UnityEngine.AddressableAssets
 
         static Addressables()
         {
+            // Operations started on an earlier frame finish just before Update.
             Engine.PreUpdate += Tick;
         }
 
@@ -121,6 +121,7 @@ namespace UnityEngine.AddressableAssets
     public class AssetReference
     {
         [SerializeField] private string m_AssetGUID;
+        [NonSerialized] internal Action m_Release;
 
         public AssetReference()
         {
@@ -131,10 +132,15 @@ namespace UnityEngine.AddressableAssets
             m_AssetGUID = guid;
         }
 
-        public string AssetGUID => m_AssetGUID;
         public virtual object RuntimeKey => m_AssetGUID ?? "";
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
-        public override string ToString() => "[" + m_AssetGUID + "]";
+
+        // Releases the handle of this reference's last LoadAssetAsync.
+        public virtual void ReleaseAsset()
+        {
+            m_Release?.Invoke();
+            m_Release = null;
+        }
     }
 
     [Serializable]
@@ -144,7 +150,12 @@ namespace UnityEngine.AddressableAssets
         {
         }
 
-        public AsyncOperationHandle<TObject> LoadAssetAsync() => Addressables.LoadAssetAsync<TObject>(RuntimeKey);
+        public AsyncOperationHandle<TObject> LoadAssetAsync()
+        {
+            var handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
+            m_Release = () => Addressables.Release(handle);
+            return handle;
+        }
     }
 
     [Serializable]
@@ -168,7 +179,6 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 {
     public interface IResourceLocator
     {
-        string LocatorId { get; }
         IEnumerable<object> Keys { get; }
         bool Locate(object key, Type type, out IList<IResourceLocation> locations);
     }
@@ -212,7 +222,6 @@ namespace UnityEngine.StandIn
 
         private sealed class RegistryLocator : IResourceLocator
         {
-            public string LocatorId => "StandInAssetRegistry";
             public IEnumerable<object> Keys => s_Assets.Keys.Concat(s_Scenes.Keys).ToList();
 
             public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
@@ -221,21 +230,13 @@ namespace UnityEngine.StandIn
                 Type found = key is string s && s_Scenes.ContainsKey(s) ? typeof(SceneInstance)
                     : TryGetAsset(key, out var asset) ? asset.GetType() : null;
                 if (found == null || (type != null && !type.IsAssignableFrom(found))) return false;
-                locations = new List<IResourceLocation> { new Location(key.ToString(), found) };
+                locations = new List<IResourceLocation> { new Location() };
                 return true;
             }
         }
 
         private sealed class Location : IResourceLocation
         {
-            public Location(string key, Type type)
-            {
-                PrimaryKey = key;
-                ResourceType = type;
-            }
-
-            public string PrimaryKey { get; }
-            public Type ResourceType { get; }
         }
     }
 }

@@ -66,8 +66,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => m_State != null ? m_State.Result : default;
         public AsyncOperationStatus Status => m_State?.Status ?? AsyncOperationStatus.None;
         public bool IsDone => m_State != null && m_State.IsDone;
-        public Exception OperationException => m_State?.Error;
-        public float PercentComplete => IsDone ? 1f : 0f;
 
         public bool IsValid() => m_State != null && !m_State.Released;
 
@@ -122,8 +120,6 @@ namespace UnityEngine.ResourceManagement.ResourceLocations
 {
     public interface IResourceLocation
     {
-        string PrimaryKey { get; }
-        Type ResourceType { get; }
     }
 }
 
@@ -147,7 +143,7 @@ namespace Cysharp.Threading.Tasks
 
             public T GetResult()
             {
-                if (m_Handle.Status == AsyncOperationStatus.Failed) throw m_Handle.OperationException;
+                if (m_Handle.Status == AsyncOperationStatus.Failed) throw m_Handle.m_State.Error;
                 return m_Handle.Result;
             }
 

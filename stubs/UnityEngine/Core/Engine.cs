@@ -3,11 +3,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine.StandIn
 {
-    public static partial class Engine
+    public static class Engine
     {
         // Per-frame hooks, raised in this order inside each frame.
         public static event Action EarlyUpdate;
@@ -148,7 +147,7 @@ namespace UnityEngine.StandIn
         private static void RunStage(Type stage)
         {
             var ran = new HashSet<Type>();
-            foreach (var system in LowLevel.PlayerLoop.GetCurrentPlayerLoop().subSystemList ?? new LowLevel.PlayerLoopSystem[0])
+            foreach (var system in LowLevel.PlayerLoop.Current.subSystemList ?? new LowLevel.PlayerLoopSystem[0])
             {
                 if (system.type == stage) RunSystem(system, ran);
             }

@@ -20,7 +20,19 @@ namespace UnityEngine.LowLevel
     {
         private static PlayerLoopSystem s_Current = GetDefaultPlayerLoop();
 
-        public static PlayerLoopSystem GetCurrentPlayerLoop() => s_Current;
+        // A copy: callers edit it and hand it back with SetPlayerLoop.
+        public static PlayerLoopSystem GetCurrentPlayerLoop() => Copy(s_Current);
+
+        internal static PlayerLoopSystem Current => s_Current;
+
+        private static PlayerLoopSystem Copy(PlayerLoopSystem system)
+        {
+            if (system.subSystemList == null) return system;
+            var subs = new PlayerLoopSystem[system.subSystemList.Length];
+            for (int i = 0; i < subs.Length; i++) subs[i] = Copy(system.subSystemList[i]);
+            system.subSystemList = subs;
+            return system;
+        }
 
         public static void SetPlayerLoop(PlayerLoopSystem loop) => s_Current = loop;
 

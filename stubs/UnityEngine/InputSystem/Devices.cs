@@ -18,8 +18,6 @@ namespace UnityEngine.InputSystem
         public string name { get; }
         public string layout { get; }
         public InputDevice device { get; }
-        public string path => device == this ? "/" + name : "/" + device.name + "/" + name;
-        public override string ToString() => path;
     }
 
     public class InputDevice : InputControl
@@ -103,6 +101,5 @@ namespace UnityEngine.InputSystem.Controls
         internal KeyCode code { get; }
         public bool isPressed => StandInKeyboard.IsHeld(code);
         public bool wasPressedThisFrame => StandInKeyboard.WasPressedThisFrame(code);
-        public bool wasReleasedThisFrame => StandInKeyboard.WasReleasedThisFrame(code);
     }
 }

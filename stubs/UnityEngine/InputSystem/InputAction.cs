@@ -14,15 +14,6 @@ namespace UnityEngine.InputSystem
         PassThrough
     }
 
-    public enum InputActionPhase
-    {
-        Disabled,
-        Waiting,
-        Started,
-        Performed,
-        Canceled
-    }
-
     [Serializable]
     public sealed class InputAction : IDisposable
     {
@@ -38,7 +29,7 @@ namespace UnityEngine.InputSystem
         [NonSerialized] private object m_Value;
         [NonSerialized] private float m_Actuation;
         [NonSerialized] private InputControl m_Control;
-        [NonSerialized] private int m_PerformedFrame = -1, m_PressedFrame = -1, m_ReleasedFrame = -1;
+        [NonSerialized] private int m_PerformedFrame = -1;
 
         static InputAction()
         {
@@ -56,24 +47,14 @@ namespace UnityEngine.InputSystem
             if (binding != null) m_Bindings.Add(new InputBinding { path = binding, name = "" });
         }
 
-        public event Action<CallbackContext> started;
+        // Raised as Unity does: a button when pressed; a value action when its value changes while actuated;
+        // a pass-through action on every change.
         public event Action<CallbackContext> performed;
-        public event Action<CallbackContext> canceled;
 
-        public string name => m_Name;
-        public InputActionType type => m_Type;
-        public InputActionMap actionMap => m_ActionMap;
-        public bool enabled => m_Enabled;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
-        public InputControl activeControl => m_Control;
 
         // True on a frame the action was performed.
         public bool triggered => m_PerformedFrame == Time.frameCount;
-
-        public bool IsPressed() => m_Enabled && m_Actuation >= PressPoint;
-        public bool WasPressedThisFrame() => m_PressedFrame == Time.frameCount;
-        public bool WasReleasedThisFrame() => m_ReleasedFrame == Time.frameCount;
-        public bool WasPerformedThisFrame() => triggered;
 
         // Button actions read 1 or 0; 2DVector composites read a Vector2; float reads the actuation of either.
         public TValue ReadValue<TValue>() where TValue : struct
@@ -98,13 +79,10 @@ namespace UnityEngine.InputSystem
 
         public void Disable()
         {
-            if (!m_Enabled) return;
-            bool wasActive = m_Actuation > 0f;
             m_Enabled = false;
             s_Enabled.Remove(this);
             m_Actuation = 0f;
             m_Value = null;
-            if (wasActive) Raise(canceled, InputActionPhase.Canceled);
         }
 
         public void Dispose() => Disable();
@@ -124,39 +102,18 @@ namespace UnityEngine.InputSystem
             m_Value = value;
             m_Actuation = actuation;
             if (control != null) m_Control = control;
-            bool pressed = actuation >= PressPoint, wasPressed = oldActuation >= PressPoint;
-            if (pressed && !wasPressed) m_PressedFrame = Time.frameCount;
-            if (!pressed && wasPressed) m_ReleasedFrame = Time.frameCount;
-            switch (m_Type)
-            {
-                case InputActionType.Button:
-                    if (pressed && !wasPressed)
-                    {
-                        Raise(started, InputActionPhase.Started);
-                        Raise(performed, InputActionPhase.Performed);
-                    }
-                    else if (!pressed && wasPressed)
-                    {
-                        Raise(canceled, InputActionPhase.Canceled);
-                    }
-                    break;
-                case InputActionType.Value:
-                    if (actuation > 0f && oldActuation == 0f) Raise(started, InputActionPhase.Started);
-                    if (actuation > 0f && !Equals(value, oldValue)) Raise(performed, InputActionPhase.Performed);
-                    else if (actuation == 0f && oldActuation > 0f) Raise(canceled, InputActionPhase.Canceled);
-                    break;
-                default:
-                    if (!Equals(value, oldValue)) Raise(performed, InputActionPhase.Performed);
-                    break;
-            }
+            bool performedNow = m_Type == InputActionType.Button
+                ? actuation >= PressPoint && oldActuation < PressPoint
+                : !Equals(value, oldValue) && (m_Type == InputActionType.PassThrough || actuation > 0f);
+            if (performedNow) Raise();
         }
 
-        private void Raise(Action<CallbackContext> handlers, InputActionPhase phase)
+        private void Raise()
         {
-            if (phase == InputActionPhase.Performed) m_PerformedFrame = Time.frameCount;
-            if (handlers == null) return;
-            var context = new CallbackContext(this, phase, m_Control);
-            foreach (Action<CallbackContext> handler in handlers.GetInvocationList())
+            m_PerformedFrame = Time.frameCount;
+            if (performed == null) return;
+            var context = new CallbackContext(this, m_Control);
+            foreach (Action<CallbackContext> handler in performed.GetInvocationList())
             {
                 try
                 {
@@ -176,7 +133,7 @@ namespace UnityEngine.InputSystem
             actuation = 0f;
             control = null;
             bool vector = false;
-            InputBinding? mask = m_ActionMap?.asset?.bindingMask ?? m_ActionMap?.bindingMask;
+            InputBinding? mask = m_ActionMap?.m_Asset?.bindingMask;
             for (int i = 0; i < m_Bindings.Count; i++)
             {
                 var binding = m_Bindings[i];
@@ -258,20 +215,14 @@ namespace UnityEngine.InputSystem
 
         public struct CallbackContext
         {
-            internal CallbackContext(InputAction action, InputActionPhase phase, InputControl control)
+            internal CallbackContext(InputAction action, InputControl control)
             {
                 this.action = action;
-                this.phase = phase;
                 this.control = control;
             }
 
             public InputAction action { get; }
-            public InputActionPhase phase { get; }
             public InputControl control { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
     }
 }

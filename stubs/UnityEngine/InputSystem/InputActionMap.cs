@@ -17,15 +17,8 @@ namespace UnityEngine.InputSystem
         void Disable();
     }
 
-    public interface IInputActionCollection2 : IInputActionCollection
-    {
-        IEnumerable<InputBinding> bindings { get; }
-        InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
-        int FindBinding(InputBinding bindingMask, out InputAction action);
-    }
-
     [Serializable]
-    public sealed class InputActionMap : IInputActionCollection2, IDisposable
+    public sealed class InputActionMap
     {
         [SerializeField] private string m_Name;
         [SerializeField] internal List<InputAction> m_Actions = new List<InputAction>();
@@ -37,89 +30,22 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public InputActionAsset asset => m_Asset;
-        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
-        public bool enabled => m_Actions.Any(a => a.enabled);
-        public InputBinding? bindingMask { get; set; }
-        public ReadOnlyArray<InputDevice>? devices { get; set; }
-        public ReadOnlyArray<InputControlScheme> controlSchemes => m_Asset != null ? m_Asset.controlSchemes : default;
-        public IEnumerable<InputBinding> bindings => m_Actions.SelectMany(a => a.m_Bindings);
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            var found = m_Actions.FirstOrDefault(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase));
-            if (found == null && throwIfNotFound) throw new ArgumentException($"No action '{actionNameOrId}' in map '{m_Name}'");
-            return found;
-        }
-
-        public int FindBinding(InputBinding bindingMask, out InputAction action)
-        {
-            action = null;
-            foreach (var a in m_Actions)
-            {
-                int index = a.m_Bindings.FindIndex(bindingMask.Matches);
-                if (index < 0) continue;
-                action = a;
-                return index;
-            }
-            return -1;
-        }
-
-        public bool Contains(InputAction action) => m_Actions.Contains(action);
         public void Enable() => m_Actions.ForEach(a => a.Enable());
         public void Disable() => m_Actions.ForEach(a => a.Disable());
-        public void Dispose() => Disable();
-        public IEnumerator<InputAction> GetEnumerator() => m_Actions.ToList().GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => m_Name;
     }
 
-    public class InputActionAsset : ScriptableObject, IInputActionCollection2
+    public class InputActionAsset : ScriptableObject, IInputActionCollection
     {
         [SerializeField] internal List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
         [SerializeField] internal List<InputControlScheme> m_ControlSchemes = new List<InputControlScheme>();
 
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
         public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(m_ControlSchemes.ToArray());
-        public bool enabled => m_ActionMaps.Any(m => m.enabled);
         public InputBinding? bindingMask { get; set; }
         public ReadOnlyArray<InputDevice>? devices { get; set; }
-        public IEnumerable<InputBinding> bindings => m_ActionMaps.SelectMany(m => m.bindings);
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId, true);
 
-        public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
-        {
-            var found = m_ActionMaps.FirstOrDefault(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase));
-            if (found == null && throwIfNotFound) throw new ArgumentException($"No action map '{nameOrId}' in asset '{name}'");
-            return found;
-        }
-
-        // "Map/Action" looks in that map; a plain name in every map.
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
-        {
-            int slash = actionNameOrId.IndexOf('/');
-            var found = slash >= 0
-                ? FindActionMap(actionNameOrId.Substring(0, slash))?.FindAction(actionNameOrId.Substring(slash + 1))
-                : m_ActionMaps.Select(m => m.FindAction(actionNameOrId)).FirstOrDefault(a => a != null);
-            if (found == null && throwIfNotFound) throw new ArgumentException($"No action '{actionNameOrId}' in asset '{name}'");
-            return found;
-        }
-
-        public int FindControlSchemeIndex(string name) => m_ControlSchemes.FindIndex(s => string.Equals(s.name, name, StringComparison.OrdinalIgnoreCase));
-
-        public int FindBinding(InputBinding bindingMask, out InputAction action)
-        {
-            action = null;
-            foreach (var map in m_ActionMaps)
-            {
-                int index = map.FindBinding(bindingMask, out action);
-                if (index >= 0) return index;
-            }
-            return -1;
-        }
-
-        public bool Contains(InputAction action) => m_ActionMaps.Any(m => m.Contains(action));
+        public bool Contains(InputAction action) => m_ActionMaps.Any(m => m.m_Actions.Contains(action));
         public void Enable() => m_ActionMaps.ForEach(m => m.Enable());
         public void Disable() => m_ActionMaps.ForEach(m => m.Disable());
         public IEnumerator<InputAction> GetEnumerator() => m_ActionMaps.SelectMany(m => m.m_Actions).ToList().GetEnumerator();
@@ -150,13 +76,6 @@ namespace UnityEngine.InputSystem
 
     public static class InputActionSetupExtensions
     {
-        public static InputActionMap AddActionMap(this InputActionAsset asset, string name)
-        {
-            var map = new InputActionMap(name);
-            asset.AddActionMap(map);
-            return map;
-        }
-
         public static void AddActionMap(this InputActionAsset asset, InputActionMap map)
         {
             map.m_Asset = asset;
@@ -168,14 +87,8 @@ namespace UnityEngine.InputSystem
         {
             var action = new InputAction(name, type) { m_ActionMap = map };
             map.m_Actions.Add(action);
-            if (binding != null) action.AddBinding(binding, groups: groups);
+            if (binding != null) action.m_Bindings.Add(new InputBinding { path = binding, groups = groups, name = "" });
             return action;
-        }
-
-        public static BindingSyntax AddBinding(this InputAction action, string path, string interactions = null, string processors = null, string groups = null)
-        {
-            action.m_Bindings.Add(new InputBinding { path = path, groups = groups, name = "" });
-            return new BindingSyntax(action, action.m_Bindings.Count - 1);
         }
 
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite, string interactions = null, string processors = null)
@@ -188,28 +101,6 @@ namespace UnityEngine.InputSystem
         {
             asset.m_ControlSchemes.Add(new InputControlScheme(name));
             return new ControlSchemeSyntax(asset, asset.m_ControlSchemes.Count - 1);
-        }
-
-        public static void AddControlScheme(this InputActionAsset asset, InputControlScheme controlScheme) => asset.m_ControlSchemes.Add(controlScheme);
-
-        public readonly struct BindingSyntax
-        {
-            private readonly InputAction m_Action;
-            private readonly int m_Index;
-
-            internal BindingSyntax(InputAction action, int index)
-            {
-                m_Action = action;
-                m_Index = index;
-            }
-
-            public BindingSyntax WithGroup(string group)
-            {
-                var binding = m_Action.m_Bindings[m_Index];
-                binding.groups = string.IsNullOrEmpty(binding.groups) ? group : binding.groups + ";" + group;
-                m_Action.m_Bindings[m_Index] = binding;
-                return this;
-            }
         }
 
         public readonly struct CompositeSyntax
@@ -243,12 +134,10 @@ namespace UnityEngine.InputSystem
             public ControlSchemeSyntax WithRequiredDevice(string controlPath)
             {
                 var scheme = m_Asset.m_ControlSchemes[m_Index];
-                var devices = scheme.deviceRequirements.Append(new InputControlScheme.DeviceRequirement { controlPath = controlPath });
-                m_Asset.m_ControlSchemes[m_Index] = new InputControlScheme(scheme.name, devices, scheme.bindingGroup);
+                var devices = scheme.m_Devices.Append(new InputControlScheme.DeviceRequirement { controlPath = controlPath });
+                m_Asset.m_ControlSchemes[m_Index] = new InputControlScheme(scheme.name, devices);
                 return this;
             }
-
-            public InputControlScheme Done() => m_Asset.m_ControlSchemes[m_Index];
         }
     }
 

@@ -31,26 +31,21 @@ namespace UnityEngine.InputSystem
 
         private static string[] Split(string value) => (value ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries);
 
-        public override string ToString() => path;
     }
 
     [Serializable]
     public struct InputControlScheme
     {
         [SerializeField] private string m_Name;
-        [SerializeField] private string m_BindingGroup;
-        [SerializeField] private DeviceRequirement[] m_Devices;
+        [SerializeField] internal DeviceRequirement[] m_Devices;
 
-        public InputControlScheme(string name, IEnumerable<DeviceRequirement> devices = null, string bindingGroup = null)
+        public InputControlScheme(string name, IEnumerable<DeviceRequirement> devices = null)
         {
             m_Name = name;
-            m_BindingGroup = bindingGroup ?? name;
             m_Devices = devices?.ToArray() ?? new DeviceRequirement[0];
         }
 
         public string name => m_Name;
-        public string bindingGroup => m_BindingGroup;
-        public ReadOnlyArray<DeviceRequirement> deviceRequirements => new ReadOnlyArray<DeviceRequirement>(m_Devices);
 
         // True when a requirement's "<Layout>" path names the device's layout.
         public bool SupportsDevice(InputDevice device)
@@ -68,7 +63,6 @@ namespace UnityEngine.InputSystem
         public struct DeviceRequirement
         {
             [field: SerializeField] public string controlPath { get; set; }
-            [field: SerializeField] public bool isOptional { get; set; }
         }
     }
 }

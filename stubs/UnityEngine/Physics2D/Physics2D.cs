@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Physics2D: queries by plain geometry over colliders in the world, and trigger/collision
-// messages sent after each fixed step (Engine.PhysicsUpdate).
+// Stand-in for UnityEngine.Physics2D: plain-geometry queries, and trigger/collision messages after each fixed step.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,21 +64,12 @@ namespace UnityEngine
             {
                 if (!InMask(c, layerMask)) continue;
                 float best = float.MaxValue;
-                Vector2 normal = Vector2.zero;
                 foreach (var s in c.Shapes())
                 {
-                    if (s.Cast(origin, d, reach, out float t, out var n) && t < best)
-                    {
-                        best = t;
-                        normal = n;
-                    }
+                    if (s.Cast(origin, d, reach, out float t) && t < best) best = t;
                 }
                 if (best > reach) continue;
-                hits.Add(new RaycastHit2D
-                {
-                    collider = c, point = origin + d * best, normal = normal, distance = best,
-                    fraction = reach > 0f ? best / reach : 0f,
-                });
+                hits.Add(new RaycastHit2D { collider = c, point = origin + d * best, distance = best });
             }
             return hits.OrderBy(h => h.distance).ToList();
         }
@@ -114,8 +104,8 @@ namespace UnityEngine
                         Vector2 normal = t.Contains(from) ? from - t.Centroid : from - point;
                         contactList.Add(new ContactPoint2D
                         {
-                            collider = other, otherCollider = self, rigidbody = other.attachedRigidbody, otherRigidbody = self.attachedRigidbody,
-                            point = point, normal = normal.sqrMagnitude > 0f ? normal.normalized : Vector2.up,
+                            collider = other, rigidbody = other.attachedRigidbody, point = point,
+                            normal = normal.sqrMagnitude > 0f ? normal.normalized : Vector2.up,
                         });
                         break;
                     }
@@ -128,6 +118,8 @@ namespace UnityEngine
         {
             var world = World().ToList();
             var shapes = world.ToDictionary(c => c, c => c.Shapes());
+            var boxes = world.ToDictionary(c => c, c => (Min: shapes[c].Select(s => s.Min).DefaultIfEmpty().Aggregate(Vector2.Min),
+                Max: shapes[c].Select(s => s.Max).DefaultIfEmpty().Aggregate(Vector2.Max)));
             var now = new Dictionary<(Collider2D, Collider2D), bool>();
             for (int i = 0; i < world.Count; i++)
             {
@@ -139,6 +131,9 @@ namespace UnityEngine
                     if (ra == rb && ra != null) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !(ra != null && !ra.isKinematic) && !(rb != null && !rb.isKinematic)) continue;
+                    var (amin, amax) = boxes[a];
+                    var (bmin, bmax) = boxes[b];
+                    if (amin.x > bmax.x || bmin.x > amax.x || amin.y > bmax.y || bmin.y > amax.y) continue;
                     if (Overlap(shapes[a], shapes[b])) now[(a, b)] = trigger;
                 }
             }
@@ -167,7 +162,7 @@ namespace UnityEngine
             if (!Object.IsAlive(self)) return;
             object arg = trigger
                 ? (object)other
-                : new Collision2D { collider = other, otherCollider = self, rigidbody = Object.IsAlive(other) ? other.attachedRigidbody : null, otherRigidbody = self.attachedRigidbody };
+                : new Collision2D { collider = other, rigidbody = Object.IsAlive(other) ? other.attachedRigidbody : null };
             string message = trigger ? "OnTrigger" + stage + "2D" : "OnCollision" + stage + "2D";
             self.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
             var body = self.attachedRigidbody;
@@ -187,13 +182,10 @@ namespace UnityEngine
 
     public struct RaycastHit2D
     {
-        public Collider2D collider { get; set; }
-        public Vector2 point { get; set; }
-        public Vector2 normal { get; set; }
-        public float distance { get; set; }
-        public float fraction { get; set; }
+        public Collider2D collider { get; internal set; }
+        public Vector2 point { get; internal set; }
+        public float distance { get; internal set; }
         public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
 
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
@@ -205,18 +197,14 @@ namespace UnityEngine
         // No dynamics: always 0.
         public float normalImpulse { get; internal set; }
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody { get; internal set; }
-        public Rigidbody2D otherRigidbody { get; internal set; }
     }
 
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody { get; internal set; }
-        public Rigidbody2D otherRigidbody { get; internal set; }
+        internal Rigidbody2D rigidbody;
+        // The other body's object, or the other collider's when it has no body.
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : collider?.gameObject;
-        public Transform transform => gameObject?.transform;
     }
 }

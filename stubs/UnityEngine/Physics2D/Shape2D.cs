@@ -90,11 +90,10 @@ namespace UnityEngine.StandIn
             return (other.Points.Length > 0 && Contains(other.Points[0])) || (Points.Length > 0 && other.Contains(Points[0]));
         }
 
-        // First hit along origin + direction * t for t in [0, distance]; a start inside a shape hits at 0 facing back.
-        public bool Cast(Vector2 origin, Vector2 direction, float distance, out float hit, out Vector2 normal)
+        // First hit along origin + direction * t for t in [0, distance]; a start inside a shape hits at 0.
+        public bool Cast(Vector2 origin, Vector2 direction, float distance, out float hit)
         {
             hit = float.MaxValue;
-            normal = -direction;
             if (Contains(origin))
             {
                 hit = 0f;
@@ -108,17 +107,12 @@ namespace UnityEngine.StandIn
                 float t = -b - (float)Math.Sqrt(disc);
                 if (t < 0f || t > distance) return false;
                 hit = t;
-                normal = (origin + direction * t - Center).normalized;
                 return true;
             }
             Vector2 end = origin + direction * distance;
             for (int i = 0; i < SegmentCount; i++)
             {
-                if (!SegmentHit(origin, end, A(i), B(i), out float fraction) || fraction * distance >= hit) continue;
-                hit = fraction * distance;
-                Vector2 edge = B(i) - A(i);
-                normal = new Vector2(-edge.y, edge.x).normalized;
-                if (Vector2.Dot(normal, direction) > 0f) normal = -normal;
+                if (SegmentHit(origin, end, A(i), B(i), out float fraction)) hit = Math.Min(hit, fraction * distance);
             }
             return hit <= distance;
         }

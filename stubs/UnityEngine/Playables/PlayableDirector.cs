@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.Playables.PlayableDirector: plays a PlayableAsset or TimelineAsset on game time, advanced at
-// Engine.PreLateUpdate (after Update), calling the clips' behaviours; no blending.
+// Stand-in for UnityEngine.Playables.PlayableDirector: plays an asset's clips on game time, calling their behaviours.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,6 +39,7 @@ namespace UnityEngine.Playables
 
         static PlayableDirector()
         {
+            // Directors advance after Update, as in Unity.
             Engine.PreLateUpdate += () =>
             {
                 foreach (var director in s_Playing.ToArray())
@@ -58,14 +58,15 @@ namespace UnityEngine.Playables
 
         public PlayableAsset playableAsset { get; set; }
         public DirectorWrapMode extrapolationMode { get; set; } = DirectorWrapMode.None;
+        // Unity's default: play on enable when an asset is set.
         public bool playOnAwake { get; set; } = true;
         public double time { get; set; }
         public PlayState state => s_Playing.Contains(this) ? PlayState.Playing : PlayState.Paused;
-        public double duration => playableAsset != null ? playableAsset.duration : 0;
+        private double duration => playableAsset != null ? playableAsset.duration : 0;
 
         public void SetGenericBinding(Object key, Object value) => m_Bindings[key] = value;
 
-        public Object GetGenericBinding(Object key) => key != null && m_Bindings.TryGetValue(key, out var value) ? value : null;
+        private Object GetGenericBinding(Object key) => key != null && m_Bindings.TryGetValue(key, out var value) ? value : null;
 
         // Builds the graph (OnGraphStart on every behaviour) unless one is built; clips then play from the next frame.
         public void Play()
@@ -74,17 +75,6 @@ namespace UnityEngine.Playables
             if (m_Entries == null) Build();
             if (!s_Playing.Contains(this)) s_Playing.Add(this);
         }
-
-        public void Play(PlayableAsset asset)
-        {
-            if (asset != playableAsset) Stop();
-            playableAsset = asset;
-            Play();
-        }
-
-        public void Pause() => s_Playing.Remove(this);
-
-        public void Resume() => Play();
 
         // Pauses the playing clips' behaviours, stops the graph and rewinds.
         public void Stop()
@@ -102,7 +92,7 @@ namespace UnityEngine.Playables
         public void Evaluate()
         {
             if (m_Entries == null && playableAsset != null) Build();
-            if (m_Entries != null) Process(0f);
+            if (m_Entries != null) Process();
         }
 
         private void OnEnable()
@@ -156,17 +146,17 @@ namespace UnityEngine.Playables
                         break;
                 }
             }
-            Process(deltaTime);
+            Process();
         }
 
         // Clips covering the time play, the others pause; the playing ones get PrepareFrame and ProcessFrame.
-        private void Process(float deltaTime)
+        private void Process()
         {
             foreach (var e in m_Entries.ToArray())
             {
                 var b = e.Playable.m_Behaviour;
                 bool active = time >= e.Start && (time < e.End || (time >= duration && e.End >= duration));
-                var info = new FrameData { deltaTime = deltaTime, weight = active ? 1f : 0f };
+                var info = new FrameData();
                 if (active && !e.Playing)
                 {
                     e.Playing = true;

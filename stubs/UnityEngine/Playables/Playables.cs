@@ -22,7 +22,6 @@ namespace UnityEngine.Playables
     {
         public string streamName { get; set; }
         public Object sourceObject { get; set; }
-        public Type outputTargetType { get; internal set; }
     }
 
     // Callbacks a PlayableDirector calls: graph start/stop, play/pause as its clip starts/ends, each frame Prepare/Process.
@@ -57,8 +56,6 @@ namespace UnityEngine.Playables
 
     public struct FrameData
     {
-        public float deltaTime { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public struct PlayableGraph
@@ -66,17 +63,12 @@ namespace UnityEngine.Playables
         internal List<PlayableBehaviour> m_Behaviours;
 
         internal static PlayableGraph Create() => new PlayableGraph { m_Behaviours = new List<PlayableBehaviour>() };
-
-        public bool IsValid() => m_Behaviours != null;
     }
 
     public struct Playable
     {
         internal PlayableBehaviour m_Behaviour;
         internal PlayableGraph m_Graph;
-
-        public bool IsValid() => m_Graph.IsValid();
-        public PlayableGraph GetGraph() => m_Graph;
     }
 
     public struct ScriptPlayable<T> where T : PlayableBehaviour, new()

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.Playables;
 
 namespace UnityEngine.Timeline
@@ -21,22 +20,16 @@ namespace UnityEngine.Timeline
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class TrackClipTypeAttribute : Attribute
     {
-        public readonly Type inspectedType;
-
         public TrackClipTypeAttribute(Type clipClass)
         {
-            inspectedType = clipClass;
         }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public class TrackBindingTypeAttribute : Attribute
     {
-        public readonly Type type;
-
         public TrackBindingTypeAttribute(Type type)
         {
-            this.type = type;
         }
     }
 
@@ -45,16 +38,12 @@ namespace UnityEngine.Timeline
     {
         public TrackColorAttribute(float r, float g, float b)
         {
-            color = new Color(r, g, b);
         }
-
-        public Color color { get; }
     }
 
     public class TimelineClip
     {
         public Object asset { get; set; }
-        public string displayName { get; set; }
         public double start { get; set; }
         public double duration { get; set; }
         public double end => start + duration;
@@ -76,7 +65,6 @@ namespace UnityEngine.Timeline
         }
 
         public IEnumerable<TrackAsset> GetOutputTracks() => m_Tracks.ToArray();
-        public IEnumerable<TrackAsset> GetRootTracks() => m_Tracks.ToArray();
 
         // The director builds the clips' playables itself.
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) => new Playable { m_Graph = graph };
@@ -88,7 +76,7 @@ namespace UnityEngine.Timeline
 
         public override IEnumerable<PlayableBinding> outputs => new[]
         {
-            new PlayableBinding { streamName = name, sourceObject = this, outputTargetType = GetType().GetCustomAttribute<TrackBindingTypeAttribute>()?.type }
+            new PlayableBinding { streamName = name, sourceObject = this }
         };
 
         public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
@@ -101,7 +89,6 @@ namespace UnityEngine.Timeline
             var clip = new TimelineClip
             {
                 asset = asset,
-                displayName = typeof(T).Name,
                 start = m_Clips.Select(c => c.end).DefaultIfEmpty(0).Max(),
                 duration = double.IsInfinity(length) || length <= 0 ? 5 : length,
             };

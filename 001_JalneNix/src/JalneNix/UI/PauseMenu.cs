@@ -1,3 +1,4 @@
+using Cysharp.Threading.Tasks;
 using JalneNix.ItemSystem;
 using JalneNix.MainSystems.Save;
 using UniRx;

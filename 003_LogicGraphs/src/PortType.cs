@@ -1,0 +1,11 @@
+namespace LogicGraphs
+{
+    /// <summary>
+    /// Direction of a node port: inputs read links, outputs are read through them.
+    /// </summary>
+    public enum PortType
+    {
+        Input,
+        Output
+    }
+}
