@@ -1,6 +1,6 @@
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using IInitializable = JalneNix.MainSystems.IInitializable;
+using IInitializable = JalneNix.IInitializable;
 
 namespace JalneNix
 {

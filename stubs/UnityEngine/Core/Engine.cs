@@ -400,6 +400,7 @@ namespace UnityEngine.StandIn
             try
             {
                 c = (Component)Activator.CreateInstance(type, true);
+                Cloner.FillDefaults(c);
             }
             catch (System.Reflection.TargetInvocationException e)
             {

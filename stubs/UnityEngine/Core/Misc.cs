@@ -99,3 +99,13 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => null;
     }
 }
+
+namespace UnityEngine
+{
+    public class MissingReferenceException : System.Exception
+    {
+        public MissingReferenceException(string message) : base(message)
+        {
+        }
+    }
+}
