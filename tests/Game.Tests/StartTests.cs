@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Linq;
+using Cysharp.Threading.Tasks;
+using Host;
+using JalneNix;
+using JalneNix.MainSystems.Save;
+using Skeu;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// J01-J03: the start path as the host runs it, from the boot hooks through the title to the
+    /// player standing in the first area.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
+
+        public StartTests()
+        {
+            Engine.Reset();
+            Directory.CreateDirectory(folder);
+            Engine.SetPaths(folder, null);
+            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
+            GameScenes.Register();
+        }
+
+        public void Dispose()
+        {
+            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
+            // The game quits: DiscordIntegration drops its client.
+            Application.Quit();
+            Engine.Reset();
+            Directory.Delete(folder, true);
+        }
+
+        private static void StepUntil(Func<bool> done, int frames = 6000)
+        {
+            for (int i = 0; i < frames && !done(); i++) Engine.Step();
+            Assert.True(done());
+        }
+
+        private static void Press(KeyCode key)
+        {
+            StandInKeyboard.Press(key);
+            Engine.Step(2);
+        }
+
+        private static void BootToMenu()
+        {
+            GameScenes.Boot();
+            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
+        }
+
+        private static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
+
+        /// <summary>
+        /// Saves a new game's unit, changed first, to a new auto slot as the game saves.
+        /// </summary>
+        private static SaveSlot Save(Action<SaveUnit> change)
+        {
+            var unit = SaveUnit.CreateNewSaveUnit();
+            change(unit);
+            var slot = SaveUnitIO.GetAutoSaveSlot();
+            var saving = SaveUnitIO.SaveAsync(unit, slot);
+            StepUntil(() => saving.Status != UniTaskStatus.Pending);
+            Assert.Equal(UniTaskStatus.Succeeded, saving.Status);
+            return slot;
+        }
+
+        [Fact]
+        public void J01_BootRunsTheHooksAndLoadsTitle()
+        {
+            GameScenes.Boot();
+            Engine.Step(2);
+
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
+            Assert.True(PlayerPrefs.HasKey("JalneNix.GraphicsSettings.DisplaySettingsSet.Width"));
+            Assert.Contains(Engine.LogMessages, m => m.Message == "[DiscordIntegration] Initialized.");
+            Assert.Contains(Engine.LogMessages, m => m.Message == "[DiscordIntegration] SetActivity(): Ok");
+            Assert.True(Time.unscaledTime > 0f);
+            Assert.Equal(Time.unscaledTime, Shader.GetGlobalFloat("_UnscaledTime"));
+            Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception);
+        }
+
+        [Fact]
+        public void J02_TitleListsSlotsNewestFirstAndASubmittedSlotContinues()
+        {
+            Save(u => u.Header.PlaceId = "older");
+            var newer = Save(u =>
+            {
+                u.Header.PlaceId = "newer";
+                u.GameContext.s_PlayerInfo.PlayerHP = 3;
+            });
+            BootToMenu();
+
+            var labels = GameObject.Find("SaveSlots").GetComponentsInChildren<SkeuMenuItem>()
+                .Select(i => i.GetComponentInChildren<Text>().text).ToArray();
+            Assert.Equal(3, labels.Length);
+            Assert.Equal("New Game", labels[0]);
+            Assert.EndsWith("newer", labels[1]);
+            Assert.EndsWith("older", labels[2]);
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            StepUntil(() => SceneManager.GetActiveScene().name == "SaveUnitLoading");
+            StepUntil(() => Initialized);
+
+            Assert.Equal(newer.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
+            Assert.Equal(3, SubsystemManager.GetSystem<SaveSystem>().GameContext.s_PlayerInfo.PlayerHP);
+            Assert.Equal(2, SaveUnitIO.GetExistingSlots().Count());
+        }
+
+        [Fact]
+        public void J03_NewGameSavesLoadsTheAreaAndSpawnsThePlayerAtSP0()
+        {
+            BootToMenu();
+            Press(KeyCode.Return);
+            StepUntil(() => Initialized);
+            StepUntil(() => !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
+
+            var slot = Assert.Single(SaveUnitIO.GetExistingSlots());
+            Assert.Equal(SaveSlotType.Auto, slot.SlotType);
+            Assert.Equal(slot.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
+            var area = SubsystemManager.GetSystem<AreaSystem>();
+            Assert.Equal(GameScenes.FirstArea, area.Primary.AreaName);
+            Assert.Equal(AreaSystem.AreaState.Ready, area.Primary.CurrentState);
+            var players = SubsystemManager.GetSystem<PlayerSystem>();
+            var savePoint = area.GetSavePoint(GameScenes.FirstArea, "SP0").position;
+            Assert.Equal(new Vector3(savePoint.x, savePoint.y, -1.5f), players.Yokaze.transform.position);
+            Assert.Equal(PlayerSubject.PlayerOperationStateType.DefaultBody, players.CurrentPlayerSubject.PlayerOperationState);
+        }
+
+        [Fact]
+        public void SaveUnitLoadingSendsASlotWithoutHeaderBackToTitle()
+        {
+            SaveUnitLoading.ReserveSaveSlotToLoad(new SaveSlot(folder, SaveSlotType.Manual));
+            SceneManager.LoadScene("SaveUnitLoading");
+            StepUntil(() => SceneManager.GetActiveScene().name == "Title");
+
+            Assert.Contains(Engine.LogMessages, m => m.Message == "[SaveUnitLoading] SaveSlot to load is not specified.");
+            Assert.False(MainSystem.Instance);
+        }
+    }
+}
