@@ -38,19 +38,6 @@ namespace Game.Tests
 
         public LogicGraphTests() => Engine.Reset();
 
-        private static void Set(object o, string field, object value)
-        {
-            for (var t = o.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (f == null) continue;
-                f.SetValue(o, value);
-                return;
-            }
-
-            throw new MissingFieldException(field);
-        }
-
         private static ExposedReference<T> Ref<T>(string name) where T : Object =>
             new ExposedReference<T> { exposedName = new PropertyName(name) };
 
@@ -72,14 +59,14 @@ namespace Game.Tests
         private static LogicGraphAsset NewAsset()
         {
             var asset = ScriptableObject.CreateInstance<LogicGraphAsset>();
-            Set(asset.Graph, "edges", new List<LogicGraphEdge>());
+            TestUtil.Set(asset.Graph, "edges", new List<LogicGraphEdge>());
             return asset;
         }
 
         private static T Add<T>(LogicGraphAsset asset, params (string Field, object Value)[] fields) where T : LogicGraphNode, new()
         {
             var node = new T();
-            foreach (var (field, value) in fields) Set(node, field, value);
+            foreach (var (field, value) in fields) TestUtil.Set(node, field, value);
             asset.Graph.Nodes.Add(node);
             return node;
         }
@@ -96,8 +83,8 @@ namespace Game.Tests
         private static T Link<T>(LogicGraphAsset asset, LogicGraphNode from, int fromPort, T to, int toPort) where T : LogicGraphNode
         {
             var edge = new LogicGraphEdge();
-            Set(edge, "portIdFrom", from.Ports.ElementAt(fromPort).PortId);
-            Set(edge, "portIdTo", to.Ports.ElementAt(toPort).PortId);
+            TestUtil.Set(edge, "portIdFrom", from.Ports.ElementAt(fromPort).PortId);
+            TestUtil.Set(edge, "portIdTo", to.Ports.ElementAt(toPort).PortId);
             asset.Graph.Edges.Add(edge);
             return to;
         }
@@ -107,8 +94,8 @@ namespace Game.Tests
             var e = new ExposedUnityEvent();
             var list = (IList)typeof(ExposedUnityEvent).GetField("calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e);
             var call = Activator.CreateInstance(list.GetType().GetGenericArguments()[0], true);
-            Set(call, "target", Ref<Object>(targetName));
-            Set(call, "methodName", method);
+            TestUtil.Set(call, "target", Ref<Object>(targetName));
+            TestUtil.Set(call, "methodName", method);
             list.Add(call);
             return e;
         }
@@ -118,8 +105,8 @@ namespace Game.Tests
             var host = new GameObject("Host").AddComponent<LogicGraphHost>();
             var field = typeof(LogicGraphHost).GetField("exposedReferences", BindingFlags.Instance | BindingFlags.NonPublic);
             field.SetValue(host, Activator.CreateInstance(field.FieldType));
-            Set(host, "graphAsset", asset);
-            Set(host, "stateGroupType", groupByAsset ? LogicGraphHost.StateGroupType.GraphAsset : LogicGraphHost.StateGroupType.ThisComponent);
+            TestUtil.Set(host, "graphAsset", asset);
+            TestUtil.Set(host, "stateGroupType", groupByAsset ? LogicGraphHost.StateGroupType.GraphAsset : LogicGraphHost.StateGroupType.ThisComponent);
             foreach (var pair in scene) host.SetReferenceValue(new PropertyName(pair.Key), pair.Value);
             return host;
         }

@@ -34,57 +34,6 @@ namespace Game.Tests
             Engine.Reset();
         }
 
-        private static void Set(object target, string field, object value)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                if (info == null)
-                    continue;
-                info.SetValue(target, value);
-                return;
-            }
-
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        private static T Get<T>(object target, string field)
-        {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (info != null)
-                    return (T)info.GetValue(target);
-            }
-
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        /// <summary>
-        /// Gives null serialized fields of serializable classes, arrays and lists a new empty value,
-        /// as Unity's serializer does for a component of a scene.
-        /// </summary>
-        private static T Serialized<T>(T component) where T : Component
-        {
-            for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public |
-                                                     BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.GetValue(component) != null ||
-                        !(field.IsPublic || field.IsDefined(typeof(SerializeField), false)))
-                        continue;
-                    var fieldType = field.FieldType;
-                    if (fieldType.IsArray)
-                        field.SetValue(component, Array.CreateInstance(fieldType.GetElementType(), 0));
-                    else if (fieldType.IsDefined(typeof(SerializableAttribute), false) && !fieldType.IsAbstract)
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                }
-            }
-
-            return component;
-        }
-
         /// <summary>
         /// A fade module and the Image it fades on owner: alpha 0 → 1 on Visibility=Show.
         /// </summary>
@@ -92,25 +41,25 @@ namespace Game.Tests
         {
             image = owner.AddComponent<Image>();
             image.color = new Color(1f, 1f, 1f, 0.5f);
-            var fade = Serialized(owner.AddComponent<FadeGraphic>());
-            Set(fade, "target", image);
+            var fade = owner.AddComponent<FadeGraphic>();
+            TestUtil.Set(fade, "target", image);
             return fade;
         }
 
         private static SkeuMenuGroup AddGroup(string name, out SkeuMenuItem[] items, int count)
         {
             var go = new GameObject(name);
-            var group = Serialized(go.AddComponent<SkeuMenuGroup>());
-            Set(group, "showOnActivate", true);
+            var group = go.AddComponent<SkeuMenuGroup>();
+            TestUtil.Set(group, "showOnActivate", true);
             items = new SkeuMenuItem[count];
             for (var i = 0; i < count; i++)
             {
                 var itemObject = new GameObject(name + i);
                 itemObject.transform.SetParent(go.transform, false);
                 var fade = AddFade(itemObject, out _);
-                var item = Serialized(itemObject.AddComponent<SkeuMenuItem>());
+                var item = itemObject.AddComponent<SkeuMenuItem>();
                 item.HostMenuGroup = group;
-                Set(item, "animations", new List<SkeuAnimationModule> { fade });
+                TestUtil.Set(item, "animations", new List<SkeuAnimationModule> { fade });
                 items[i] = item;
             }
 
@@ -134,14 +83,14 @@ namespace Game.Tests
             var groupFade = AddFade(sub.gameObject, out subImage);
             subPanel = new GameObject("SubPanel");
             subPanel.transform.SetParent(sub.transform, false);
-            var switcher = Serialized(subPanel.AddComponent<SwitchActiveState>());
-            Set(sub, "animations", new SkeuAnimationModule[] { groupFade, switcher });
+            var switcher = subPanel.AddComponent<SwitchActiveState>();
+            TestUtil.Set(sub, "animations", new SkeuAnimationModule[] { groupFade, switcher });
 
             mainItems[1].OnSubmitObservable.Subscribe(new Observer(() => sub.EnterMenuGroup()));
 
             var managerObject = new GameObject("SkeuManager");
-            manager = Serialized(managerObject.AddComponent<SkeuManager>());
-            Set(manager, "defaultMenuGroup", main);
+            manager = managerObject.AddComponent<SkeuManager>();
+            TestUtil.Set(manager, "defaultMenuGroup", main);
 
             Engine.Step(60);
         }
@@ -215,7 +164,7 @@ namespace Game.Tests
             Build();
             var log = new List<string>();
             var item = mainItems[0];
-            Get<UnityEvent>(item, "onSubmit").AddListener(() => log.Add("event"));
+            TestUtil.Get<UnityEvent>(item, "onSubmit").AddListener(() => log.Add("event"));
             item.OnSubmitObservable.Subscribe(new Observer(() => log.Add("observable")));
             item.gameObject.AddComponent<SubmitHandler>().Log = log;
 
@@ -277,7 +226,7 @@ namespace Game.Tests
         public void EnteringGroupNotYetShown_IsRefused()
         {
             Build();
-            Set(sub, "showOnActivate", false);
+            TestUtil.Set(sub, "showOnActivate", false);
 
             Press(KeyCode.DownArrow);
             Press(KeyCode.Return, 60);
