@@ -24,7 +24,7 @@ namespace Game.Tests
 
         public StartTests()
         {
-            Engine.Reset();
+            TestUtil.FreshEngine();
             Directory.CreateDirectory(folder);
             Engine.SetPaths(folder, null);
             SaveUnitIO.UpdateSaveSlotsFromFileSystem();

@@ -1,6 +1,11 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using JalneNix;
+using Seldemex.Utilities;
 using UnityEngine.StandIn;
 
 namespace Game.Tests
@@ -11,32 +16,63 @@ namespace Game.Tests
     /// </summary>
     public static class TestUtil
     {
-        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
         public static T Set<T>(T target, string field, object value)
         {
-            Field(target, field).SetValue(target, value);
+            Field(target.GetType(), field).SetValue(target, value);
             return target;
         }
 
-        public static TValue Get<TValue>(object target, string field) => (TValue)Field(target, field).GetValue(target);
+        public static TValue Get<TValue>(object target, string field) => (TValue)Field(target.GetType(), field).GetValue(target);
 
-        private static FieldInfo Field(object target, string field)
+        private static FieldInfo Field(Type start, string field)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
+            for (var type = start; type != null; type = type.BaseType)
             {
-                var info = type.GetField(field, Fields | BindingFlags.DeclaredOnly);
+                var info = type.GetField(field, Fields | BindingFlags.DeclaredOnly)
+                    ?? type.GetField($"<{field}>k__BackingField", Fields | BindingFlags.DeclaredOnly);
                 if (info != null) return info;
             }
 
-            throw new MissingFieldException(target.GetType().Name, field);
+            throw new MissingFieldException(start.Name, field);
         }
 
-        /// <summary>Resets the engine and points persistentDataPath at a new temporary folder.</summary>
+        /// <summary>
+        /// Resets the engine and the game's static state that an earlier test may have left
+        /// mid-way (subsystems, save locks, the shared save queue), and points
+        /// persistentDataPath at a new temporary folder.
+        /// </summary>
         public static string FreshEngine()
         {
+            if (SubsystemManager.IsInitialized)
+            {
+                try
+                {
+                    SubsystemManager.DisposeSystems();
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            ((IList)Field(typeof(SubsystemManager), "subsystems").GetValue(null)).Clear();
             Engine.Reset();
             AssetRegistry.Clear();
+            foreach (var locker in new[] { SaveUnitIO.IsBusyForSavingLocker, SaveUnitIO.IsBusyForLoadingLocker })
+            {
+                foreach (var key in Get<List<object>>(locker, "Keys").ToArray()) locker.Unlock(key);
+            }
+
+            // Engine.Reset drops the waits of a save left running, which would hold the queue.
+            var queue = Field(typeof(JalneNixIO), "Saving").GetValue(null);
+            Set(queue, "IsRunning", false);
+            foreach (var name in new[] { "Requests", "SavingRecords" })
+            {
+                var records = Get<object>(queue, name);
+                records.GetType().GetMethod("Clear").Invoke(records, null);
+            }
+
             var dir = Path.Combine(Path.GetTempPath(), "jalnenix-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             Engine.SetPaths(dir, UnityEngine.Application.streamingAssetsPath);

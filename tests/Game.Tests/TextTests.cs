@@ -1,0 +1,548 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Cysharp.Threading.Tasks;
+using Host;
+using JalneNix;
+using JalneNix.Localization;
+using JalneNix.MainSystems.Save;
+using JalneNix.TFCD;
+using JalneNix.UI;
+using JalneNix.UI.UIOperation;
+using ORLL;
+using ORLL.Unity;
+using UniRx;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// J36-J39: localization, the legacy UIOperation menus, text reveal and effects, the endings.
+    /// </summary>
+    public class TextTests : IDisposable
+    {
+        private const string Ja = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
+        private const string En = "en-test-pack";
+        private const string SavingPath = "UI/System/Progress_SavingMessage";
+
+        private static readonly PropertyInfo LocalizerInstance = typeof(Localizer).GetProperty(nameof(Localizer.Instance));
+        private readonly Localizer previousLocalizer = Localizer.Instance;
+        private readonly SystemLanguage previousLanguage = Application.systemLanguage;
+        private readonly string streaming = Path.Combine(Path.GetTempPath(), "TextTests-" + Guid.NewGuid().ToString("N"));
+        private readonly string shipped = UnityEngine.Application.streamingAssetsPath;
+
+        public TextTests()
+        {
+            TestUtil.FreshEngine();
+            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
+        }
+
+        public void Dispose()
+        {
+            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
+            LocalizerInstance.SetValue(null, previousLocalizer);
+            Application.Quit();
+            Application.systemLanguage = previousLanguage;
+            Engine.Reset();
+            Engine.SetPaths(Application.persistentDataPath, shipped);
+            if (Directory.Exists(streaming)) Directory.Delete(streaming, true);
+        }
+
+        // ---- J36 localization ----
+
+        /// <summary>
+        /// A temp StreamingAssets with a copy of the shipped "ja" pack and a second pack "en"
+        /// (only the saving message); the Localizer is cleared as at game start.
+        /// </summary>
+        private string LocalizationRoot()
+        {
+            var root = Path.Combine(streaming, "Localization");
+            var ja = Path.Combine(shipped, "Localization", "ja");
+            foreach (var file in Directory.GetFiles(ja, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(root, "ja", Path.GetRelativePath(ja, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+
+            Directory.CreateDirectory(Path.Combine(root, "en", "UI"));
+            File.WriteAllText(Path.Combine(root, "en", "pack.json"), "{\"DisplayName\":\"English\",\"Guid\":\"" + En + "\"}");
+            File.WriteAllText(Path.Combine(root, "en", "UI", "System.json"), "{\"Progress_SavingMessage\":\"Saving...\"}");
+            Engine.SetPaths(Application.persistentDataPath, streaming);
+            LocalizerInstance.SetValue(null, null);
+            return root;
+        }
+
+        private static void StartLocalizationManager()
+        {
+            var manager = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
+            var ja = TestUtil.Set(new LocalizationPackEntry(), "language", SystemLanguage.Japanese);
+            TestUtil.Set(ja, "packGuid", Ja);
+            var en = TestUtil.Set(new LocalizationPackEntry(), "language", SystemLanguage.English);
+            TestUtil.Set(en, "packGuid", En);
+            TestUtil.Set(manager, "DefaultPackGuid", Ja);
+            TestUtil.Set(manager, "PackEntries", new[] { ja, en });
+            manager.RegisterSystem();
+            SubsystemManager.InitializeSystems();
+        }
+
+        [Fact]
+        public void J36_LocalizationManager_PicksSystemLanguagePack_TextsFollowSwitchPack()
+        {
+            LocalizationRoot();
+            Application.systemLanguage = SystemLanguage.English;
+            var saving = new LocalizedString(SavingPath);
+            var missing = new LocalizedString("UI/System/NoSuchKey", "fallback");
+            var reactive = new ReactiveLocalizedString(SavingPath);
+            saving.Initialize(_ => { });
+            Assert.False(saving.IsPrepared);
+
+            StartLocalizationManager();
+
+            Assert.Equal(En, Localizer.Instance.CurrentPack.Guid);
+            var texts = new List<string>();
+            saving.Initialize(texts.Add);
+            missing.Initialize(_ => { });
+            var reactiveTexts = new List<string>();
+            reactive.Subscribe(reactiveTexts.Add);
+            Localizer.Instance.SwitchPack(Localizer.Instance.Packs.Single(p => p.Guid == Ja));
+
+            Assert.Equal(new[] { "Saving...", "セーブ中…" }, texts);
+            Assert.Equal("セーブ中…", reactive.Value);
+            Assert.Equal(new[] { "Saving...", "セーブ中…" }, reactiveTexts);
+            Assert.Equal("fallback", missing.Text);
+            saving.Dispose();
+            Localizer.Instance.SwitchPack(Localizer.Instance.Packs.Single(p => p.Guid == En));
+            Assert.Equal(2, texts.Count);
+        }
+
+        [Fact]
+        public void LocalizationManager_SavedPackWins_UnknownLanguageGetsDefault()
+        {
+            LocalizationRoot();
+            Application.systemLanguage = SystemLanguage.English;
+            PlayerPrefs.SetString(LocalizationManager.LocalizationPackGuidKey, Ja);
+            StartLocalizationManager();
+            Assert.Equal(Ja, Localizer.Instance.CurrentPack.Guid);
+
+            SubsystemManager.DisposeSystems();
+            LocalizerInstance.SetValue(null, null);
+            PlayerPrefs.DeleteKey(LocalizationManager.LocalizationPackGuidKey);
+            Application.systemLanguage = SystemLanguage.French;
+            StartLocalizationManager();
+            Assert.Equal(Ja, Localizer.Instance.CurrentPack.Guid);
+        }
+
+        /// <summary>
+        /// Current pack, then the fallback pack, then the caller's fallback; a missing unit counts as
+        /// empty; an unknown pack id starts on the fallback pack.
+        /// </summary>
+        [Fact]
+        public void Localizer_TextFallsBackFromCurrentPackToFallbackPackToDefault()
+        {
+            var root = LocalizationRoot();
+            Localizer.Initialize(root, En, Ja);
+            var system = Localizer.Instance.RequestUnitHandleWithFallback("UI/System");
+            var settings = Localizer.Instance.RequestUnitHandleWithFallback("UI/Settings");
+            var none = Localizer.Instance.RequestUnitHandleWithFallback("UI/NoSuchUnit");
+
+            Assert.Equal("Saving...", system.GetText("Progress_SavingMessage", "x"));
+            Assert.Equal("ウィンドウ", settings.GetText("Graphics_FullScreenMode_Windowed", "x"));
+            Assert.Equal("x", settings.GetText("NoSuchKey", "x"));
+            Assert.Equal("x", none.GetText("Any", "x"));
+            Assert.Equal("fb", new LocalizedString("UI/Settings/NoSuchKey", "fb").GetTextOneTime());
+            system.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => system.GetText("Progress_SavingMessage", "x"));
+
+            Localizer.Initialize(root, "no-such-pack", Ja);
+            Assert.Equal(Ja, Localizer.Instance.CurrentPack.Guid);
+            Assert.Equal(new[] { En, Ja }, Localizer.Instance.Packs.Select(p => p.Guid));
+        }
+
+        // ---- J37 legacy menus ----
+
+        private static DynamicMenuItemButton MenuButton(string name, Transform parent)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            go.AddComponent<EventTrigger>();
+            go.AddComponent<Button>();
+            var item = go.AddComponent<DynamicMenuItemButton>();
+            var caption = new GameObject("Caption").AddComponent<Text>();
+            caption.transform.SetParent(go.transform, false);
+            TestUtil.Set(item, "Caption", caption);
+            return item;
+        }
+
+        private static T Group<T>(string name, params string[] items) where T : MenuGroup
+        {
+            var go = new GameObject(name);
+            var group = go.AddComponent<T>();
+            TestUtil.Set(group, "_ChildMenuNodes", items.Select(i => (DynamicMenuItem)MenuButton(i, go.transform)).ToArray());
+            TestUtil.Set(group, "AutoSelectDefaultNode", true);
+            return group;
+        }
+
+        /// <summary>
+        /// An EventSystem with the standalone module and a standalone UIOperationManager with the
+        /// colours the buttons' styling reads.
+        /// </summary>
+        private static void MenuSystem()
+        {
+            var events = new GameObject("EventSystem");
+            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            events.AddComponent<StandaloneInputModule>();
+            var manager = new GameObject("UIOperationManager");
+            manager.SetActive(false);
+            var operation = manager.AddComponent<UIOperationManager>();
+            TestUtil.Set(operation, "RegisterAsStandalone", true);
+            operation.MonoColors = new[] { Color.black, Color.gray, Color.white, Color.red };
+            operation.TintColors = new[] { Color.cyan };
+            manager.SetActive(true);
+            Assert.Same(operation, UIOperationManager.Instance);
+        }
+
+        private static void Press(KeyCode key)
+        {
+            StandInKeyboard.Press(key);
+            Engine.Step(2);
+        }
+
+        private static string Selected => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name;
+
+        /// <summary>
+        /// A standalone UIOperationManager; the root group's "Talk" opens a ProgrammableMenuGroup of
+        /// three buttons with two choices, as the dialog menus do; Down then Submit picks "No".
+        /// </summary>
+        [Fact]
+        public void J37_ProgrammableMenuGroup_ChoiceBySubmitThenReturnsToParentGroup()
+        {
+            MenuSystem();
+            var root = Group<MenuGroup>("Root", "Talk", "Leave");
+            var choices = Group<ProgrammableMenuGroup>("Choices", "C0", "C1", "C2");
+            var picked = new List<int>();
+            Engine.Step();
+            ((DynamicMenuItemButton)root.ChildMenuNodes[0]).onClick.AddListener(() =>
+                choices.Open(i => { picked.Add(i); choices.Close(); }, "Yes", "No"));
+            root.Activate(false);
+            Engine.Step();
+            Assert.Equal("Talk", Selected);
+
+            Press(KeyCode.Return);
+            Assert.Same(choices, UIOperationManager.Instance.ActiveMenuGroup);
+            Assert.Equal("C0", Selected);
+            Assert.Equal("No", ((DynamicMenuItemButton)choices.ChildMenuNodes[1]).Text);
+            Assert.False(choices.ChildMenuNodes[2].gameObject.activeSelf);
+            Assert.False(root.ChildMenuNodes[0].IsSelectable);
+
+            Press(KeyCode.DownArrow);
+            Assert.Equal("C1", Selected);
+            Press(KeyCode.Return);
+
+            Assert.Equal(new[] { 1 }, picked);
+            Assert.False(choices.gameObject.activeSelf);
+            Assert.Same(root, UIOperationManager.Instance.ActiveMenuGroup);
+            Assert.Equal("Talk", Selected);
+        }
+
+        /// <summary>
+        /// Act2 cancels a group entered onto the tree (CanGoBackByCancelButton) back to its parent,
+        /// which reselects the item it remembers (KeepSelectedOnDeactivate); an inactive group's
+        /// new child cannot be selected.
+        /// </summary>
+        [Fact]
+        public void MenuGroup_CancelReturnsToParent_KeepSelectedRestoresItem()
+        {
+            MenuSystem();
+            var root = Group<MenuGroup>("Root", "A", "B");
+            TestUtil.Set(root, "KeepSelectedOnDeactivate", true);
+            var sub = Group<MenuGroup>("Sub", "S0");
+            TestUtil.Set(sub, "CanGoBackByCancelButton", true);
+            var canceled = 0;
+            TestUtil.Get<UnityEngine.Events.UnityEvent>(sub, "OnCanceledEvent").AddListener(() => canceled++);
+            Engine.Step();
+            ((DynamicMenuItemButton)root.ChildMenuNodes[1]).onClick.AddListener(() => sub.Activate(true));
+            root.Activate(false);
+            Engine.Step();
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Assert.Equal("S0", Selected);
+            var late = MenuButton("Late", root.transform);
+            root.AddChild(late);
+            Assert.False(late.Target.interactable);
+
+            Press(KeyCode.C);
+
+            Assert.Equal(1, canceled);
+            Assert.Same(root, UIOperationManager.Instance.ActiveMenuGroup);
+            Assert.False(sub.IsActive);
+            Assert.Equal("B", Selected);
+            Assert.True(late.Target.interactable);
+        }
+
+        // ---- J38 text ----
+
+        /// <summary>
+        /// Two character quads as the text mesh stream (6 vertices each), at x 0..1 and 2..3.
+        /// </summary>
+        private static VertexHelper TwoQuads()
+        {
+            var stream = new List<UIVertex>();
+            foreach (var x in new[] { 0f, 2f })
+            {
+                foreach (var (dx, dy) in new[] { (0, 0), (0, 1), (1, 1), (1, 1), (1, 0), (0, 0) })
+                {
+                    stream.Add(new UIVertex { position = new Vector3(x + dx, dy, 0f) });
+                }
+            }
+
+            var helper = new VertexHelper();
+            helper.AddUIVertexTriangleStream(stream);
+            return helper;
+        }
+
+        private static List<Vector3> Positions(VertexHelper helper)
+        {
+            var stream = new List<UIVertex>();
+            helper.GetUIVertexStream(stream);
+            return stream.Select(v => v.position).ToList();
+        }
+
+        private static TextEffectHost EffectHost()
+        {
+            var go = new GameObject("Message");
+            go.AddComponent<Text>();
+            var host = go.AddComponent<TextEffectHost>();
+            TestUtil.Set(host, "effects", new TextEffectSettings[]
+                { go.AddComponent<TextEffectFlipSettings>(), go.AddComponent<TextEffectCircleSettings>() });
+            Engine.Step();
+            return host;
+        }
+
+        /// <summary>
+        /// A message revealed as the dialog windows do it (Hidden layout keeps the rest as clear
+        /// text), its mesh moved by the Circle effect its mask enables, and a shuffled label.
+        /// </summary>
+        [Fact]
+        public void J38_RichTextScrollerReveal_TextEffectCircle_UITextShuffle()
+        {
+            var scroller = new RichTextScroller("<b>ab</b>c", TextScrollerLayoutingType.Hidden);
+            Assert.Equal("<b>a</b><color=#00000000>bc</color>", scroller.Update(1f));
+            Assert.Equal("<b>ab</b><color=#00000000>c</color>", scroller.Update(1.5f));
+            Assert.False(scroller.IsCompleted);
+            Assert.Equal("<b>ab</b>c<color=#00000000></color>", scroller.Update(1f));
+            Assert.True(scroller.IsCompleted);
+
+            var host = EffectHost();
+            host.SetEffectMask(new TextEffectMask { Value = TextEffectMask.GetMask("Circle") });
+            var mesh = TwoQuads();
+            var before = Positions(mesh);
+            host.ModifyMesh(mesh);
+            var after = Positions(mesh);
+            for (var i = 0; i < after.Count; i++)
+            {
+                var angle = 2f * Mathf.PI * (Time.unscaledTime - i / 6 * 0.1f);
+                var expected = before[i] + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 2f;
+                Assert.True((after[i] - expected).magnitude < 1e-4f, $"vertex {i}: {after[i]} != {expected}");
+            }
+
+            var label = new GameObject("Label");
+            label.SetActive(false);
+            var text = label.AddComponent<Text>();
+            text.text = "Old";
+            var shuffle = label.AddComponent<UITextShuffle>();
+            TestUtil.Set(shuffle, "target", text);
+            label.SetActive(true);
+            shuffle.SetText("Hello").Forget();
+            Engine.Step(12);
+            Assert.True(text.color.a < 0.01f);
+            Assert.Equal("Old", text.text);
+            Engine.Step(5);
+            Assert.Equal(1f, text.color.a);
+            Assert.StartsWith("He", text.text);
+            Assert.Equal(3, text.text.Length);
+            Engine.Step(10);
+            Assert.Equal("Hello", text.text);
+        }
+
+        /// <summary>
+        /// Same-name tags close from the inside; tags with a value keep it; the None layout adds no
+        /// hidden remainder; Complete shows the markup as written.
+        /// </summary>
+        [Fact]
+        public void RichTextScroller_BalancesPartialMarkup()
+        {
+            var scroller = new RichTextScroller("<color=red>a<color=blue>bc</color>d</color>e", TextScrollerLayoutingType.None);
+            Assert.Equal("<color=red>a</color>", scroller.Update(1f));
+            Assert.Equal("<color=red>a<color=blue>b</color></color>", scroller.Update(1f));
+            Assert.Equal("<color=red>a<color=blue>bc</color>d</color>", scroller.Update(2f));
+            scroller.Complete();
+            Assert.True(scroller.IsCompleted);
+            Assert.Equal("<color=red>a<color=blue>bc</color>d</color>e", scroller.Scrolled);
+            Assert.Equal(5f, scroller.Position);
+        }
+
+        /// <summary>
+        /// Mask bits follow the registration order (Circle 0, Shake 1, Flip 2); only masked effects
+        /// run, in the host's array order (Flip before Circle here); mask 0 leaves the mesh as it
+        /// is; Shake moves each quad as a whole within its amplitude; wrong settings change nothing.
+        /// </summary>
+        [Fact]
+        public void TextEffectMask_SelectsEffectsByBit()
+        {
+            Assert.Equal(new[] { "Circle", "Shake", "Flip" }, TextEffectMask.EffectNames.ToArray());
+            Assert.Equal(0b101, TextEffectMask.GetMask("Circle", "Flip", "NoSuchEffect"));
+            Assert.Equal(0, TextEffectMask.GetMask());
+            Assert.Throws<ArgumentNullException>(() => TextEffectMask.GetMask(null));
+
+            var host = EffectHost();
+            var mesh = TwoQuads();
+            var before = Positions(mesh);
+            host.ModifyMesh(mesh);
+            Assert.Equal(before, Positions(mesh));
+
+            host.SetEffectMask(new TextEffectMask { Value = 0b101 });
+            host.ModifyMesh(mesh);
+            var after = Positions(mesh);
+            var t = Time.unscaledTime;
+            for (var i = 0; i < after.Count; i++)
+            {
+                var c = i / 6;
+                var scale = Mathf.Cos(2f * Mathf.PI * (t * 0.5f - c * 0.1f));
+                var angle = 2f * Mathf.PI * (t - c * 0.1f);
+                var centerX = 2f * c + 0.5f;
+                var expected = new Vector3(centerX + (before[i].x - centerX) * scale, before[i].y, 0f)
+                               + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 2f;
+                Assert.True((after[i] - expected).magnitude < 1e-4f, $"vertex {i}: {after[i]} != {expected}");
+            }
+
+            var shakeSettings = new GameObject("Shake").AddComponent<TextEffectShakeSettings>();
+            var shake = TextEffectMask.EffectDictionary[typeof(TextEffectShakeSettings)];
+            var stream = new List<UIVertex>();
+            TwoQuads().GetUIVertexStream(stream);
+            shake.DoEffect(shakeSettings, stream);
+            for (var i = 0; i < stream.Count; i++)
+            {
+                var offset = stream[i].position - before[i];
+                Assert.Equal(stream[i / 6 * 6].position - before[i / 6 * 6], offset);
+                Assert.True(Mathf.Abs(offset.x) <= 1f && Mathf.Abs(offset.y) <= 1f);
+            }
+
+            var moved = stream.Select(v => v.position).ToList();
+            shake.DoEffect(host.GetComponent<TextEffectCircleSettings>(), stream);
+            Assert.Equal(moved, stream.Select(v => v.position).ToList());
+            Assert.Contains(Engine.LogMessages, m => m.Type == LogType.Warning && m.Message.Contains("TSettings mismatch"));
+        }
+
+        // ---- J39 endings ----
+
+        private static UIFade Cover(string name)
+        {
+            var go = new GameObject(name);
+            return TestUtil.Set(go.AddComponent<UIFade>(), "targetGraphics", new Graphic[] { go.AddComponent<Image>() });
+        }
+
+        /// <summary>
+        /// The Digigame ending ignores Act1 for its first 5 s, then fades in (2 s) and loads Title;
+        /// TFCDMoveToEnding loads TFCD_Ending, whose GoTitle fades and loads Title.
+        /// </summary>
+        [Fact]
+        public void J39_DigigameAndTFCDEnding_ReturnToTitle()
+        {
+            SceneRegistry.Register("Title", () => new GameObject("TitleRoot"));
+            SceneRegistry.Register("Digigame", () =>
+            {
+                var go = new GameObject("Digigame");
+                go.SetActive(false);
+                TestUtil.Set(go.AddComponent<Digigame>(), "fadeCover", Cover("Cover"));
+                TestUtil.Set(go.GetComponent<Digigame>(), "nextAction",
+                    InputActionReference.Create(new InputAction("Next", InputActionType.Button, "<Keyboard>/x")));
+                go.SetActive(true);
+            });
+            TFCDEnding ending = null;
+            SceneRegistry.Register("TFCD_Ending", () =>
+            {
+                var go = new GameObject("Ending");
+                go.SetActive(false);
+                var fade = go.AddComponent<JalneNix.EventSystem.Fade>();
+                TestUtil.Set(fade, "Target", new Graphic[] { go.AddComponent<Image>() });
+                ending = TestUtil.Set(go.AddComponent<TFCDEnding>(), "Fade", fade);
+                go.SetActive(true);
+            });
+
+            SceneManager.LoadScene("Digigame");
+            Engine.Step(60);
+            Press(KeyCode.X);
+            Engine.Step(60);
+            Assert.Equal("Digigame", SceneManager.GetActiveScene().name);
+            Engine.Step(240);
+            Press(KeyCode.X);
+            Engine.Step(100);
+            Assert.Equal("Digigame", SceneManager.GetActiveScene().name);
+            Engine.Step(30);
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
+
+            new GameObject("Goal").AddComponent<TFCDMoveToEnding>().MoveToEnding();
+            Engine.Step(2);
+            Assert.Equal("TFCD_Ending", SceneManager.GetActiveScene().name);
+            ending.GoTitle();
+            ending.GoTitle();
+            ending.Tweet();
+            Engine.Step(20);
+            Assert.Equal("TFCD_Ending", SceneManager.GetActiveScene().name);
+            Engine.Step(20);
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain(Engine.LogMessages, m => m.Message.StartsWith("OpenURL"));
+            Assert.Equal(1, SceneManager.sceneCount);
+        }
+
+        /// <summary>
+        /// In game, TFCDMoveToEnding first unloads MainSystem (subsystems disposed, Instance gone,
+        /// object destroyed) and then loads the ending scene.
+        /// </summary>
+        [Fact]
+        public void TFCDMoveToEnding_InGame_UnloadsMainSystemFirst()
+        {
+            GameScenes.Register();
+            SceneRegistry.Register("TFCD_Ending", () => new GameObject("Ending"));
+            // As SaveUnitLoading starts a new game, without its save to a slot.
+            var main = UnityEngine.Object.Instantiate(GameScenes.BuildMainSystemPrefab()).GetComponent<MainSystem>();
+            Engine.Step();
+            main.Initialize(SaveUnit.CreateNewSaveUnit()).Forget();
+            StepUntil(() => main.Status.Value == MainSystemStatus.Initialized);
+            // The waiting panel hides (0.5 s) before Initialize lets go of the save lock.
+            Engine.Step(60);
+
+            var goal = new GameObject("Goal").AddComponent<TFCDMoveToEnding>();
+            var unloaded = false;
+            Action move = null;
+            // Called late in a frame, as from the goal's event; MainSystem is destroyed at its end.
+            move = () =>
+            {
+                Engine.PostLateUpdate -= move;
+                goal.MoveToEnding();
+                unloaded = !SubsystemManager.IsInitialized && !MainSystem.Instance;
+            };
+            Engine.PostLateUpdate += move;
+            Engine.Step(2);
+            Assert.True(unloaded);
+            Assert.False(main);
+            Assert.Equal("TFCD_Ending", SceneManager.GetActiveScene().name);
+            Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception);
+        }
+
+        private static void StepUntil(Func<bool> done, int frames = 6000)
+        {
+            for (int i = 0; i < frames && !done(); i++) Engine.Step();
+            Assert.True(done());
+        }
+    }
+}
