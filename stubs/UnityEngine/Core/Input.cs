@@ -19,6 +19,10 @@ namespace UnityEngine
                 ["Fire1"] = (new KeyCode[0], new[] { KeyCode.LeftControl, KeyCode.Mouse0 }),
                 ["Fire2"] = (new KeyCode[0], new[] { KeyCode.LeftAlt, KeyCode.Mouse1 }),
                 ["Fire3"] = (new KeyCode[0], new[] { KeyCode.LeftShift, KeyCode.Mouse2 }),
+                // The game's own entries (CrossPlatformInputManager), on the keys its action asset binds.
+                ["Act1"] = (new KeyCode[0], new[] { KeyCode.X }),
+                ["Act2"] = (new KeyCode[0], new[] { KeyCode.C }),
+                ["Act3"] = (new KeyCode[0], new[] { KeyCode.V }),
             };
 
         private static readonly Dictionary<string, KeyCode> s_Names = new Dictionary<string, KeyCode>

@@ -18,6 +18,9 @@ namespace UnityEngine
         internal static Stage s_Stage;
         private static double s_Time, s_UnscaledTime, s_FixedTime, s_FixedUnscaledTime, s_LevelLoadTime;
         private static float s_DeltaTime, s_UnscaledDeltaTime;
+        // Counts from the process start: Reset does not turn it back (static state that outlives a
+        // Reset, as the save queue's records, keeps aging).
+        private static double s_Realtime;
 
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = FrameLength;
@@ -36,8 +39,8 @@ namespace UnityEngine
         public static float fixedTime => (float)s_FixedTime;
         public static float fixedUnscaledTime => (float)s_FixedUnscaledTime;
         public static float fixedUnscaledDeltaTime => timeScale > 0f ? fixedDeltaTime / timeScale : fixedDeltaTime;
-        public static float realtimeSinceStartup => (float)s_UnscaledTime;
-        public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
+        public static float realtimeSinceStartup => (float)s_Realtime;
+        public static double realtimeSinceStartupAsDouble => s_Realtime;
         public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoadTime);
 
         internal static void Reset()
@@ -57,6 +60,7 @@ namespace UnityEngine
             s_UnscaledDeltaTime = FrameLength;
             s_DeltaTime = FrameLength * Math.Max(0f, timeScale);
             s_UnscaledTime += s_UnscaledDeltaTime;
+            s_Realtime += s_UnscaledDeltaTime;
             s_Time += s_DeltaTime;
             s_Stage = Stage.Early;
         }

@@ -11,11 +11,22 @@ namespace UnityEngine
 
     public sealed class Rigidbody2D : Component
     {
-        public Vector2 velocity { get; set; }
+        private Vector2 m_Velocity;
+
+        // As Unity, a destroyed body throws MissingReferenceException.
+        public Vector2 velocity
+        {
+            get => Alive().m_Velocity;
+            set => Alive().m_Velocity = value;
+        }
         public float mass { get; set; } = 1f;
         public float gravityScale { get; set; } = 1f;
         public bool simulated { get; set; } = true;
         public bool isKinematic { get; set; }
+
+        private Rigidbody2D Alive() => IsAlive(this)
+            ? this
+            : throw new MissingReferenceException("The object of type 'Rigidbody2D' has been destroyed but you are still trying to access it.");
 
         public Vector2 position
         {
