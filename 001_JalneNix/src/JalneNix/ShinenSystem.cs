@@ -55,13 +55,13 @@ namespace JalneNix
             // events overlap, the first one to finish unfreezes the game for both.
             timeManager.FreezeGameSequence(nameof(ShinenSystem));
 
-            await UniTask.Delay(TimeSpan.FromSeconds(0.5f),  DelayType.DeltaTime, PlayerLoopTiming.PreLateUpdate);
+            await UniTask.Delay(TimeSpan.FromSeconds(0.5f),  DelayType.UnscaledDeltaTime, PlayerLoopTiming.PreLateUpdate);
             
             // The delay after this fade is 1 s, twice the 0.5 s fade, so the fade is complete
             // before the script loads.
             JalneNixEventScriptPlayer.Instance.GetModule<DialogModule>().Fade.In(0.5f, () => { });
             
-            await UniTask.Delay(TimeSpan.FromSeconds(1f),  DelayType.DeltaTime, PlayerLoopTiming.PreLateUpdate);
+            await UniTask.Delay(TimeSpan.FromSeconds(1f),  DelayType.UnscaledDeltaTime, PlayerLoopTiming.PreLateUpdate);
             
             var scriptAssetRef = info.eventScript;
 
@@ -83,11 +83,11 @@ namespace JalneNix
                 // unfreeze still happen even if loading or playback throws.
                 scriptAssetRef.ReleaseAsset();
 
-                await UniTask.Delay(TimeSpan.FromSeconds(0.5f),  DelayType.DeltaTime, PlayerLoopTiming.PreLateUpdate);
+                await UniTask.Delay(TimeSpan.FromSeconds(0.5f),  DelayType.UnscaledDeltaTime, PlayerLoopTiming.PreLateUpdate);
             
                 JalneNixEventScriptPlayer.Instance.GetModule<DialogModule>().Fade.Out(0.5f, () => { });
             
-                await UniTask.Delay(TimeSpan.FromSeconds(1f),  DelayType.DeltaTime, PlayerLoopTiming.PreLateUpdate);
+                await UniTask.Delay(TimeSpan.FromSeconds(1f),  DelayType.UnscaledDeltaTime, PlayerLoopTiming.PreLateUpdate);
 
                 // Unfreezing comes last, so gameplay stays stopped until the fade-out has had its
                 // full second.

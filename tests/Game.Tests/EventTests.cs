@@ -1,0 +1,545 @@
+using System;
+using System.Linq;
+using Host;
+using Ixrolor;
+using Ixrolor.Dialog;
+using JalneNix;
+using JalneNix.Ixrolor;
+using JalneNix.Localization;
+using JalneNix.Operation;
+using JalneNix.UI;
+using JalneNix.MainSystems.Save;
+using Skeu;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.InputSystem;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using static Game.Tests.TestUtil;
+using Object = UnityEngine.Object;
+using Old = JalneNix.EventSystem;
+using OldCommands = JalneNix.EventSystem.Commands;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// J27-J30: events played in a started game (the host's MainSystem prefab with an event player).
+    /// </summary>
+    public class EventTests : IDisposable
+    {
+        private readonly GameObject mainPrefab;
+
+        public EventTests()
+        {
+            FreshEngine();
+            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
+            GameScenes.Register();
+            mainPrefab = GameScenes.BuildMainSystemPrefab();
+            Set(mainPrefab.GetComponentInChildren<PlayerSystem>(true), "Actable", (LayerMask)LayerMask.GetMask("Actable"));
+            Set(mainPrefab.GetComponentInChildren<InputReceiver>(true), "spriteAsset", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
+            // The prompt's verb and the menus' labels are localized.
+            var main = mainPrefab.GetComponent<MainSystem>();
+            var localization = GameScenes.Add<LocalizationManager>(mainPrefab, "DefaultPackGuid", "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58");
+            var progressNode = GameScenes.Node("ProgressPanel", mainPrefab.transform);
+            var progress = GameScenes.Add<UIProgressPanel>(progressNode, "fade", GameScenes.Add<UIFade>(progressNode,
+                "targetGraphics", new Graphic[] { GameScenes.Add<Image>(progressNode) }), "label", GameScenes.Add<Text>(progressNode));
+            Set(main, "subsystems", Get<Object[]>(main, "subsystems").Append(localization).Append(progress).ToArray());
+            var player = GameScenes.Node("EventScriptPlayer", mainPrefab.transform);
+            player.AddComponent<JalneNixEventScriptPlayer>();
+            player.AddComponent<DialogModule>();
+            AssetRegistry.Register(GameScenes.MainSystemKey, mainPrefab);
+        }
+
+        public void Dispose()
+        {
+            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
+            Engine.Reset();
+        }
+
+        private static void StepUntil(Func<bool> done, int frames = 6000)
+        {
+            for (int i = 0; i < frames && !done(); i++) Engine.Step();
+            Assert.True(done(), string.Join("\n", Engine.LogMessages.Skip(Engine.LogMessages.Count - 30)));
+        }
+
+        private static void Press(KeyCode key)
+        {
+            StandInKeyboard.Press(key);
+            Engine.Step(2);
+        }
+
+        /// <summary>
+        /// A new game from the title, as J03 starts it.
+        /// </summary>
+        private static void StartGame()
+        {
+            GameScenes.Boot();
+            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
+            Press(KeyCode.Return);
+            StepUntil(() => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized);
+            StepUntil(() => !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
+        }
+
+        private static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
+        private static SaveSystem Saves => SubsystemManager.GetSystem<SaveSystem>();
+
+        private static EventScriptAsset Asset(string name, params EventCommand[] commands)
+        {
+            var asset = ScriptableObject.CreateInstance<EventScriptAsset>();
+            asset.name = name;
+            foreach (var command in commands) asset.Script.CommandList.Add(command);
+            return asset;
+        }
+
+        private static EventCommandList List(params EventCommand[] commands)
+        {
+            var list = new EventCommandList();
+            foreach (var command in commands) list.Add(command);
+            return list;
+        }
+
+        private static BoolVariableReference Variable(VariableScope scope, string key, bool constant = false) =>
+            Set(Set(Set(new BoolVariableReference(), "scope", scope), "key", key), "constant", constant);
+
+        /// <summary>
+        /// An actable on the player's spot: a trigger on the Actable layer.
+        /// </summary>
+        private static T PlaceActable<T>(string name) where T : Component
+        {
+            var go = new GameObject(name);
+            go.layer = LayerMask.NameToLayer("Actable");
+            go.transform.position = Players.Yokaze.transform.position;
+            go.AddComponent<CircleCollider2D>().isTrigger = true;
+            var actable = go.AddComponent<T>();
+            ((IActable)actable).ActionInfo.Verb = "Talk";
+            return actable;
+        }
+
+        private static InputActionReference KeyAction(string key) =>
+            InputActionReference.Create(new InputAction(binding: "<Keyboard>/" + key));
+
+        private static T Add<T>(string name, Transform parent, params object[] fields) where T : Component =>
+            GameScenes.Add<T>(GameScenes.Node(name, parent), fields);
+
+        /// <summary>
+        /// The three dialog providers under the event player, acted with X (accel) and C (skip), and an
+        /// EventSystem with a SkeuManager for the menu.
+        /// </summary>
+        private static (Text Message, Text Subtitle, Text Simple) BuildDialogs()
+        {
+            var ui = new GameObject("EventSystem");
+            ui.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            ui.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
+            ui.AddComponent<SkeuManager>();
+            var root = JalneNixEventScriptPlayer.Instance.transform;
+            var window = GameScenes.Node("SmallMessageWindow", root);
+            var message = Add<Text>("Message", window.transform);
+            var messageWindow = GameScenes.Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
+                "messageWindow", GameScenes.Add<Image>(window), "messageText", message,
+                "speakerNameText", Add<Text>("Speaker", window.transform), "faceImage", Add<Image>("Face", window.transform),
+                "scrollSoundSource", GameScenes.Add<AudioSource>(window), "cursor", GameScenes.Node("Cursor", window.transform),
+                "textEffect", GameScenes.Add<TextEffectHost>(message.gameObject));
+            var templates = GameScenes.Node("Templates", root);
+            templates.SetActive(false);
+            var item = Add<UICommandMenuItem>("MenuItem", templates.transform, "autoFindParentMenuGroupIfNeeded", true);
+            Set(item, "labelText", Add<Text>("Label", item.transform));
+            var menu = Add<UICommandMenuGroup>("SmallMenu", root, "menuItemPrefab", item.gameObject, "showOnActivate", true);
+            GameScenes.Add<JalneNixRegularDialogProvider>(window, "messageWindow", messageWindow,
+                "menuWindow", GameScenes.Add<SmallMenuWindow>(menu.gameObject, "commandMenuGroup", menu));
+            var subtitle = Add<Text>("Subtitle", root);
+            GameScenes.Add<CutSubtitlesDialogProvider>(subtitle.gameObject, "subtitle", subtitle, "scrollIcon",
+                GameScenes.Node("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+            var simple = Add<Text>("SimpleText", root);
+            GameScenes.Add<SimpleTextDialogProvider>(simple.gameObject, "label", simple, "scrollIcon",
+                GameScenes.Node("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+            return (message, subtitle, simple);
+        }
+
+        private static DialogShowMessageCommand Message(string provider, string text) =>
+            Set(Set(new DialogShowMessageCommand(), "providerName", provider), "settings",
+                Set(new JalneNixRegularDialogShowMessageSettings(), "message", text));
+
+        /// <summary>
+        /// A branch that stores true in the temporary variable key (an absent incremental flag's default).
+        /// </summary>
+        private static DialogMenuBifurcation Choice(string labelPath, string key) =>
+            Set(Set(new DialogMenuBifurcation(), "label", new ORLL.Unity.LocalizedString(labelPath)), "commandList",
+                List(Set(Set(Set(new GetIncrementalGameContextFlag(), "targetKey", "none"), "defaultValue", true),
+                    "target", Variable(VariableScope.Temporary, key))));
+
+        /// <summary>
+        /// Waits until the text is fully shown, past the cursor delay, then presses the act key.
+        /// </summary>
+        private static void ReadAndAdvance(Text text, string expected)
+        {
+            // The regular window keeps the (empty) hidden rest of the scroller in a clear colour tag.
+            StepUntil(() => text.text.StartsWith(expected), 600);
+            Engine.Step(40);
+            Press(KeyCode.X);
+        }
+
+        private static T Command<T>(params object[] fields) where T : Old.EventCommand =>
+            GameScenes.Set(ScriptableObject.CreateInstance<T>(), fields);
+
+        private static Old.EventCommandList OldList(params Old.EventCommand[] commands)
+        {
+            var list = new Old.EventCommandList();
+            foreach (var command in commands) list.Add(command);
+            return list;
+        }
+
+        /// <summary>
+        /// The old player's environment: small window (acted with X), letterbox bars and a fade.
+        /// </summary>
+        private static (Text Message, Image Bar, Image Fade) BuildOldEnvironment()
+        {
+            var player = MainSystem.Instance.EventScriptPlayer;
+            var root = player.transform;
+            var window = GameScenes.Node("SmallWindow", root);
+            var message = Add<Text>("Message", window.transform);
+            var dialogue = GameScenes.Add<Old.SmallWindowDialoguePlayer>(window, "Window", GameScenes.Node("Frame", window.transform),
+                "MessageText", message, "DefaultSpeed", 30f, "NextCursor", GameScenes.Node("Cursor", window.transform),
+                "SpeakerName", Add<Text>("Speaker", window.transform), "SpeakerFace", Add<Image>("Face", window.transform),
+                "ScrollSoundSource", GameScenes.Add<AudioSource>(window), "EventScriptPlayer", player);
+            var bar = Add<Image>("Bar", root);
+            bar.gameObject.AddComponent<RectTransform>();
+            var letterbox = Add<Old.Letterbox>("Letterbox", root, "Bars", new[] { bar.gameObject }, "DefaultHeight", 100f);
+            var fade = Add<Image>("Fade", root);
+            GameScenes.Set(player.EventPlayingEnvironment, "_SmallWindowDialoguePlayer", dialogue, "_Letterbox", letterbox,
+                "_Fade", GameScenes.Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
+                "SpeakerInfoDictionary", ScriptableObject.CreateInstance<Old.SpeakerInfoDictionary>());
+            return (message, bar, fade);
+        }
+
+        [Fact]
+        public void J27_ActedFieldEventPlaysItsScriptLockedAndFrozenAndKeepsTheEventVariableInTheSave()
+        {
+            StartGame();
+            var asset = Asset("Event0001",
+                Set(new SetScenarioStateCommand(), "targetState", "MS-A-c1-p0005"),
+                Set(new IfScenarioStateCommand(), "bifurcations", new[]
+                {
+                    Set(Set(new IfScenarioStateBifurcation(), "label", "MS-A-c1-p0003"), "commandList", List(
+                        Set(Set(new GetScenarioStateCommand(), "targetPhase", "MS-A-c1-p0005"), "destination",
+                            Variable(VariableScope.Event, "reached")))),
+                    Set(Set(new IfScenarioStateBifurcation(), "label", "MS-A-c1-p0009"), "commandList", List(
+                        Set(new SetScenarioStateCommand(), "targetState", "MS-A-c2-p0000"))),
+                }),
+                Set(new WaitCommand(), "seconds", 1f),
+                Set(Set(new SetIncrementalGameContextFlag(), "targetKey", "talked"), "value",
+                    Variable(VariableScope.Constant, null, true)));
+            var fieldEvent = PlaceActable<IxrolorFieldEvent>("FieldEvent");
+            Set(Set(fieldEvent, "serializedAsset", asset), "initializeOnStart", true);
+            Engine.Step(3);
+
+            Press(KeyCode.X);
+            var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
+            Assert.NotNull(JalneNixEventScriptPlayer.Instance.CurrentContext);
+            Assert.True(locker.IsLocked);
+            Assert.Equal(0f, Time.timeScale);
+            // The save queue spaces writes by the saves of the last 30 s (earlier tests count too).
+            StepUntil(() => JalneNixEventScriptPlayer.Instance.CurrentContext == null);
+            Engine.Step();
+
+            Assert.False(locker.IsLocked);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(5, Saves.GameContext.ScenarioStates.MainScenario.Phase);
+            Assert.Equal(1, Saves.GameContext.ScenarioStates.MainScenario.Chapter);
+            Assert.True(Saves.Current.IncrementalGameContext.BoolVariables["talked"]);
+            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
+            var loading = SaveUnitIO.LoadAsync(SaveUnitIO.GetExistingSlots().Single());
+            StepUntil(() => loading.GetAwaiter().IsCompleted);
+            var loaded = loading.GetAwaiter().GetResult();
+            var variables = loaded.GameContext.s_ScriptVariables.GetStore(asset);
+            Assert.True(variables.GetValue<bool>("reached"));
+            Assert.False(variables.GetValue<bool>("!__alreadyPlayed"));
+            Assert.True(loaded.IncrementalGameContext.BoolVariables["talked"]);
+            Assert.Equal(5, loaded.GameContext.ScenarioStates.MainScenario.Phase);
+        }
+
+        [Fact]
+        public void J28_MessagesAdvanceOnTheActKeyAndTheChosenMenuBranchRuns()
+        {
+            StartGame();
+            var (message, subtitle, simple) = BuildDialogs();
+            Engine.Step();
+            var asset = Asset("Dialog",
+                Message("JalneNixRegular", "Hello there"),
+                Set(new DialogShowMenuCommand(), "bifurcations", new[] { Choice("Action/Default/Pick", "pick"), Choice("Action/Default/Possess", "possess") }),
+                new DialogCloseCommand(),
+                Message("CutSubtitles", "Subtitle"),
+                Message("SimpleText", "Plain"),
+                new DialogCloseCommand());
+            var player = JalneNixEventScriptPlayer.Instance;
+            player.Play(new JalneNixEventPlayingOption(asset));
+            var context = player.CurrentContext;
+
+            ReadAndAdvance(message, "Hello there");
+            StepUntil(() => SkeuManager.Instance.FocusedMenuItem != null, 120);
+            var labels = SkeuManager.Instance.ActiveMenuGroup.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+            Assert.Equal(new[] { "拾う", "憑依する" }, labels);
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            ReadAndAdvance(subtitle, "Subtitle");
+            ReadAndAdvance(simple, "Plain");
+            StepUntil(() => player.CurrentContext == null, 120);
+
+            Assert.True(context.TemporaryVariables.GetValue<bool>("possess"));
+            Assert.False(context.TemporaryVariables.HasKey("pick"));
+            Assert.Equal(0f, simple.color.a);
+            Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception);
+        }
+
+        [Fact]
+        public void J29_ActedFieldEventRunsTheOldCommandsInOrder()
+        {
+            StartGame();
+            var (message, bar, fade) = BuildOldEnvironment();
+            var doorIsOpen = GameScenes.Set(new Old.ConditionList(), "Operator", Old.ConditionList.ConditionOperator.And);
+            doorIsOpen.Add(GameScenes.Set(new Old.Condition(), "ConditionType", Old.ConditionType.EventVariable, "VariableKey", "door"));
+            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
+                Command<OldCommands.ShowLetterbox>("Transition", Old.Letterbox.LetterboxTransition.Fade, "Duration", 0.2f),
+                Command<OldCommands.StartMessaging>(),
+                Command<OldCommands.ShowMessage>("_Speaker", "Guard", "_Message", "Hello"),
+                Command<OldCommands.EndMessaging>(),
+                Command<OldCommands.SetVariableBool>("TargetKey", "door", "Value", true, "VariableType", VariableType.EventVariable),
+                Command<OldCommands.IfVariableBool>("Conditions", doorIsOpen,
+                    "IsTrue", OldList(Command<OldCommands.HP>("ValueToAdd", -2)),
+                    "IsFalse", OldList(Command<OldCommands.HP>("ValueToAdd", -5))),
+                Command<OldCommands.HUDVisibility>("HideAll", true),
+                Command<OldCommands.Fade>("Duration", 0.2f),
+                Command<OldCommands.Wait>("Duration", 0.5f),
+                Command<OldCommands.Fade>("In", false, "Duration", 0.2f),
+                Command<OldCommands.ShowLetterbox>("Hide", true, "Duration", 0.2f)));
+            var fieldEvent = PlaceActable<Old.FieldEvent>("OldEvent");
+            GameScenes.Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
+                "InitializeOnStart", true);
+            var hp = Saves.GameContext.s_PlayerInfo.PlayerHP;
+            Engine.Step(3);
+
+            Press(KeyCode.X);
+            var player = MainSystem.Instance.EventScriptPlayer;
+            Assert.True(player.IsRunning);
+            Assert.True(Players.CurrentPlayerSubject.PlayerOperationLocker.IsLocked);
+            StepUntil(() => message.text.StartsWith("Hello"), 120);
+            Assert.Equal(1f, bar.color.a);
+            Engine.Step(5);
+            Press(KeyCode.X);
+            StepUntil(() => fade.color.a == 1f, 120);
+            Assert.Equal(0f, Time.timeScale);
+            StepUntil(() => !player.IsRunning, 120);
+            Engine.Step(2);
+
+            Assert.Equal(hp - 2, Saves.GameContext.s_PlayerInfo.PlayerHP);
+            Assert.True(fieldEvent.GetEventVariableBool("door"));
+            Assert.False(fieldEvent.IsFirstTimeInGameContext);
+            Assert.Equal(0f, fade.color.a);
+            Assert.Equal(0f, bar.color.a);
+            Assert.False(Players.CurrentPlayerSubject.PlayerOperationLocker.IsLocked);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        /// <summary>
+        /// The shinen list the MainSystem prefab holds: one category with one shinen whose script is
+        /// an addressable asset.
+        /// </summary>
+        private void RegisterShinen(EventScriptAsset script)
+        {
+            AssetRegistry.Register("shinen-guid", script);
+            var shinen = new ShinenInfo
+            {
+                id = "S01", title = new ORLL.Unity.LocalizedString("Shinen/S01", "The first vision"),
+                location = new ORLL.Unity.LocalizedString("Shinen/S01Place", "Ruins"),
+                date = new ShinenDate { year = 2020, month = 5, day = 4 }, eventScript = new AssetReferenceEventScriptAsset("shinen-guid"),
+            };
+            var category = new ShinenCategoryInfo
+            {
+                id = "C01", title = new ORLL.Unity.LocalizedString("Shinen/C01", "Memories"), shinens = new ShinenCategoryInfo.ShinenInfoList { shinen },
+            };
+            var data = Set(ScriptableObject.CreateInstance<ShinenData>(), "categories", new[] { category });
+            Set(mainPrefab.GetComponent<MainSystem>(), "shinenData", data);
+        }
+
+        private static GetIncrementalGameContextFlag SetTrue(VariableScope scope, string key) =>
+            Set(Set(Set(new GetIncrementalGameContextFlag(), "targetKey", "none"), "defaultValue", true), "target", Variable(scope, key));
+
+        [Fact]
+        public void J30_ActedFieldShinenPlaysIntroShinenAndOutroAndTheViewListsTheShinens()
+        {
+            var shinenScript = Asset("Shinen01", SetTrue(VariableScope.Event, "seen"));
+            RegisterShinen(shinenScript);
+            StartGame();
+            var outro = Asset("Outro", SetTrue(VariableScope.Event, "outro"));
+            var fieldShinen = PlaceActable<FieldShinen>("FieldShinen");
+            Set(Set(Set(fieldShinen, "shinenId", "S01"), "introEvent", Asset("Intro", SetTrue(VariableScope.Temporary, "seeShinen"))),
+                "outroEvent", outro);
+            var templates = GameScenes.Node("Templates");
+            templates.SetActive(false);
+            var itemNode = GameScenes.Node("Item", templates.transform);
+            var item = GameScenes.Add<UIShinenItem>(itemNode, "dateText", Add<Text>("Date", itemNode.transform),
+                "titleText", Add<Text>("Title", itemNode.transform), "locationText", Add<Text>("Location", itemNode.transform));
+            var categoryNode = GameScenes.Node("Category", templates.transform);
+            var categoryPrefab = GameScenes.Add<UIShinenCategory>(categoryNode, "shinenItemsRoot", Add<RectTransform>("Items", categoryNode.transform),
+                "categoryTitleText", Add<Text>("Title", categoryNode.transform), "shinenItemPrefab", item);
+            var view = GameScenes.Node("ShinenView");
+            GameScenes.Add<UIShinenView>(view, "categoriesRoot", Add<RectTransform>("Categories", view.transform),
+                "shinenCategoryItemPrefab", categoryPrefab);
+            Engine.Step(3);
+
+            var texts = view.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+            Assert.Equal(new[] { new DateTime(2020, 5, 4).ToShortDateString(), "The first vision", "Ruins", "Memories" }, texts);
+            Press(KeyCode.X);
+            var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
+            StepUntil(() => Saves.GameContext.s_ScriptVariables.GetStore(shinenScript).HasKey("seen"), 600);
+            Assert.Equal(0f, Time.timeScale);
+            StepUntil(() => Saves.GameContext.s_ScriptVariables.GetStore(outro).HasKey("outro"), 600);
+            Engine.Step(2);
+
+            Assert.False(locker.IsLocked);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        private static OldCommands.SetVariableBool SetGlobal(string key, bool value) =>
+            Command<OldCommands.SetVariableBool>("TargetKey", key, "Value", value, "VariableType", VariableType.GlobalVariable);
+
+        private static Old.ConditionList Conditions(Old.ConditionList.ConditionOperator op,
+            params (string Key, bool DefaultValue, bool IsTrue)[] conditions)
+        {
+            var list = GameScenes.Set(new Old.ConditionList(), "Operator", op);
+            foreach (var c in conditions)
+            {
+                list.Add(GameScenes.Set(new Old.Condition(), "ConditionType", Old.ConditionType.GlobalVariable,
+                    "VariableKey", c.Key, "DefaultValue", c.DefaultValue, "IsTrue", c.IsTrue));
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// An old branch command whose true branch stores key = true and false branch key = false.
+        /// </summary>
+        private static T Branch<T>(string key, params object[] fields) where T : Old.EventCommand =>
+            GameScenes.Set(Command<T>(fields), "IsTrue", OldList(SetGlobal(key, true)), "IsFalse", OldList(SetGlobal(key, false)));
+
+        [Fact]
+        public void OldBranchesFollowConditionsAndItemsAndConsumeItemTakesOne()
+        {
+            StartGame();
+            Saves.GameContext.SetBool("g1", true);
+            var items = new JalneNix.ItemSystem.ItemGroup(new JalneNix.ItemSystem.Items.ItemBase(), 2);
+            Saves.GameContext.s_ItemPouch.InternalItemList.Add(items);
+            const Old.ConditionList.ConditionOperator and = Old.ConditionList.ConditionOperator.And;
+            const Old.ConditionList.ConditionOperator or = Old.ConditionList.ConditionOperator.Or;
+            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
+                // g1 is true and absent g2 takes its default.
+                Branch<OldCommands.IfVariableBool>("and", "Conditions", Conditions(and, ("g1", false, true), ("g2", true, true))),
+                Branch<OldCommands.IfVariableBool>("andFails", "Conditions", Conditions(and, ("g1", false, true), ("g2", false, true))),
+                // IsTrue false expects false: neither holds.
+                Branch<OldCommands.IfVariableBool>("or", "Conditions", Conditions(or, ("g1", false, false), ("g3", false, true))),
+                Branch<OldCommands.IfHasItem>("hasTwo", "ItemName", "Base", "Required", 2),
+                Branch<OldCommands.IfHasItem>("hasThree", "ItemName", "Base", "Required", 3),
+                Branch<OldCommands.IfHasItem>("lacksThree", "ItemName", "Base", "Required", 3, "Invert", true),
+                Branch<OldCommands.IfHasItem>("hasNone", "ItemName", "Other", "Required", 0),
+                Command<OldCommands.ConsumeItem>("ItemName", "Base")));
+            var player = MainSystem.Instance.EventScriptPlayer;
+
+            Assert.True(player.Play(script, new Old.EventExecutionContext()));
+            Assert.False(player.Play(script, new Old.EventExecutionContext()));
+            StepUntil(() => !player.IsRunning, 120);
+
+            var context = Saves.GameContext;
+            Assert.Equal(new[] { true, false, false, true, false, true, false },
+                new[] { "and", "andFails", "or", "hasTwo", "hasThree", "lacksThree", "hasNone" }.Select(k => context.GetBool(k, true)));
+            Assert.Equal(1, items.Count);
+        }
+
+        [Fact]
+        public void OldIfFirstTimeTakesTheOtherBranchOnTheNextAct()
+        {
+            StartGame();
+            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
+                GameScenes.Set(Command<OldCommands.IfFirstTime>(),
+                    "IsFirstTime", OldList(SetGlobal("first", true)), "IsNotFirstTime", OldList(SetGlobal("again", true)))));
+            var fieldEvent = PlaceActable<Old.FieldEvent>("OldEvent");
+            GameScenes.Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
+                "InitializeOnStart", true);
+            Engine.Step(3);
+
+            Press(KeyCode.X);
+            StepUntil(() => !fieldEvent.IsRunning, 60);
+            Assert.True(Saves.GameContext.GetBool("first"));
+            Assert.False(Saves.GameContext.HasKeyBool("again"));
+            Assert.False(fieldEvent.IsFirstTimeInGameContext);
+
+            Engine.Step(5);
+            Press(KeyCode.X);
+            Assert.True(fieldEvent.IsRunning);
+            StepUntil(() => !fieldEvent.IsRunning, 60);
+            Assert.True(Saves.GameContext.GetBool("again"));
+        }
+
+        private static ExecuteActionInTemporaryVariableStoreCommand Run(string key) =>
+            Set(new ExecuteActionInTemporaryVariableStoreCommand(), "key", key);
+
+        [Fact]
+        public void IxrolorNestedScriptsRunBeforeTheOuterScriptResumes()
+        {
+            StartGame();
+            var log = new System.Collections.Generic.List<string>();
+            var temporary = new RegularVariableStore();
+            foreach (var step in new[] { "a", "b", "c", "d", "e", "f" }) temporary.SetValue<Action>(step, () => log.Add(step));
+            var inner = Asset("Inner", Set(new WaitCommand(), "seconds", 0.1f), Run("b"), SetTrue(VariableScope.Event, "inner"));
+            temporary.SetValue<Action>("insert", () =>
+                JalneNixEventScriptPlayer.Instance.CurrentContext.Insert(inner, () => log.Add("inserted")));
+            IfScenarioStateBifurcation Reached(params EventCommand[] commands) =>
+                Set(Set(new IfScenarioStateBifurcation(), "label", "MS-A-c1-p0000"), "commandList", List(commands));
+            var outer = Asset("Outer",
+                Run("a"),
+                Set(new IfScenarioStateCommand(), "bifurcations", new[]
+                {
+                    Reached(Set(new WaitCommand(), "seconds", 0.1f), Run("c"),
+                        Set(new IfScenarioStateCommand(), "bifurcations", new[] { Reached(Run("d")) })),
+                }),
+                Run("e"), Run("insert"), Run("f"), SetTrue(VariableScope.Event, "outer"));
+            var player = JalneNixEventScriptPlayer.Instance;
+
+            var playing = player.PlayAsync(new JalneNixEventPlayingOption(outer) { TemporaryVariables = temporary });
+            Engine.Step();
+            Assert.Equal(new[] { "a" }, log);
+            StepUntil(() => playing.GetAwaiter().IsCompleted, 120);
+
+            Assert.Equal(new[] { "a", "c", "d", "e", "b", "inserted", "f" }, log);
+            var variables = Saves.GameContext.s_ScriptVariables;
+            Assert.True(variables.GetStore(inner).HasKey("inner"));
+            Assert.False(variables.GetStore(inner).HasKey("outer"));
+            Assert.True(variables.GetStore(outer).HasKey("outer"));
+        }
+
+        [Fact]
+        public void IxrolorCommandErrorsEndThePlayThroughTheErrorHook()
+        {
+            StartGame();
+            var player = JalneNixEventScriptPlayer.Instance;
+            var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
+            // A missing temporary variable throws inside the command; an unknown provider inside the dialog module.
+            foreach (var failing in new EventCommand[] { Run("missing"), Message("Nowhere", "unseen") })
+            {
+                var playing = player.PlayAsync(new JalneNixEventPlayingOption(
+                    Asset("Failing", SetTrue(VariableScope.Temporary, "before"), failing, SetTrue(VariableScope.Temporary, "after"))));
+                Assert.True(playing.GetAwaiter().IsCompleted);
+                var context = playing.GetAwaiter().GetResult();
+                Engine.Step();
+
+                Assert.True(context.TemporaryVariables.HasKey("before"));
+                Assert.False(context.TemporaryVariables.HasKey("after"));
+                Assert.Null(player.CurrentContext);
+                Assert.False(locker.IsLocked);
+                Assert.False(SubsystemManager.GetSystem<TimeManager>().IsGameSequenceFreezed);
+            }
+
+            Assert.Contains(Engine.LogMessages, m => m.Type == LogType.Exception && m.Message.StartsWith("System.Collections.Generic.KeyNotFoundException"));
+            Assert.Contains(Engine.LogMessages, m => m.Type == LogType.Exception && m.Message.Contains("Dialog provider \"Nowhere\" is not found."));
+        }
+    }
+}
