@@ -109,7 +109,8 @@ namespace JalneNix
 
         public void Reload()
         {
-            SaveUnitLoading.ReserveSaveSlotToLoad(SaveUnitLoading.LatestActiveSaveSlot);
+            // The listed slot carries the header SaveUnitLoading needs; a slot made for saving has none.
+            SaveUnitLoading.ReserveSaveSlotToLoad(SaveUnitIO.GetExistingSlots().FirstOrDefault(s => s.Id == SaveUnitLoading.LatestActiveSaveSlot?.Id) ?? SaveUnitLoading.LatestActiveSaveSlot);
             UnloadAndLoadScene("SaveUnitLoading");
         }
 

@@ -11,7 +11,7 @@ namespace JalneNix.Ixrolor
         /// Key(0) is the MessagePack field index. Changing it stops existing saved data from
         /// mapping back onto this field.
         /// </summary>
-        [Key(0)] private Dictionary<string, SerializableVariableStore> stores =
+        [Key(0)] public Dictionary<string, SerializableVariableStore> stores =
             new Dictionary<string, SerializableVariableStore>();
 
         [IgnoreMember]
@@ -43,7 +43,7 @@ namespace JalneNix.Ixrolor
     [MessagePackObject]
     public class SerializableVariableStore : IVariableStore
     {
-        [Key(0)] private Dictionary<string, object> data = new Dictionary<string, object>();
+        [Key(0)] public Dictionary<string, object> data = new Dictionary<string, object>();
 
 
         private Dictionary<string, List<System.Action<object>>> onUpdatedActions =

@@ -43,7 +43,7 @@ namespace JalneNix.Ixrolor
             }
             else
             {
-                _ = new FormatException("ScenarioStateがパースできません");
+                throw new FormatException("ScenarioStateがパースできません");
             }
         }
     }
