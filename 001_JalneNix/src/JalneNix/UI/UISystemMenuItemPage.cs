@@ -117,14 +117,11 @@ namespace JalneNix.UI
             {
                 var label = customCommand.CommandName;
                 var enabled = customCommand.IsEnabled;
-                // The after-invoke kind is taken from the item while the menu is built, not at the
-                // moment the command is chosen.
-                var afterInvoke = item.CustomCommand(label);
 
                 var instance =
-                    new UICommandMenuCommand<CustomCommandAfterInvokeActionType>(label, _afterInvoke =>
+                    new UICommandMenuCommand<string>(label, _label =>
                         {
-                            switch (_afterInvoke)
+                            switch (item.CustomCommand(_label))
                             {
                                 // Default goes back one menu level, Unpause toggles pause instead,
                                 // and any other value throws.
@@ -138,7 +135,7 @@ namespace JalneNix.UI
                                     throw new ArgumentOutOfRangeException();
                             }
                         }, enabled,
-                        afterInvoke);
+                        label);
                 commandsList.Add(instance);
             }
 
