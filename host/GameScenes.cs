@@ -2,15 +2,21 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Cinemachine;
+using Ixrolor.Dialog;
 using JalneNix;
 using JalneNix.Effects;
 using JalneNix.Entities;
 using JalneNix.InputSystem;
+using JalneNix.Interaction;
 using JalneNix.ItemSystem;
+using JalneNix.Ixrolor;
+using JalneNix.Localization;
 using JalneNix.MainSystems;
+using JalneNix.Objects;
 using JalneNix.Operation;
 using JalneNix.UI;
 using JalneNix.Wwise;
+using ORLL.Unity;
 using Seldemex.Utilities;
 using Skeu;
 using TMPro;
@@ -33,6 +39,7 @@ namespace Host
     {
         public const string MainSystemKey = "MainSystem";
         public const string FirstArea = "URuins_B4";
+        public const string JapanesePack = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
 
         private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
@@ -78,14 +85,17 @@ namespace Host
 
         /// <summary>
         /// Registers "Title" (build index 0), "SaveUnitLoading", the first area and the MainSystem
-        /// prefab. Call again after Engine.Reset.
+        /// prefab, which it returns. Call again after Engine.Reset.
         /// </summary>
-        public static void Register()
+        public static GameObject Register()
         {
             SceneRegistry.Register("Title", BuildTitle);
             SceneRegistry.Register("SaveUnitLoading", BuildSaveUnitLoading);
             SceneRegistry.Register(FirstArea, BuildArea);
-            AssetRegistry.Register(MainSystemKey, BuildMainSystemPrefab());
+            var main = BuildMainSystemPrefab();
+            AssetRegistry.Register(MainSystemKey, main);
+            AssetRegistry.Register("ScrewIcon", Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), Vector2.zero));
+            return main;
         }
 
         /// <summary>
@@ -94,9 +104,7 @@ namespace Host
         /// </summary>
         public static void BuildTitle()
         {
-            var events = Node("EventSystem");
-            Add<EventSystem>(events);
-            Add<StandaloneInputModule>(events);
+            Events();
             Add<SkeuManager>(Node("SkeuManager"));
             var canvas = Node("Canvas").transform;
             var slotsNode = Node("SaveSlots", canvas);
@@ -141,8 +149,9 @@ namespace Host
 
         /// <summary>
         /// The MainSystem prefab and the player prefabs, kept under an inactive holder as assets
-        /// outside the scenes: MainSystem with the player, camera and HUD subsystems, the waiting
-        /// panel, the event player and the area, item and scenario data.
+        /// outside the scenes: MainSystem with the menu and event systems, the player, camera, HUD,
+        /// language, progress, BGM and environment subsystems, the waiting panel, the item notice,
+        /// the effect spawner, the event players and the area, item and scenario data.
         /// </summary>
         public static GameObject BuildMainSystemPrefab()
         {
@@ -151,6 +160,9 @@ namespace Host
             Object.DontDestroyOnLoad(holder);
             var main = Node("MainSystem", holder.transform);
             var t = main.transform;
+            // First, so its Update runs before the player's: an Escape that opens a menu is not also its cancel.
+            Add<SkeuManager>(Node("SkeuManager", t));
+            Events(t);
 
             var camera = Add<Camera>(Node("Main Camera", t));
             camera.gameObject.tag = "MainCamera";
@@ -175,9 +187,33 @@ namespace Host
             Add<Image>(box);
             var gameOver = Node("GameOverPanel", hudRect);
             gameOver.SetActive(false);
+            var progressNode = Node("ProgressPanel", hudRect);
+            var progress = Add<UIProgressPanel>(progressNode, "fade", Fade(Node("ProgressFade", progressNode.transform)),
+                "label", Add<Text>(Node("ProgressLabel", progressNode.transform)));
+            var element = Node("ItemGetElement", holder.transform);
+            element.AddComponent<RectTransform>();
+            Add<ItemGetElement>(element, "IconImage", Add<Image>(Node("Icon", element.transform)), "NameText", Add<Text>(Node("Name", element.transform)));
+            var itemGet = Add<ItemGet>(Node("ItemGet", hudRect), "ElementPrefab", element, "ElementHeight", 30f,
+                "ElementParent", Node("ItemGets", hudRect).AddComponent<RectTransform>());
+
+            var fieldItem = Node("FieldItem", holder.transform);
+            fieldItem.layer = LayerMask.NameToLayer("Actable");
+            Add<CircleCollider2D>(fieldItem).isTrigger = true;
+            Add<FieldItem>(fieldItem);
+            var tip = Node("SoulTip", holder.transform);
+            Add<Rigidbody2D>(tip);
+            var tipCollider = Add<CircleCollider2D>(tip);
+            tipCollider.isTrigger = true;
+            tipCollider.radius = 0.2f;
+            Add<SoulTip>(tip, "GetSoundSource", Add<AudioSource>(tip));
+            var effects = Node("InteractionEffectSpawner", t);
+            Add<InteractionEffectSpawner>(effects, "HitEffects", new[] { Node("Hit", holder.transform) }, "Spark", Node("Spark", holder.transform),
+                "Explosion", Node("Explosion", holder.transform), "FieldItemPrefab", fieldItem, "soulTipPrefab", tip,
+                "ImpulseSource", Add<CinemachineImpulseSource>(effects), "CameraShakeImpactSoundSource", Add<AudioSource>(effects));
 
             var playerNode = Node("PlayerSystem", t);
-            var input = Add<InputReceiver>(playerNode, "schemeSwitch", Add<InputControlSchemeSwitch>(playerNode, "anyInputAction", new InputAction()));
+            var input = Add<InputReceiver>(playerNode, "schemeSwitch", Add<InputControlSchemeSwitch>(playerNode, "anyInputAction", new InputAction()),
+                "spriteAsset", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
             var navigator = Add<ActionNavigator>(Node("ActionNavigator", hudRect), "NavigationBox", boxRect,
                 "NavigationText", Add<TextMeshProUGUI>(Node("NavigationText", boxRect)), "MainCamera", camera, "HUDCanvas", hudRect,
                 "inputReceiver", input);
@@ -187,21 +223,48 @@ namespace Host
             var apNode = Node("APField", t);
             var apField = Add<APField>(apNode, "APFieldColliderPrefab", apCollider, "APFieldEffect", Add<MeshRenderer>(apNode),
                 "APFieldSESource", Add<AudioSource>(apNode));
-            var playerSystem = Add<PlayerSystem>(playerNode, "DefaultBodyPrefab", Body<EntityYokaze>("Yokaze", holder.transform),
+            // The body touches triggers as the player.
+            var yokaze = Body<EntityYokaze>("Yokaze", holder.transform);
+            yokaze.tag = "Player";
+            Add<BoxCollider2D>(yokaze);
+            Add<EntityYokaze>(yokaze, "DamageSoundSource", Add<AudioSource>(yokaze));
+            var line = Node("PossessionLine", t);
+            var playerSystem = Add<PlayerSystem>(playerNode, "DefaultBodyPrefab", yokaze,
                 "DefaultGhostPrefab", Body<EntityAsagiGhost>("Asagi", holder.transform), "_InputReceiverMain", input,
                 "AreaDefinition", (LayerMask)LayerMask.GetMask("AreaDefinition"), "_APField", apField, "_ActionNavigator", navigator,
-                "_AreaName", areaName, "_GameOverPanel", gameOver);
+                "_AreaName", areaName, "_GameOverPanel", gameOver, "Actable", (LayerMask)LayerMask.GetMask("Actable"),
+                "Possessable", (LayerMask)LayerMask.GetMask("Physical"), "_PossessionLine", line, "_PossessionSESource", Add<AudioSource>(line));
+            var bgm = Add<BGMSystem>(Node("BGMSystem", t), "stNone", new AK.Wwise.State { GroupName = "BGM", Name = "None" },
+                "evPlayBgmMain", new AK.Wwise.Event { Name = "Play_BGM" });
+            var environment = Add<EnvironmentEffectSystem>(Node("EnvironmentEffects", t), "stNone", new AK.Wwise.State { GroupName = "Env", Name = "None" });
+            var eventPlayer = Node("EventScriptPlayer", t);
+            Add<JalneNixEventScriptPlayer>(eventPlayer);
+            Add<DialogModule>(eventPlayer);
 
             var layout = ScriptableObject.CreateInstance<AreaLayout>();
             layout.Areas.Add(new AreaLayoutNode { AreaName = FirstArea, NodeGuid = FirstArea });
-            Add<MainSystem>(main, "subsystems", new Object[] { playerSystem, cameraManager, hud },
+            Add<MainSystem>(main, "subsystems", new Object[] { playerSystem, cameraManager, hud,
+                    Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JapanesePack), progress, bgm, environment },
                 "GameContextHolder", new MonoBehaviour[] { hud }, "areaLayout", layout,
-                "itemDictionary", ScriptableObject.CreateInstance<ItemDictionary>(),
+                "itemDictionary", Set(ScriptableObject.CreateInstance<ItemDictionary>(), "_Entries", Screws()),
                 "scenarioStateDefinition", ScriptableObject.CreateInstance<ScenarioStateDefinition>(),
-                "waitingPanel", waiting, "_HUDManagerInstance", hud,
+                "waitingPanel", waiting, "_HUDManagerInstance", hud, "itemGet", itemGet,
                 "_EventScriptPlayer", Add<JalneNix.EventSystem.EventScriptPlayer>(main));
             return main;
         }
+
+        /// <summary>
+        /// The screws enemies drop and shops take.
+        /// </summary>
+        private static ItemDictionaryEntryList Screws() => new ItemDictionaryEntryList
+        {
+            new ItemDictionaryEntry
+            {
+                Name = "Screw", ClassName = "ItemStatic", UseEntry = true, IsGroupable = true, MaxGroupingCount = 9999,
+                DisplayName = new LocalizedString("Item/DisplayName/Screw", "Screw"),
+                Description = new LocalizedString("Item/Description/Screw", "Screw"), ItemIconReference = new AssetReferenceSprite("ScrewIcon")
+            }
+        };
 
         /// <summary>
         /// A player body prefab: the entity with the components it requires and its foot point.
@@ -223,7 +286,15 @@ namespace Host
             return item;
         }
 
-        private static UIFade Fade(GameObject go) => Add<UIFade>(go, "targetGraphics", new Graphic[] { Add<Image>(go) });
+        /// <summary>
+        /// An EventSystem with the standalone input module.
+        /// </summary>
+        public static void Events(Transform parent = null) => Add<StandaloneInputModule>(Add<EventSystem>(Node("EventSystem", parent)).gameObject);
+
+        /// <summary>
+        /// A UIFade over an Image on go.
+        /// </summary>
+        public static UIFade Fade(GameObject go) => Add<UIFade>(go, "targetGraphics", new Graphic[] { Add<Image>(go) });
 
         /// <summary>
         /// A new GameObject under parent (a root of the scene being built when null).

@@ -1,89 +1,34 @@
 using System;
 using System.Linq;
-using Host;
 using Ixrolor;
 using Ixrolor.Dialog;
 using JalneNix;
 using JalneNix.Ixrolor;
-using JalneNix.Localization;
 using JalneNix.Operation;
 using JalneNix.UI;
 using JalneNix.MainSystems.Save;
 using Skeu;
-using TMPro;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestUtil;
-using Object = UnityEngine.Object;
+using static Host.GameScenes;
 using Old = JalneNix.EventSystem;
 using OldCommands = JalneNix.EventSystem.Commands;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// J27-J30: events played in a started game (the host's MainSystem prefab with an event player).
+    /// J27-J30: events played in a new game the host starts.
     /// </summary>
     public class EventTests : IDisposable
     {
-        private readonly GameObject mainPrefab;
+        private readonly GameObject mainPrefab = FreshGame();
 
-        public EventTests()
-        {
-            FreshEngine();
-            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
-            GameScenes.Register();
-            mainPrefab = GameScenes.BuildMainSystemPrefab();
-            Set(mainPrefab.GetComponentInChildren<PlayerSystem>(true), "Actable", (LayerMask)LayerMask.GetMask("Actable"));
-            Set(mainPrefab.GetComponentInChildren<InputReceiver>(true), "spriteAsset", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
-            // The prompt's verb and the menus' labels are localized.
-            var main = mainPrefab.GetComponent<MainSystem>();
-            var localization = GameScenes.Add<LocalizationManager>(mainPrefab, "DefaultPackGuid", "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58");
-            var progressNode = GameScenes.Node("ProgressPanel", mainPrefab.transform);
-            var progress = GameScenes.Add<UIProgressPanel>(progressNode, "fade", GameScenes.Add<UIFade>(progressNode,
-                "targetGraphics", new Graphic[] { GameScenes.Add<Image>(progressNode) }), "label", GameScenes.Add<Text>(progressNode));
-            Set(main, "subsystems", Get<Object[]>(main, "subsystems").Append(localization).Append(progress).ToArray());
-            var player = GameScenes.Node("EventScriptPlayer", mainPrefab.transform);
-            player.AddComponent<JalneNixEventScriptPlayer>();
-            player.AddComponent<DialogModule>();
-            AssetRegistry.Register(GameScenes.MainSystemKey, mainPrefab);
-        }
+        public void Dispose() => EndGame();
 
-        public void Dispose()
-        {
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            Engine.Reset();
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done(), string.Join("\n", Engine.LogMessages.Skip(Engine.LogMessages.Count - 30)));
-        }
-
-        private static void Press(KeyCode key)
-        {
-            StandInKeyboard.Press(key);
-            Engine.Step(2);
-        }
-
-        /// <summary>
-        /// A new game from the title, as J03 starts it.
-        /// </summary>
-        private static void StartGame()
-        {
-            GameScenes.Boot();
-            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
-            Press(KeyCode.Return);
-            StepUntil(() => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized);
-            StepUntil(() => !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
-        }
-
-        private static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
-        private static SaveSystem Saves => SubsystemManager.GetSystem<SaveSystem>();
 
         private static EventScriptAsset Asset(string name, params EventCommand[] commands)
         {
@@ -92,16 +37,6 @@ namespace Game.Tests
             foreach (var command in commands) asset.Script.CommandList.Add(command);
             return asset;
         }
-
-        private static EventCommandList List(params EventCommand[] commands)
-        {
-            var list = new EventCommandList();
-            foreach (var command in commands) list.Add(command);
-            return list;
-        }
-
-        private static BoolVariableReference Variable(VariableScope scope, string key, bool constant = false) =>
-            Set(Set(Set(new BoolVariableReference(), "scope", scope), "key", key), "constant", constant);
 
         /// <summary>
         /// An actable on the player's spot: a trigger on the Actable layer.
@@ -120,40 +55,35 @@ namespace Game.Tests
         private static InputActionReference KeyAction(string key) =>
             InputActionReference.Create(new InputAction(binding: "<Keyboard>/" + key));
 
-        private static T Add<T>(string name, Transform parent, params object[] fields) where T : Component =>
-            GameScenes.Add<T>(GameScenes.Node(name, parent), fields);
+        private static T Part<T>(string name, Transform parent, params object[] fields) where T : Component =>
+            Add<T>(Node(name, parent), fields);
 
         /// <summary>
-        /// The three dialog providers under the event player, acted with X (accel) and C (skip), and an
-        /// EventSystem with a SkeuManager for the menu.
+        /// The three dialog providers under the event player, acted with X (accel) and C (skip).
         /// </summary>
         private static (Text Message, Text Subtitle, Text Simple) BuildDialogs()
         {
-            var ui = new GameObject("EventSystem");
-            ui.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            ui.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>();
-            ui.AddComponent<SkeuManager>();
             var root = JalneNixEventScriptPlayer.Instance.transform;
-            var window = GameScenes.Node("SmallMessageWindow", root);
-            var message = Add<Text>("Message", window.transform);
-            var messageWindow = GameScenes.Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
-                "messageWindow", GameScenes.Add<Image>(window), "messageText", message,
-                "speakerNameText", Add<Text>("Speaker", window.transform), "faceImage", Add<Image>("Face", window.transform),
-                "scrollSoundSource", GameScenes.Add<AudioSource>(window), "cursor", GameScenes.Node("Cursor", window.transform),
-                "textEffect", GameScenes.Add<TextEffectHost>(message.gameObject));
-            var templates = GameScenes.Node("Templates", root);
+            var window = Node("SmallMessageWindow", root);
+            var message = Part<Text>("Message", window.transform);
+            var messageWindow = Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
+                "messageWindow", Add<Image>(window), "messageText", message,
+                "speakerNameText", Part<Text>("Speaker", window.transform), "faceImage", Part<Image>("Face", window.transform),
+                "scrollSoundSource", Add<AudioSource>(window), "cursor", Node("Cursor", window.transform),
+                "textEffect", Add<TextEffectHost>(message.gameObject));
+            var templates = Node("Templates", root);
             templates.SetActive(false);
-            var item = Add<UICommandMenuItem>("MenuItem", templates.transform, "autoFindParentMenuGroupIfNeeded", true);
-            Set(item, "labelText", Add<Text>("Label", item.transform));
-            var menu = Add<UICommandMenuGroup>("SmallMenu", root, "menuItemPrefab", item.gameObject, "showOnActivate", true);
-            GameScenes.Add<JalneNixRegularDialogProvider>(window, "messageWindow", messageWindow,
-                "menuWindow", GameScenes.Add<SmallMenuWindow>(menu.gameObject, "commandMenuGroup", menu));
-            var subtitle = Add<Text>("Subtitle", root);
-            GameScenes.Add<CutSubtitlesDialogProvider>(subtitle.gameObject, "subtitle", subtitle, "scrollIcon",
-                GameScenes.Node("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
-            var simple = Add<Text>("SimpleText", root);
-            GameScenes.Add<SimpleTextDialogProvider>(simple.gameObject, "label", simple, "scrollIcon",
-                GameScenes.Node("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+            var item = Part<UICommandMenuItem>("MenuItem", templates.transform, "autoFindParentMenuGroupIfNeeded", true);
+            Set(item, "labelText", Part<Text>("Label", item.transform));
+            var menu = Part<UICommandMenuGroup>("SmallMenu", root, "menuItemPrefab", item.gameObject, "showOnActivate", true);
+            Add<JalneNixRegularDialogProvider>(window, "messageWindow", messageWindow,
+                "menuWindow", Add<SmallMenuWindow>(menu.gameObject, "commandMenuGroup", menu));
+            var subtitle = Part<Text>("Subtitle", root);
+            Add<CutSubtitlesDialogProvider>(subtitle.gameObject, "subtitle", subtitle, "scrollIcon",
+                Node("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+            var simple = Part<Text>("SimpleText", root);
+            Add<SimpleTextDialogProvider>(simple.gameObject, "label", simple, "scrollIcon",
+                Node("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
             return (message, subtitle, simple);
         }
 
@@ -181,7 +111,7 @@ namespace Game.Tests
         }
 
         private static T Command<T>(params object[] fields) where T : Old.EventCommand =>
-            GameScenes.Set(ScriptableObject.CreateInstance<T>(), fields);
+            Set(ScriptableObject.CreateInstance<T>(), fields);
 
         private static Old.EventCommandList OldList(params Old.EventCommand[] commands)
         {
@@ -197,18 +127,18 @@ namespace Game.Tests
         {
             var player = MainSystem.Instance.EventScriptPlayer;
             var root = player.transform;
-            var window = GameScenes.Node("SmallWindow", root);
-            var message = Add<Text>("Message", window.transform);
-            var dialogue = GameScenes.Add<Old.SmallWindowDialoguePlayer>(window, "Window", GameScenes.Node("Frame", window.transform),
-                "MessageText", message, "DefaultSpeed", 30f, "NextCursor", GameScenes.Node("Cursor", window.transform),
-                "SpeakerName", Add<Text>("Speaker", window.transform), "SpeakerFace", Add<Image>("Face", window.transform),
-                "ScrollSoundSource", GameScenes.Add<AudioSource>(window), "EventScriptPlayer", player);
-            var bar = Add<Image>("Bar", root);
+            var window = Node("SmallWindow", root);
+            var message = Part<Text>("Message", window.transform);
+            var dialogue = Add<Old.SmallWindowDialoguePlayer>(window, "Window", Node("Frame", window.transform),
+                "MessageText", message, "DefaultSpeed", 30f, "NextCursor", Node("Cursor", window.transform),
+                "SpeakerName", Part<Text>("Speaker", window.transform), "SpeakerFace", Part<Image>("Face", window.transform),
+                "ScrollSoundSource", Add<AudioSource>(window), "EventScriptPlayer", player);
+            var bar = Part<Image>("Bar", root);
             bar.gameObject.AddComponent<RectTransform>();
-            var letterbox = Add<Old.Letterbox>("Letterbox", root, "Bars", new[] { bar.gameObject }, "DefaultHeight", 100f);
-            var fade = Add<Image>("Fade", root);
-            GameScenes.Set(player.EventPlayingEnvironment, "_SmallWindowDialoguePlayer", dialogue, "_Letterbox", letterbox,
-                "_Fade", GameScenes.Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
+            var letterbox = Part<Old.Letterbox>("Letterbox", root, "Bars", new[] { bar.gameObject }, "DefaultHeight", 100f);
+            var fade = Part<Image>("Fade", root);
+            Set(player.EventPlayingEnvironment, "_SmallWindowDialoguePlayer", dialogue, "_Letterbox", letterbox,
+                "_Fade", Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
                 "SpeakerInfoDictionary", ScriptableObject.CreateInstance<Old.SpeakerInfoDictionary>());
             return (message, bar, fade);
         }
@@ -216,7 +146,7 @@ namespace Game.Tests
         [Fact]
         public void J27_ActedFieldEventPlaysItsScriptLockedAndFrozenAndKeepsTheEventVariableInTheSave()
         {
-            StartGame();
+            NewGame();
             var asset = Asset("Event0001",
                 Set(new SetScenarioStateCommand(), "targetState", "MS-A-c1-p0005"),
                 Set(new IfScenarioStateCommand(), "bifurcations", new[]
@@ -262,7 +192,7 @@ namespace Game.Tests
         [Fact]
         public void J28_MessagesAdvanceOnTheActKeyAndTheChosenMenuBranchRuns()
         {
-            StartGame();
+            NewGame();
             var (message, subtitle, simple) = BuildDialogs();
             Engine.Step();
             var asset = Asset("Dialog",
@@ -295,11 +225,11 @@ namespace Game.Tests
         [Fact]
         public void J29_ActedFieldEventRunsTheOldCommandsInOrder()
         {
-            StartGame();
+            NewGame();
             var (message, bar, fade) = BuildOldEnvironment();
-            var doorIsOpen = GameScenes.Set(new Old.ConditionList(), "Operator", Old.ConditionList.ConditionOperator.And);
-            doorIsOpen.Add(GameScenes.Set(new Old.Condition(), "ConditionType", Old.ConditionType.EventVariable, "VariableKey", "door"));
-            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
+            var doorIsOpen = Set(new Old.ConditionList(), "Operator", Old.ConditionList.ConditionOperator.And);
+            doorIsOpen.Add(Set(new Old.Condition(), "ConditionType", Old.ConditionType.EventVariable, "VariableKey", "door"));
+            var script = Set(new Old.EventScript(), "_Commands", OldList(
                 Command<OldCommands.ShowLetterbox>("Transition", Old.Letterbox.LetterboxTransition.Fade, "Duration", 0.2f),
                 Command<OldCommands.StartMessaging>(),
                 Command<OldCommands.ShowMessage>("_Speaker", "Guard", "_Message", "Hello"),
@@ -314,7 +244,7 @@ namespace Game.Tests
                 Command<OldCommands.Fade>("In", false, "Duration", 0.2f),
                 Command<OldCommands.ShowLetterbox>("Hide", true, "Duration", 0.2f)));
             var fieldEvent = PlaceActable<Old.FieldEvent>("OldEvent");
-            GameScenes.Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
+            Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
                 "InitializeOnStart", true);
             var hp = Saves.GameContext.s_PlayerInfo.PlayerHP;
             Engine.Step(3);
@@ -370,21 +300,21 @@ namespace Game.Tests
         {
             var shinenScript = Asset("Shinen01", SetTrue(VariableScope.Event, "seen"));
             RegisterShinen(shinenScript);
-            StartGame();
+            NewGame();
             var outro = Asset("Outro", SetTrue(VariableScope.Event, "outro"));
             var fieldShinen = PlaceActable<FieldShinen>("FieldShinen");
             Set(Set(Set(fieldShinen, "shinenId", "S01"), "introEvent", Asset("Intro", SetTrue(VariableScope.Temporary, "seeShinen"))),
                 "outroEvent", outro);
-            var templates = GameScenes.Node("Templates");
+            var templates = Node("Templates");
             templates.SetActive(false);
-            var itemNode = GameScenes.Node("Item", templates.transform);
-            var item = GameScenes.Add<UIShinenItem>(itemNode, "dateText", Add<Text>("Date", itemNode.transform),
-                "titleText", Add<Text>("Title", itemNode.transform), "locationText", Add<Text>("Location", itemNode.transform));
-            var categoryNode = GameScenes.Node("Category", templates.transform);
-            var categoryPrefab = GameScenes.Add<UIShinenCategory>(categoryNode, "shinenItemsRoot", Add<RectTransform>("Items", categoryNode.transform),
-                "categoryTitleText", Add<Text>("Title", categoryNode.transform), "shinenItemPrefab", item);
-            var view = GameScenes.Node("ShinenView");
-            GameScenes.Add<UIShinenView>(view, "categoriesRoot", Add<RectTransform>("Categories", view.transform),
+            var itemNode = Node("Item", templates.transform);
+            var item = Add<UIShinenItem>(itemNode, "dateText", Part<Text>("Date", itemNode.transform),
+                "titleText", Part<Text>("Title", itemNode.transform), "locationText", Part<Text>("Location", itemNode.transform));
+            var categoryNode = Node("Category", templates.transform);
+            var categoryPrefab = Add<UIShinenCategory>(categoryNode, "shinenItemsRoot", Part<RectTransform>("Items", categoryNode.transform),
+                "categoryTitleText", Part<Text>("Title", categoryNode.transform), "shinenItemPrefab", item);
+            var view = Node("ShinenView");
+            Add<UIShinenView>(view, "categoriesRoot", Part<RectTransform>("Categories", view.transform),
                 "shinenCategoryItemPrefab", categoryPrefab);
             Engine.Step(3);
 
@@ -407,10 +337,10 @@ namespace Game.Tests
         private static Old.ConditionList Conditions(Old.ConditionList.ConditionOperator op,
             params (string Key, bool DefaultValue, bool IsTrue)[] conditions)
         {
-            var list = GameScenes.Set(new Old.ConditionList(), "Operator", op);
+            var list = Set(new Old.ConditionList(), "Operator", op);
             foreach (var c in conditions)
             {
-                list.Add(GameScenes.Set(new Old.Condition(), "ConditionType", Old.ConditionType.GlobalVariable,
+                list.Add(Set(new Old.Condition(), "ConditionType", Old.ConditionType.GlobalVariable,
                     "VariableKey", c.Key, "DefaultValue", c.DefaultValue, "IsTrue", c.IsTrue));
             }
             return list;
@@ -420,18 +350,18 @@ namespace Game.Tests
         /// An old branch command whose true branch stores key = true and false branch key = false.
         /// </summary>
         private static T Branch<T>(string key, params object[] fields) where T : Old.EventCommand =>
-            GameScenes.Set(Command<T>(fields), "IsTrue", OldList(SetGlobal(key, true)), "IsFalse", OldList(SetGlobal(key, false)));
+            Set(Command<T>(fields), "IsTrue", OldList(SetGlobal(key, true)), "IsFalse", OldList(SetGlobal(key, false)));
 
         [Fact]
         public void OldBranchesFollowConditionsAndItemsAndConsumeItemTakesOne()
         {
-            StartGame();
+            NewGame();
             Saves.GameContext.SetBool("g1", true);
             var items = new JalneNix.ItemSystem.ItemGroup(new JalneNix.ItemSystem.Items.ItemBase(), 2);
             Saves.GameContext.s_ItemPouch.InternalItemList.Add(items);
             const Old.ConditionList.ConditionOperator and = Old.ConditionList.ConditionOperator.And;
             const Old.ConditionList.ConditionOperator or = Old.ConditionList.ConditionOperator.Or;
-            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
+            var script = Set(new Old.EventScript(), "_Commands", OldList(
                 // g1 is true and absent g2 takes its default.
                 Branch<OldCommands.IfVariableBool>("and", "Conditions", Conditions(and, ("g1", false, true), ("g2", true, true))),
                 Branch<OldCommands.IfVariableBool>("andFails", "Conditions", Conditions(and, ("g1", false, true), ("g2", false, true))),
@@ -457,12 +387,12 @@ namespace Game.Tests
         [Fact]
         public void OldIfFirstTimeTakesTheOtherBranchOnTheNextAct()
         {
-            StartGame();
-            var script = GameScenes.Set(new Old.EventScript(), "_Commands", OldList(
-                GameScenes.Set(Command<OldCommands.IfFirstTime>(),
+            NewGame();
+            var script = Set(new Old.EventScript(), "_Commands", OldList(
+                Set(Command<OldCommands.IfFirstTime>(),
                     "IsFirstTime", OldList(SetGlobal("first", true)), "IsNotFirstTime", OldList(SetGlobal("again", true)))));
             var fieldEvent = PlaceActable<Old.FieldEvent>("OldEvent");
-            GameScenes.Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
+            Set(fieldEvent, "LoadingType", Old.FieldEvent.EventScriptLoadingType.Inline, "InlineScript", script,
                 "InitializeOnStart", true);
             Engine.Step(3);
 
@@ -485,7 +415,7 @@ namespace Game.Tests
         [Fact]
         public void IxrolorNestedScriptsRunBeforeTheOuterScriptResumes()
         {
-            StartGame();
+            NewGame();
             var log = new System.Collections.Generic.List<string>();
             var temporary = new RegularVariableStore();
             foreach (var step in new[] { "a", "b", "c", "d", "e", "f" }) temporary.SetValue<Action>(step, () => log.Add(step));
@@ -519,7 +449,7 @@ namespace Game.Tests
         [Fact]
         public void IxrolorCommandErrorsEndThePlayThroughTheErrorHook()
         {
-            StartGame();
+            NewGame();
             var player = JalneNixEventScriptPlayer.Instance;
             var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
             // A missing temporary variable throws inside the command; an unknown provider inside the dialog module.

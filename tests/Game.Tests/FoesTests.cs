@@ -16,13 +16,14 @@ using JalneNix.Objects;
 using JalneNix.Operation;
 using JalneNix.Wwise;
 using LogicGraphs;
-using Skeu;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.VFX;
 using Xunit;
+using static Game.Tests.TestUtil;
+using static Host.GameScenes;
 using Object = UnityEngine.Object;
 
 namespace Game.Tests
@@ -44,24 +45,14 @@ namespace Game.Tests
 
         public FoesTests()
         {
-            TestUtil.FreshEngine();
-            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
-            GameScenes.Register();
+            FreshGame();
         }
 
         public void Dispose()
         {
             var thrown = Engine.LogMessages.Where(m => m.Type == LogType.Exception).Select(m => m.Message).ToList();
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            Application.Quit();
-            Engine.Reset();
+            EndGame();
             Assert.Empty(thrown);
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done());
         }
 
         private static GameObject Node(string name, float x = 0f, float y = 0f) => GameScenes.Node(name, null, new Vector3(x, y, 0f));
@@ -77,15 +68,11 @@ namespace Game.Tests
             return holder;
         }
 
-        private static T Add<T>(GameObject go, params object[] fields) where T : Component => GameScenes.Add<T>(go, fields);
-
         private static void MoveTo(GameObject go, float x, float y) => go.transform.position = new Vector3(x, y, go.transform.position.z);
 
-        private static ObjectId Id(string value) => (ObjectId)TestUtil.Set<object>(new ObjectId(), "value", value);
+        private static ObjectId Id(string value) => (ObjectId)Set<object>(new ObjectId(), "value", value);
 
-        private static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
-
-        private static GameContext Context => SubsystemManager.GetSystem<SaveSystem>().GameContext;
+        private static GameContext Context => Saves.GameContext;
 
         private static int HP => Context.s_PlayerInfo.PlayerHP;
 
@@ -94,22 +81,6 @@ namespace Game.Tests
         private static LayerMask GroundMask => LayerMask.GetMask("Ground");
 
         private static int Count(string prefab) => Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith(prefab + "(Clone)"));
-
-        // A new game from the title; build adds to the first area and returns what its AreaInitializer initializes.
-        private static void StartGame(Func<IEnumerable<Component>> build)
-        {
-            SceneRegistry.Register(GameScenes.FirstArea, () =>
-            {
-                GameScenes.BuildArea();
-                TestUtil.Set(GameObject.Find("AreaRoot").GetComponent<AreaInitializer>(), "Initializables", build().ToArray());
-            });
-            GameScenes.Boot();
-            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
-            StandInKeyboard.Press(KeyCode.Return);
-            StepUntil(() => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized
-                && SubsystemManager.GetSystem<AreaSystem>().Primary?.CurrentState == AreaSystem.AreaState.Ready);
-            StepUntil(() => !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
-        }
 
         // A SaveSystem holding unit, registered alone as MainSystem registers it.
         private static void UseSave(SaveUnit unit)
@@ -121,36 +92,16 @@ namespace Game.Tests
             SubsystemManager.InitializeSystems();
         }
 
-        // The body at (4, -2) with the tag, collider and sound source its prefab has.
-        private static GameObject Player()
-        {
-            var body = Players.Yokaze.gameObject;
-            body.tag = "Player";
-            if (!body.GetComponent<BoxCollider2D>()) body.AddComponent<BoxCollider2D>();
-            TestUtil.Set(body.GetComponent<EntityYokaze>(), "DamageSoundSource", Add<AudioSource>(body));
-            return body;
-        }
+        // The body, at (4, -2).
+        private static GameObject Player() => Players.Yokaze.gameObject;
 
-        // V: out of the body as the ghost (with the possession line and sound the prefab has).
+        // V: out of the body as the ghost.
         private static PlayerSubject Liberate()
         {
-            GameScenes.Set(Players, "_PossessionLine", Node("PossessionLine"), "_PossessionSESource", Add<AudioSource>(Players.gameObject));
             StandInKeyboard.Press(KeyCode.V);
             Engine.Step(3);
             Assert.Equal(PlayerSubject.PlayerOperationStateType.DefaultGhost, Players.CurrentPlayerSubject.PlayerOperationState);
             return Players.CurrentPlayerSubject;
-        }
-
-        // The InteractionEffectSpawner, its prefabs ("Tip" soul tips, "Item" field items) and camera shake.
-        private static InteractionEffectSpawner Effects()
-        {
-            var prefabs = Holder();
-            var tip = Child(prefabs, "Tip");
-            Add<Rigidbody2D>(tip);
-            var node = Node("Effects");
-            return Add<InteractionEffectSpawner>(node, "HitEffects", new[] { Child(prefabs, "HitFx") }, "Spark", Child(prefabs, "SparkFx"),
-                "Explosion", Child(prefabs, "ExplosionFx"), "soulTipPrefab", tip, "FieldItemPrefab", Child(prefabs, "Item"),
-                "ImpulseSource", Add<CinemachineImpulseSource>(node), "CameraShakeImpactSoundSource", Add<AudioSource>(node));
         }
 
         // A unit box with a foot point; at y -5 it stands on the Floor.
@@ -187,7 +138,7 @@ namespace Game.Tests
         private static LaserIrradiator Turret(GameObject node, params object[] fields)
         {
             var pivot = Child(node, "Pivot");
-            return GameScenes.Set(Add<LaserIrradiator>(node, "_Laser", Beam(node), "TargetLayer", (LayerMask)1, "pointingLaserPivot", pivot.transform,
+            return Set(Add<LaserIrradiator>(node, "_Laser", Beam(node), "TargetLayer", (LayerMask)1, "pointingLaserPivot", pivot.transform,
                 "pointingLaser", Add<ParticleSystem>(Child(pivot, "Pointer")), "PointingSoundSource", Add<AudioSource>(node),
                 "pointingSound", Add<WwiseBGMSource>(node), "ChargeTime", 0.5f), fields);
         }
@@ -211,7 +162,7 @@ namespace Game.Tests
         }
 
         // A menu choice: runs the host's action from the temporary variables.
-        private static EventScriptAsset Choose(string action) => Script(TestUtil.Set(new ExecuteActionInTemporaryVariableStoreCommand(), "key", action));
+        private static EventScriptAsset Choose(string action) => Script(Set(new ExecuteActionInTemporaryVariableStoreCommand(), "key", action));
 
         private static GameObject CarPrefab()
         {
@@ -229,7 +180,7 @@ namespace Game.Tests
             var host = Add<T>(go, "shaftName", "S", "index", index, "elevatorPrefab", car, "autoCall", false,
                 "platformColliders", new Collider2D[] { Add<BoxCollider2D>(go) },
                 "moveEventScript", Choose(index == 0 ? "action_Up" : "action_Down"), "callEventScript", Choose("action_Call"));
-            GameScenes.Set(host, fields);
+            Set(host, fields);
             go.SetActive(true);
             return host;
         }
@@ -240,13 +191,12 @@ namespace Game.Tests
             EntityAmorphousAlpha alpha = null;
             EntityAmourphouseAlpha slammer = null;
             EntityAmorphousBeta beta = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                var effects = Effects();
                 Floor();
                 var go = Body("Alpha", 10f);
                 alpha = Add<EntityAmorphousAlpha>(go, "_SpriteRenderer", go.GetComponent<SpriteRenderer>(), "FootPosition", go.transform.Find("Foot"),
-                    "GroundLayer", GroundMask, "SoulTipCount", 3, "SoulTip", TestUtil.Get<GameObject>(effects, "soulTipPrefab"),
+                    "GroundLayer", GroundMask, "SoulTipCount", 3, "SoulTip", Get<GameObject>(InteractionEffectSpawner.Instance, "soulTipPrefab"),
                     "RandomSoundSource", Add<AudioSource>(go), "dropAttackEffect", Add<ParticleSystem>(go));
                 go = Body("Amourphouse", -12f);
                 slammer = Add<EntityAmourphouseAlpha>(go, "_SpriteRenderer", go.GetComponent<SpriteRenderer>(), "FootPosition", go.transform.Find("Foot"),
@@ -271,7 +221,7 @@ namespace Game.Tests
             for (int i = 0; i < 5; i++) Assert.True(alpha.Attack(new Attack { Owner = player, Power = 1f, OwnerEntityType = EntityType.Friend }));
             Engine.Step();
             Assert.False(alpha);
-            Assert.Equal(3, Count("Tip"));
+            Assert.Equal(3, Count("SoulTip"));
 
             // Possessed, the Amourphouse slams down (Act1) onto the Beta below.
             var subject = Liberate();
@@ -293,9 +243,8 @@ namespace Game.Tests
         {
             AmorphousEpsilon epsilon = null;
             AmorphousMu mu = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Effects();
                 var go = Body("Epsilon", 20f, -2f);
                 epsilon = Add<AmorphousEpsilon>(go, "rigidbody2D", go.GetComponent<Rigidbody2D>(), "spriteRenderer", go.GetComponent<SpriteRenderer>(),
                     "footPosition", go.transform.Find("Foot"), "involvedLayer", (LayerMask)1, "horizontalSpeed", 3f, "movementForce", 10f);
@@ -315,7 +264,7 @@ namespace Game.Tests
             Engine.Step(127);
             Assert.False(epsilon);
             Assert.Equal(hp - 1, HP);
-            Assert.Equal(3, Count("Tip"));
+            Assert.Equal(3, Count("SoulTip"));
 
             // Mu, launched rightward, has turned to the player; touching it, it explodes.
             Engine.Step(130);
@@ -324,7 +273,7 @@ namespace Game.Tests
             Engine.Step(2);
             Assert.False(mu);
             Assert.Equal(hp - 2, HP);
-            Assert.Equal(6, Count("Tip"));
+            Assert.Equal(6, Count("SoulTip"));
         }
 
         [Fact]
@@ -368,16 +317,15 @@ namespace Game.Tests
             Assert.Equal(Vector3.zero, phi.transform.Find("Top").localPosition);
         }
 
-        private static string Phase(EntityAmorphousTheta theta) => TestUtil.Get<object>(theta, "_State").ToString();
+        private static string Phase(EntityAmorphousTheta theta) => Get<object>(theta, "_State").ToString();
 
         [Fact]
         public void J22_ThetaRisesDropsFiresItsUnitsGoesDownWhenTheyFallAndLosesFortyHPPerCore()
         {
             EntityAmorphousTheta theta = null;
             CircuitDefaultActivator trigger = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Effects();
                 var prefabs = Holder();
                 var unit = Child(prefabs, "Unit");
                 Add<AmorphousBetaChildUnit>(unit, "_LaserIrradiator", Turret(unit, "TargetCheckRadius", 30f, "CoolTime", 0.5f,
@@ -395,7 +343,6 @@ namespace Game.Tests
                 trigger = Add<CircuitDefaultActivator>(Node("BossTrigger"), "targets", new CircuitActivatable[] { theta });
                 return new Component[] { theta, trigger };
             });
-            Player();
             var hp = HP;
 
             // Switched on, it rises for 5 s, waits 5 s and spawns four units.
@@ -429,9 +376,8 @@ namespace Game.Tests
             AmorphousThetaDash dash = null;
             EventHelper_URuins_Event00008 helper = null;
             GameObject ballPrefab = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Effects();
                 var host = Stop<ElevatorHost>(0, CarPrefab());
                 ballPrefab = Child(Holder(), "Ball");
                 Add<Rigidbody2D>(ballPrefab).isKinematic = true;
@@ -491,13 +437,12 @@ namespace Game.Tests
             Switch push = null;
             AttackSwitch attack = null;
             Probe acted = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Effects();
                 bridge = Add<BridgeBreaker>(Node("Bridge"), "joints", new[] { Add<HingeJoint2D>(Node("J0")), Add<HingeJoint2D>(Node("J1")) });
                 // The bridge gives way only with both switches on.
                 gate = Add<CircuitUnityEventInvoker>(Node("Gate"), "Requied", 2);
-                TestUtil.Get<UnityEvent>(gate, "onActivated").AddListener(bridge.Break);
+                Get<UnityEvent>(gate, "onActivated").AddListener(bridge.Break);
                 var pushNode = Node("Switch", 10f, -3f);
                 Add<Rigidbody2D>(pushNode);
                 Add<SpriteRenderer>(pushNode);
@@ -520,7 +465,7 @@ namespace Game.Tests
             push.Push();
             Engine.Step();
             Assert.True(gate.IsActive && Context.GetBool("sw/IsActive"));
-            Assert.All(TestUtil.Get<HingeJoint2D[]>(bridge, "joints"), j => Assert.False(j.enabled));
+            Assert.All(Get<HingeJoint2D[]>(bridge, "joints"), j => Assert.False(j.enabled));
             Assert.Equal(-3.225f, push.transform.position.y, 3);
             Engine.Step();
             Assert.False(gate.IsActive || Context.GetBool("sw/IsActive"));
@@ -541,7 +486,7 @@ namespace Game.Tests
         {
             var fired = 0;
             var gate = Add<CircuitUnityEventInvoker>(Node("Gate"), "Requied", 2, "Invert", true);
-            TestUtil.Get<UnityEvent>(gate, "onActivated").AddListener(() => fired++);
+            Get<UnityEvent>(gate, "onActivated").AddListener(() => fired++);
             var a = Add<CircuitDefaultActivator>(Node("A"), "targets", new CircuitActivatable[] { gate });
             var b = Add<CircuitDefaultActivator>(Node("B"), "targets", new CircuitActivatable[] { gate }, "invert", true);
             Engine.Step();
@@ -570,9 +515,8 @@ namespace Game.Tests
             CircuitDefaultActivator liftSwitch = null;
             ElevatorHost ground = null, upper = null;
             var arrivals = 0;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Add<JalneNixEventScriptPlayer>(Node("EventPlayer"));
                 var liftNode = Node("Lift", 4f, -3f);
                 liftNode.layer = LayerMask.NameToLayer("Ground");
                 Add<BoxCollider2D>(liftNode).size = new Vector2(2f, 1f);
@@ -582,7 +526,7 @@ namespace Game.Tests
                 var car = CarPrefab();
                 ground = Stop<ElevatorHost>(0, car);
                 upper = Stop<ElevatorHost>(1, car);
-                TestUtil.Get<UnityEvent>(upper, "onArrived").AddListener(() => arrivals++);
+                Get<UnityEvent>(upper, "onArrived").AddListener(() => arrivals++);
                 return new Component[] { liftSwitch };
             });
 
@@ -622,11 +566,10 @@ namespace Game.Tests
         public void URuinsElevatorRidesUpOnlyOnceTheFusePhaseIsReached(string fuseEventSetsPhase, int floorReached)
         {
             ElevatorHost ground = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Add<JalneNixEventScriptPlayer>(Node("EventPlayer"));
                 var car = CarPrefab();
-                var fuse = Script(TestUtil.Set(new SetScenarioStateCommand(), "targetState", fuseEventSetsPhase));
+                var fuse = Script(Set(new SetScenarioStateCommand(), "targetState", fuseEventSetsPhase));
                 ground = Stop<ElevatorHostURuins>(0, car, "needFusePhase", "MS-A-c1-p0005", "needFuseEvent", fuse);
                 Stop<ElevatorHost>(1, car);
                 return new Component[0];
@@ -643,9 +586,8 @@ namespace Game.Tests
         {
             LaserIrradiator turret = null;
             LGAttackSwitch target = null;
-            StartGame(() =>
+            NewGame(() =>
             {
-                Effects();
                 turret = Turret(Node("Turret", 30f, -2f), "TargetCheckInterval", 0.5f, "TargetCheckRadius", 10f, "CoolTime", 1f, "Possessable", true);
                 var switchNode = Node("Switch", 27f, -2f);
                 Add<LogicObjectIndicator>(switchNode, "indicator", Add<MeshRenderer>(switchNode));
@@ -678,14 +620,14 @@ namespace Game.Tests
 
         private static T Graph<T>(LogicGraphAsset asset, params object[] fields) where T : LogicGraphNode, new()
         {
-            var node = GameScenes.Set(new T(), fields);
+            var node = Set(new T(), fields);
             asset.Graph.Nodes.Add(node);
             return node;
         }
 
         private static T Link<T>(LogicGraphAsset asset, LogicGraphNode from, int fromPort, T to, int toPort) where T : LogicGraphNode
         {
-            asset.Graph.Edges.Add(GameScenes.Set(new LogicGraphEdge(), "portIdFrom", from.Ports.ElementAt(fromPort).PortId,
+            asset.Graph.Edges.Add(Set(new LogicGraphEdge(), "portIdFrom", from.Ports.ElementAt(fromPort).PortId,
                 "portIdTo", to.Ports.ElementAt(toPort).PortId));
             return to;
         }
@@ -696,7 +638,7 @@ namespace Game.Tests
         private static LogicGraphAsset DoorGraph()
         {
             var asset = ScriptableObject.CreateInstance<LogicGraphAsset>();
-            TestUtil.Set(asset.Graph, "edges", new List<LogicGraphEdge>());
+            Set(asset.Graph, "edges", new List<LogicGraphEdge>());
             var and = Graph<And>(asset);
             Link(asset, Graph<SceneInput>(asset, "source", Ref("AttackSwitch")), 0, and, 0);
             Link(asset, Graph<ScenarioStateInput>(asset, "after", "MS-A-c1-p0005"), 0, and, 0);
@@ -719,7 +661,11 @@ namespace Game.Tests
         private static DoorRoom BuildDoorRoom(LogicGraphAsset asset)
         {
             var room = new DoorRoom();
-            Effects();
+            // Outside a started game, the effect spawner of the host's MainSystem prefab.
+            if (!InteractionEffectSpawner.Instance)
+            {
+                Object.Instantiate(BuildMainSystemPrefab().GetComponentInChildren<InteractionEffectSpawner>(true).gameObject);
+            }
             var attackNode = Node("AttackSwitch");
             Add<LogicObjectIndicator>(attackNode, "indicator", Add<MeshRenderer>(attackNode));
             room.Attack = Add<LGAttackSwitch>(attackNode);
@@ -743,7 +689,7 @@ namespace Game.Tests
         {
             var asset = DoorGraph();
             DoorRoom room = null;
-            StartGame(() => new Component[] { (room = BuildDoorRoom(asset)).Host });
+            NewGame(() => new Component[] { (room = BuildDoorRoom(asset)).Host });
 
             // Too early in the story the door stays shut.
             room.Attack.Attack(FriendHit);
@@ -754,7 +700,7 @@ namespace Game.Tests
             Context.ScenarioStates.MainScenario.SetValue(ScenarioState.Parse("MS-A-c1-p0005"));
             Engine.Step(40);
             Assert.True(room.Door.IsActive);
-            Assert.Equal(3f, TestUtil.Get<Rigidbody2D>(room.Door, "doorBody").position.y, 3);
+            Assert.Equal(3f, Get<Rigidbody2D>(room.Door, "doorBody").position.y, 3);
             Assert.Equal(new[] { true }, room.Quiet.Heard);
             Assert.NotEmpty(Context.LogicGraphStateStore.Groups[asset.StateGroupId].Nodes);
 

@@ -16,11 +16,11 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestUtil;
 using static Host.GameScenes;
 using Object = UnityEngine.Object;
 
@@ -32,7 +32,6 @@ namespace Game.Tests
     /// </summary>
     public class MenuTests : IDisposable
     {
-        private const string JaGuid = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
         private const string GuidA = "aaaaaaaa-0000-4000-8000-000000000001";
         private const string GuidB = "bbbbbbbb-0000-4000-8000-000000000002";
 
@@ -52,11 +51,9 @@ namespace Game.Tests
             if (restoreStreaming != null)
             {
                 Engine.SetPaths(folder, restoreStreaming);
-                Localizer.Initialize(Path.Combine(restoreStreaming, "Localization"), JaGuid, JaGuid);
+                Localizer.Initialize(Path.Combine(restoreStreaming, "Localization"), JapanesePack, JapanesePack);
             }
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            Application.Quit();
-            Engine.Reset();
+            EndGame();
             Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
         }
 
@@ -75,14 +72,6 @@ namespace Game.Tests
 
         private static SkeuMenuItem MenuItem(string name, SkeuMenuGroup group) =>
             Add<SkeuMenuItem>(Node(name, group.transform), "hostMenuGroup", group);
-
-        private static UIFade Fade(string name, Transform parent)
-        {
-            var go = Node(name, parent);
-            return Add<UIFade>(go, "targetGraphics", new Graphic[] { Add<Image>(go) });
-        }
-
-        private static void EventSystemIn(Transform parent) => Add<StandaloneInputModule>(Add<EventSystem>(Node("EventSystem", parent)).gameObject);
 
         private static UIConfirmDialog Dialog(string name, Transform parent)
         {
@@ -109,7 +98,7 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The host's MainSystem prefab with the menus of J31-J35 added (item notice, screw counter,
+        /// The host's MainSystem prefab with the menus of J31-J35 added (item entries, screw counter,
         /// pause menu with item, system and shinen pages, shop and obsolete shop, HUD parts), a new
         /// game started from the title, then the scene's persistent UnityEvent calls made.
         /// </summary>
@@ -119,30 +108,16 @@ namespace Game.Tests
             var holder = main.transform.parent;
             var t = main.transform;
             var ms = main.GetComponent<MainSystem>();
-            var hud = TestUtil.Get<HUDManager>(ms, "_HUDManagerInstance");
+            var hud = Get<HUDManager>(ms, "_HUDManagerInstance");
             var ui = hud.transform;
             var players = main.GetComponentInChildren<PlayerSystem>(true);
-            var yokaze = TestUtil.Get<GameObject>(players, "DefaultBodyPrefab");
+            var yokaze = Get<GameObject>(players, "DefaultBodyPrefab");
 
-            EventSystemIn(t);
-            // First in the prefab so its Update runs before the player's: an Escape that opens the
-            // pause menu is not also taken as the menu's cancel.
-            var skeu = Node("SkeuManager", t);
-            skeu.transform.SetAsFirstSibling();
-            Add<SkeuManager>(skeu);
-            var bgm = Add<BGMSystem>(Node("BGM", t));
-            var localization = Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JaGuid);
-
-            // Items: dictionary, lantern light on the body, notice and screw counter.
-            var entries = TestUtil.Get<ItemDictionaryEntryList>(TestUtil.Get<ItemDictionary>(ms, "itemDictionary"), "_Entries");
-            entries.Add(Entry("Screw", "ItemStatic", 9999, false));
+            // Items: dictionary, lantern light on the body and screw counter.
+            var entries = Get<ItemDictionaryEntryList>(Get<ItemDictionary>(ms, "itemDictionary"), "_Entries");
             entries.Add(Entry("GreenTea", "ItemGreenTea", 3, true));
             entries.Add(Entry("Lantern", "ItemLantern", 1, false));
             Node("ItemLanternLight", yokaze.transform).SetActive(false);
-            var element = Ui("ItemGetElement", holder);
-            Add<ItemGetElement>(element.gameObject, "IconImage", Img("Icon", element), "NameText", Label("Name", element));
-            Set(ms, "itemGet", Add<ItemGet>(Node("ItemGet", ui), "ElementPrefab", element.gameObject, "ElementHeight", 30f,
-                "ElementParent", Ui("ItemGets", ui)));
             Add<UIHUDScrews>(Node("Screws", ui), "screwsText", Label("ScrewsText", ui));
 
             // Pause menu: tabs, item page with its commands and detail view, system and shinen pages.
@@ -166,7 +141,7 @@ namespace Game.Tests
             var system = Group("System", root);
             MenuItem("Reload", system);
             MenuItem("ToTitle", system);
-            Add<UISystemMenuSystemPage>(Node("SystemPage", root), "fade", Fade("SystemFade", root));
+            Add<UISystemMenuSystemPage>(Node("SystemPage", root), "fade", Fade(Node("SystemFade", root)));
             var shinen = Node("ShinenItem", holder).transform;
             var category = Node("ShinenCategory", holder).transform;
             Add<UIShinenView>(Node("ShinenView", root), "categoriesRoot", Ui("Categories", root), "categoryMenu", Group("Shinen", root),
@@ -224,32 +199,23 @@ namespace Game.Tests
             var glyph = Ui("Glyph", holder).gameObject;
             var soul = Add<UISoulGlyphsManager>(Node("SoulGlyphs", canvas), "glyphsRoot", Ui("Glyphs", canvas), "glyphSprites", new[] { NewSprite() },
                 "glyphTemplate", Add<UISoulGlyph>(glyph, "glyphImage", Add<Image>(glyph), "glyphParticleSystem", Add<ParticleSystem>(glyph)));
-            var progress = Add<UIProgressPanel>(Node("Progress", ui), "fade", Fade("ProgressFade", ui), "label", Label("ProgressLabel", ui));
-            var tutorial = Add<UITutorial>(Node("Tutorial", ui), "fade", Fade("TutorialFade", ui),
+            var tutorial = Add<UITutorial>(Node("Tutorial", ui), "fade", Fade(Node("TutorialFade", ui)),
                 "messageText", Add<TextMeshProUGUI>(Node("TutorialText", ui)), "inputReceiver", players.InputReceiverMain);
             var info = Ui("InfoContainer", Node("PossessableInfo", ui).transform);
             Add<UIPossessableInfo>(info.parent.gameObject, "container", info, "displayNameText", Label("InfoName", info), "iconImage", Img("InfoIcon", info),
                 "uiOperationGuide", Add<UIOperationGuide>(Node("OperationGuide", ui), "guideText", Add<TextMeshProUGUI>(Node("GuideText", ui))));
             Set(main.GetComponentInChildren<CameraManager>(true), "HUDCamera", Add<Camera>(Node("HUDCamera", t)));
-            var line = Node("PossessionLine", t);
-            Set(players, "_PossessionLine", line, "_PossessionSESource", Add<AudioSource>(line));
-            yokaze.tag = "Player";
-            Add<BoxCollider2D>(yokaze);
 
-            Set(ms, "subsystems", TestUtil.Get<Object[]>(ms, "subsystems").Concat(new Object[] { bgm, localization, shop, progress, tutorial }).ToArray(),
-                "GameContextHolder", TestUtil.Get<MonoBehaviour[]>(ms, "GameContextHolder").Concat(new MonoBehaviour[] { page, soul }).ToArray());
+            Set(ms, "subsystems", Get<Object[]>(ms, "subsystems").Concat(new Object[] { shop, tutorial }).ToArray(),
+                "GameContextHolder", Get<MonoBehaviour[]>(ms, "GameContextHolder").Concat(new MonoBehaviour[] { page, soul }).ToArray());
             AssetRegistry.Register(MainSystemKey, main);
 
-            Boot();
-            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
-            Press(KeyCode.Return, 2);
-            StepUntil(() => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized &&
-                            !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
+            NewGame();
 
             foreach (var tab in new[] { "Items", "System", "Shinen" })
                 Find<SkeuMenuItem>(tab + "Tab").OnSubmitObservable.Subscribe(_ => Find<SkeuMenuGroup>(tab).EnterMenuGroup());
-            TestUtil.Get<UnityEvent>(Object.FindObjectOfType<UISystemMenuItemPage>(), "togglePause")
-                .AddListener(Sys<PlayerSystem>().TogglePause);
+            Get<UnityEvent>(Object.FindObjectOfType<UISystemMenuItemPage>(), "togglePause")
+                .AddListener(Players.TogglePause);
             var systemPage = Object.FindObjectOfType<UISystemMenuSystemPage>();
             Find<SkeuMenuItem>("Reload").OnSubmitObservable.Subscribe(_ => systemPage.ButtonReload());
             Find<SkeuMenuItem>("ToTitle").OnSubmitObservable.Subscribe(_ => systemPage.ButtonReturnToTitle());
@@ -270,17 +236,11 @@ namespace Game.Tests
 
         private static ItemSystem Items => Sys<ItemSystem>();
 
-        private static PlayerInfo Player => Sys<SaveSystem>().GameContext.s_PlayerInfo;
+        private static PlayerInfo Player => Saves.GameContext.s_PlayerInfo;
 
         private static ItemGroup Group(string itemName) => Items.Items.FirstOrDefault(g => g.ItemTemplete.Name == itemName);
 
-        private static GameObject LanternLight => Sys<PlayerSystem>().Yokaze.transform.Find("ItemLanternLight").gameObject;
-
-        private static void StepUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 3000 && !done(); i++) Engine.Step();
-            Assert.True(done());
-        }
+        private static GameObject LanternLight => Players.Yokaze.transform.Find("ItemLanternLight").gameObject;
 
         private static void Press(KeyCode key, int frames = 30)
         {
@@ -298,9 +258,6 @@ namespace Game.Tests
             Press(KeyCode.Return);
         }
 
-        private static void NoExceptions() => Assert.Equal("", string.Join("\n", Engine.LogMessages
-            .Where(m => m.Type == LogType.Exception || m.Type == LogType.Error).Select(m => m.Message)));
-
         #endregion
 
         #region J31 Items
@@ -312,7 +269,7 @@ namespace Game.Tests
             var got = 0;
             var tea = new GameObject("Tea").AddComponent<FieldItem>();
             tea.SetItem("GreenTea", 2);
-            TestUtil.Get<UnityEvent>(tea, "OnGet").AddListener(() => got++);
+            Get<UnityEvent>(tea, "OnGet").AddListener(() => got++);
             Engine.Step();
             tea.Act();
             Engine.Step(2);
@@ -331,7 +288,7 @@ namespace Game.Tests
             var lantern = Group("Lantern");
             Assert.Equal(CustomCommandAfterInvokeActionType.Unpause, lantern.CustomCommand("つかう"));
             Assert.Equal("しまう", lantern.ItemTemplete.GetCommands().CustomCommands.Single().CommandName);
-            NoExceptions();
+            NoErrors();
         }
 
         [Fact]
@@ -399,8 +356,8 @@ namespace Game.Tests
             Press(KeyCode.X);
             Assert.False(shop.IsRunning || Frozen);
             Assert.Null(Active);
-            Assert.False(Sys<PlayerSystem>().CurrentPlayerSubject.PlayerOperationLocker.IsLocked);
-            NoExceptions();
+            Assert.False(Players.CurrentPlayerSubject.PlayerOperationLocker.IsLocked);
+            NoErrors();
         }
 
         [Fact]
@@ -445,7 +402,7 @@ namespace Game.Tests
             // The row's submit trigger selects it; the shop's own handler closes the list first.
             rows[1].SelectItem();
             Engine.Step();
-            Assert.Equal("Lantern", TestUtil.Get<GeneralItemList>(shop, "itemList").Selected.Item.Name);
+            Assert.Equal("Lantern", Get<GeneralItemList>(shop, "itemList").Selected.Item.Name);
             Assert.True(closed);
             Assert.False(shop.InOperation || Find<Transform>("LegacyShop").Find("LegacyPanel").gameObject.activeSelf);
             Assert.Throws<NotSupportedException>(() => new JalneNix.EventSystem.Commands.ShowShop().Execute(null));
@@ -497,7 +454,7 @@ namespace Game.Tests
             Press(KeyCode.Escape);
             Assert.Null(Active);
             Assert.False(Frozen || Sys<BGMSystem>().SuppressionEffect.IsLocked);
-            NoExceptions();
+            NoErrors();
 
             // System page: back to the title.
             Press(KeyCode.Escape);
@@ -542,7 +499,7 @@ namespace Game.Tests
             Choose(1);
             Assert.Null(Group("GreenTea"));
             Assert.Equal(5, Player.PlayerHP);
-            NoExceptions();
+            NoErrors();
         }
 
         #endregion
@@ -578,8 +535,8 @@ namespace Game.Tests
             var root = Node("Settings");
             root.SetActive(false);
             var t = root.transform;
-            Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JaGuid, "InitializeOnAwake", true);
-            EventSystemIn(t);
+            Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JapanesePack, "InitializeOnAwake", true);
+            Events(t);
             var tabs = Group("SettingsTabs", t);
             Add<SkeuManager>(Node("SkeuManager", t), "defaultMenuGroup", tabs);
 
@@ -587,7 +544,7 @@ namespace Game.Tests
             var volumes = new[] { "Master", "BGM", "SE" }.Select(n => Add<SkeuMenuItemVolume>(Node(n, sound.transform),
                 "hostMenuGroup", sound, "volumeIndicator", Img(n + "Fill", t))).ToArray();
             var soundSettings = Add<SoundSettings>(Node("SoundSettings", t));
-            foreach (var n in new[] { "master", "bgm", "se" }) TestUtil.Get<AK.Wwise.RTPC>(soundSettings, n + "VolumeRtpc").Name = n;
+            foreach (var n in new[] { "master", "bgm", "se" }) Get<AK.Wwise.RTPC>(soundSettings, n + "VolumeRtpc").Name = n;
             Add<UISoundSettings>(Node("UISound", t), "soundSettings", soundSettings, "masterVolumeSlider", volumes[0],
                 "bgmVolumeSlider", volumes[1], "seVolumeSlider", volumes[2]);
 
@@ -621,7 +578,7 @@ namespace Game.Tests
         }
 
         private static float Rtpc(string name) =>
-            TestUtil.Get<AK.Wwise.RTPC>(Object.FindObjectOfType<SoundSettings>(), name + "VolumeRtpc").GetGlobalValue();
+            Get<AK.Wwise.RTPC>(Object.FindObjectOfType<SoundSettings>(), name + "VolumeRtpc").GetGlobalValue();
 
         private static float Pref(string key) => PlayerPrefs.GetFloat("JalneNix.SoundSettings." + key);
 
@@ -665,7 +622,7 @@ namespace Game.Tests
             Assert.Equal("Pack B", Localizer.Instance.CurrentPack.DisplayName);
             Assert.Equal(GuidB, PlayerPrefs.GetString(LocalizationManager.LocalizationPackGuidKey));
             Assert.Equal("Pack B " + GuidB, TextOf("LanguageDetail"));
-            NoExceptions();
+            NoErrors();
 
             // Restart: a new process on the same data folder, its screen and sound engine at defaults.
             Engine.Reset();
@@ -721,7 +678,7 @@ namespace Game.Tests
             var root = Node("OldSettings");
             root.SetActive(false);
             var t = root.transform;
-            EventSystemIn(t);
+            Events(t);
             var sliders = new[] { "MasterSlider", "BGMSlider", "SESlider" }.Select(n => Add<Slider>(Node(n, t))).ToArray();
             var mixer = new UnityEngine.Audio.AudioMixer();
             var sound = Add<JalneNix.Settings.SoundSettingsManager>(Node("SoundSettingsManager", t), "MasterVolumeSlider", sliders[0],
@@ -801,14 +758,14 @@ namespace Game.Tests
             saving.Dispose();
             Engine.Step(60);
             Assert.Equal(0f, Alpha("ProgressFade"));
-            NoExceptions();
+            NoErrors();
         }
 
         [Fact]
         public void PossessedBodyInfoAndGuideTutorialAreaAndOpeningAnimation()
         {
             StartGame();
-            var players = Sys<PlayerSystem>();
+            var players = Players;
 
             // Liberated, then possessing a Mu: its name, icon and operation guide show.
             var turn = Set(new LocalizedOperationGuideItem(), "keyNameMode", LocalizedOperationGuideItem.LocalizedOperationGuideItemKeyNameMode.Custom,
@@ -857,7 +814,7 @@ namespace Game.Tests
             Assert.True(canvases[0].activeSelf);
             Assert.Equal("HUDCamera", canvases[0].transform.parent.name);
             Assert.False(canvases[1].activeSelf);
-            NoExceptions();
+            NoErrors();
         }
 
         #endregion

@@ -1,28 +1,25 @@
 using System;
 using System.Linq;
-using Host;
 using JalneNix;
 using JalneNix.Effects;
 using JalneNix.Entities;
 using JalneNix.Interaction;
 using JalneNix.ItemSystem;
-using JalneNix.Localization;
 using JalneNix.MainSystems.Save;
 using JalneNix.Objects;
 using JalneNix.Operation;
 using JalneNix.UI;
-using ORLL.Unity;
 using Seldemex.Utilities;
-using Skeu;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using UnityEngine.VFX;
 using Xunit;
 using Xunit.Abstractions;
+using static Game.Tests.TestUtil;
+using static Host.GameScenes;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -30,58 +27,30 @@ namespace Game.Tests
 {
     /// <summary>
     /// J16-J20: the player in the first area after a new game, as the host starts it. The scene
-    /// parts the host's area lacks (ground, the effect spawner, colliders, slash and drop prefabs,
-    /// layer masks) are added as the editor would have set them.
+    /// parts the host's game lacks (ground, the body's layer, slash, soul tip collector) are added
+    /// as the editor would have set them.
     /// </summary>
     public class PlayerTests : IDisposable
     {
         private readonly ITestOutputHelper output;
-        private readonly GameObject prefabs;
-        private GameObject soulTip;
 
         public PlayerTests(ITestOutputHelper output)
         {
             this.output = output;
-            TestUtil.FreshEngine();
-            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
-            GameScenes.Register();
-            GameScenes.Boot();
-            StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
-            StandInKeyboard.Press(KeyCode.Return);
-            StepUntil(() => Initialized && !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
-            prefabs = GameScenes.Node("TestPrefabs");
-            prefabs.SetActive(false);
-            Object.DontDestroyOnLoad(prefabs);
+            FreshGame();
+            NewGame();
             Rig();
         }
 
         public void Dispose()
         {
             foreach (var m in Engine.LogMessages.Where(m => m.Type != LogType.Log)) output.WriteLine(m.Type + " " + m.Message);
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            Application.Quit();
-            Engine.Reset();
+            EndGame();
         }
 
-        private static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
-        private static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
         private static PlayerSubject Subject => Players.CurrentPlayerSubject;
-        private static PlayerInfo Info => SubsystemManager.GetSystem<SaveSystem>().GameContext.s_PlayerInfo;
+        private static PlayerInfo Info => Saves.GameContext.s_PlayerInfo;
         private static Vector3 At => Players.Yokaze.transform.position;
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done());
-        }
-
-        private static void Press(KeyCode key, int frames = 1)
-        {
-            StandInKeyboard.Press(key, frames);
-            Engine.Step(frames + 1);
-        }
-
-        private GameObject Prefab(string name) => GameScenes.Node(name, prefabs.transform);
 
         private static T Collider<T>(GameObject go, string layer, bool trigger = false) where T : Collider2D
         {
@@ -92,58 +61,38 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Ground under the save point, the effect spawner with its prefabs, the player's body
-        /// collider, soul tip collector and slash, the PlayerSystem's masks and effects and the
-        /// prompt's sprite asset.
+        /// Ground under the save point; the body on the Physical layer, its slash, forces and soul tip
+        /// collector.
         /// </summary>
-        private void Rig()
+        private static void Rig()
         {
-            var ground = GameScenes.Node("Ground", null, At + new Vector3(0f, -1f, 1.5f));
+            var ground = Node("Ground", null, At + new Vector3(0f, -1f, 1.5f));
             Collider<BoxCollider2D>(ground, "Ground").size = new Vector2(40f, 1f);
 
-            var item = Prefab("FieldItem");
-            GameScenes.Add<FieldItem>(item);
-            Collider<CircleCollider2D>(item, "Actable", true);
-            var tip = soulTip = Prefab("SoulTip");
-            tip.AddComponent<Rigidbody2D>();
-            Collider<CircleCollider2D>(tip, "Default", true).radius = 0.2f;
-            GameScenes.Add<SoulTip>(tip, "GetSoundSource", tip.AddComponent<AudioSource>());
-            GameScenes.Add<InteractionEffectSpawner>(GameScenes.Node("InteractionEffectSpawner"), "HitEffects", new[] { Prefab("Hit") },
-                "Explosion", Prefab("Explosion"), "Spark", Prefab("Spark"), "FieldItemPrefab", item, "soulTipPrefab", tip);
-
-            var slash = Prefab("Slash");
-            GameScenes.Add<AttackUnit>(slash, "_Animator", slash.AddComponent<Animator>());
+            var slash = Node("Slash", Get<GameObject>(Players, "DefaultBodyPrefab").transform.parent);
+            Add<AttackUnit>(slash, "_Animator", slash.AddComponent<Animator>());
             var yokaze = Players.Yokaze;
-            Collider<BoxCollider2D>(yokaze.gameObject, "Physical");
-            GameScenes.Set(yokaze, "SlashEffects", new[] { slash }, "DamageSoundSource", yokaze.gameObject.AddComponent<AudioSource>(),
-                "SpeedForce", 10f, "JumpForce", 5f);
-            var collector = GameScenes.Node("SoulTipCollector", yokaze.transform);
+            yokaze.gameObject.layer = LayerMask.NameToLayer("Physical");
+            Set(yokaze, "SlashEffects", new[] { slash }, "SpeedForce", 10f, "JumpForce", 5f);
+            var collector = Node("SoulTipCollector", yokaze.transform);
             Collider<CircleCollider2D>(collector, "Default", true).radius = 2f;
             collector.AddComponent<SoulTipCollector>();
-
-            GameScenes.Set(Players, "Actable", (LayerMask)LayerMask.GetMask("Actable"), "Possessable", (LayerMask)LayerMask.GetMask("Physical"),
-                "_PossessionLine", GameScenes.Node("PossessionLine"), "_PossessionSESource", Players.gameObject.AddComponent<AudioSource>());
-            TestUtil.Set(Players.InputReceiverMain, "spriteAsset", ScriptableObject.CreateInstance<TMP_SpriteAsset>());
-            var localization = GameScenes.Node("LocalizationManager");
-            localization.SetActive(false);
-            GameScenes.Add<LocalizationManager>(localization, "DefaultPackGuid", "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58", "InitializeOnAwake", true,
-                "PackEntries", new LocalizationPackEntry[0]);
-            localization.SetActive(true);
         }
 
         /// <summary>
         /// A possessable enemy body (EntityAmourphouseAlpha), set up by its own InitializeOnEnable flag.
         /// </summary>
-        private EntityAmourphouseAlpha Enemy(Vector3 position, float hp = 5f, int soulTips = 0)
+        private static EntityAmourphouseAlpha Enemy(Vector3 position, float hp = 5f, int soulTips = 0)
         {
             // Built inactive, so its serialized fields are in place before OnEnable, as Unity loads a scene.
-            var go = GameScenes.Node("Alpha", null, position);
+            var go = Node("Alpha", null, position);
             go.SetActive(false);
             go.AddComponent<Rigidbody2D>();
             Collider<BoxCollider2D>(go, "Physical");
-            var enemy = GameScenes.Add<EntityAmourphouseAlpha>(go, "DefaultHP", hp, "InitializeOnEnable", true, "FootPosition", go.transform,
+            var enemy = Add<EntityAmourphouseAlpha>(go, "DefaultHP", hp, "InitializeOnEnable", true, "FootPosition", go.transform,
                 "_SpriteRenderer", go.AddComponent<SpriteRenderer>(), "DropAttackEffect", go.AddComponent<VisualEffect>(),
-                "RandomSoundSource", go.AddComponent<AudioSource>(), "SoulTip", soulTip, "SoulTipCount", soulTips);
+                "RandomSoundSource", go.AddComponent<AudioSource>(), "SoulTip", Get<GameObject>(InteractionEffectSpawner.Instance, "soulTipPrefab"),
+                "SoulTipCount", soulTips);
             go.SetActive(true);
             return enemy;
         }
@@ -151,8 +100,8 @@ namespace Game.Tests
         /// <summary>An attack as an enemy's AttackUnit deals it at a position.</summary>
         private static bool EnemyAttack(Vector3 position, float power, EntityType owner = EntityType.Enemy)
         {
-            var go = GameScenes.Node("EnemyAttack", null, position);
-            var unit = GameScenes.Add<AttackUnit>(go, "_Animator", go.AddComponent<Animator>());
+            var go = Node("EnemyAttack", null, position);
+            var unit = Add<AttackUnit>(go, "_Animator", go.AddComponent<Animator>());
             unit.Initialize(new Attack { Owner = go, Power = power, OwnerEntityType = owner }, 0.5f, LayerMask.GetMask("Physical"), false, true);
             return unit.Execute();
         }
@@ -184,7 +133,7 @@ namespace Game.Tests
         public void J17_VLiberatesTheGhostXPossessesAndVReturns()
         {
             var enemy = Enemy(At + new Vector3(0.1f, 0f, 0f));
-            var collider = TestUtil.Get<PolygonCollider2DCircleHelper>(TestUtil.Get<APField>(Players, "_APField"), "APFieldCollider").gameObject;
+            var collider = Get<PolygonCollider2DCircleHelper>(Get<APField>(Players, "_APField"), "APFieldCollider").gameObject;
 
             Press(KeyCode.V);
             Assert.Equal(PlayerSubject.PlayerOperationStateType.DefaultGhost, Subject.PlayerOperationState);
@@ -215,30 +164,16 @@ namespace Game.Tests
         [Fact]
         public void J18_TheNearestActableIsPromptedAndXActsOnIt()
         {
-            // The screw's dictionary entry and the pick-up notice the host's MainSystem lacks.
             var items = SubsystemManager.GetSystem<ItemSystem>();
-            TestUtil.Get<ItemDictionaryEntryList>(items.ItemDictionary, "_Entries").Add(new ItemDictionaryEntry
-            {
-                Name = "Screw", ClassName = "ItemStatic", UseEntry = true, IsGroupable = true, MaxGroupingCount = 999,
-                DisplayName = new LocalizedString("Item/Screw", "Screw"), ItemIconReference = new AssetReferenceSprite("ScrewIcon")
-            });
-            AssetRegistry.Register("ScrewIcon", Sprite.Create(null, new Rect(0f, 0f, 16f, 16f), Vector2.zero));
-            var element = Prefab("ItemGetElement");
-            element.AddComponent<RectTransform>();
-            GameScenes.Add<ItemGetElement>(element, "IconImage", GameScenes.Add<Image>(element), "NameText", GameScenes.Add<Text>(element),
-                "FadeTargetGraphics", new Graphic[0]);
-            var notices = GameScenes.Node("ItemGet");
-            TestUtil.Set(items, "<ItemGetNotification>k__BackingField",
-                GameScenes.Add<ItemGet>(notices, "ElementPrefab", element, "ElementParent", notices.AddComponent<RectTransform>()));
-            var item = Object.Instantiate(TestUtil.Get<GameObject>(InteractionEffectSpawner.Instance, "FieldItemPrefab"), At, Quaternion.identity)
+            var item = Object.Instantiate(Get<GameObject>(InteractionEffectSpawner.Instance, "FieldItemPrefab"), At, Quaternion.identity)
                 .GetComponent<FieldItem>();
             item.SetItem("Screw", 3);
-            var navigator = TestUtil.Get<ActionNavigator>(Players, "_ActionNavigator");
+            var navigator = Get<ActionNavigator>(Players, "_ActionNavigator");
 
             Engine.Step(60);
             Assert.Same(item.ActionInfo, Subject.CurrentActionInfo);
             Assert.Same(item.ActionInfo, navigator.CurrentActionInfo);
-            var prompt = TestUtil.Get<TextMeshProUGUI>(navigator, "NavigationText");
+            var prompt = Get<TextMeshProUGUI>(navigator, "NavigationText");
             Assert.Equal("[Keyboard:x] 拾う", prompt.text);
             Assert.Equal(1f, prompt.color.a);
 
@@ -246,7 +181,7 @@ namespace Game.Tests
             Assert.False(item);
             Assert.Equal(3, items.Items.Single(g => g.ItemTemplete.Name == "Screw").Count);
             Assert.Null(Subject.CurrentActionInfo);
-            Assert.Equal("Screw x3", Object.FindObjectOfType<ItemGetElement>().GetComponent<Text>().text);
+            Assert.Equal("Screw x3", Object.FindObjectOfType<ItemGetElement>().GetComponentInChildren<Text>().text);
         }
 
         [Fact]
@@ -254,7 +189,7 @@ namespace Game.Tests
         {
             var hp = Info.PlayerHP;
             var main = MainSystem.Instance;
-            var panel = TestUtil.Get<GameObject>(Players, "_GameOverPanel");
+            var panel = Get<GameObject>(Players, "_GameOverPanel");
             var yokaze = Players.Yokaze;
 
             Assert.True(EnemyAttack(At, 1f));
@@ -289,7 +224,7 @@ namespace Game.Tests
             Assert.False(enemy);
             Assert.NotNull(GameObject.Find("Hit(Clone)"));
             Assert.NotNull(GameObject.Find("Explosion(Clone)"));
-            Assert.Equal("Screw", TestUtil.Get<string>(Object.FindObjectOfType<FieldItem>(), "ItemName"));
+            Assert.Equal("Screw", Get<string>(Object.FindObjectOfType<FieldItem>(), "ItemName"));
             // The tips land on the player's SoulTipCollector (they cannot fly off: no dynamics).
             Assert.Equal(2, Object.FindObjectsOfType<SoulTip>().Length);
             Assert.Equal(2, Info.PlayerSP);
@@ -309,9 +244,9 @@ namespace Game.Tests
         public void AttacksHitOnlyTheOtherSide()
         {
             var enemy = Enemy(At + new Vector3(3f, 0f, 0f));
-            var mu = GameScenes.Node("Mu", null, At + new Vector3(6f, 0f, 0f));
+            var mu = Node("Mu", null, At + new Vector3(6f, 0f, 0f));
             Collider<BoxCollider2D>(mu, "Physical");
-            var entity = GameScenes.Add<AmorphousMu>(mu, "rigidbody2D", mu.AddComponent<Rigidbody2D>());
+            var entity = Add<AmorphousMu>(mu, "rigidbody2D", mu.AddComponent<Rigidbody2D>());
             // As AreaInitializer sets up an area's IInitializables.
             entity.Initialize();
             var hp = Info.PlayerHP;
@@ -339,7 +274,7 @@ namespace Game.Tests
             Info.PlayerMaxSP = 10;
             Info.PlayerSP = 5;
             // The fraction carried since the spawn is dropped.
-            TestUtil.Set(Players, "spToAdd", 0f);
+            Set(Players, "spToAdd", 0f);
             var far = Enemy(At + new Vector3(0.1f, 0f, 0f));
 
             // +0.7 per second in the body: one point in 1/0.7 s (86 frames).

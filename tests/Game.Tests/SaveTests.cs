@@ -2,20 +2,19 @@ using System;
 using System.IO;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Host;
 using Ixrolor;
 using JalneNix;
 using JalneNix.Ixrolor;
-using JalneNix.Localization;
 using JalneNix.MainSystems.Save;
 using JalneNix.Objects;
 using JalneNix.UI;
-using Skeu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestUtil;
+using static Host.GameScenes;
 using EventCommand = Ixrolor.EventCommand;
 using EventExecutionContext = Ixrolor.EventExecutionContext;
 using FieldEvent = JalneNix.EventSystem.FieldEvent;
@@ -25,32 +24,16 @@ namespace Game.Tests
 {
     /// <summary>
     /// J04-J08: leaving the game, save slots on disk, saving in game, incremental flags and game
-    /// variables. The in-game jobs run in the host's MainSystem with a progress panel, the language
-    /// and the event player added, as the game's prefab holds them.
+    /// variables. The in-game jobs run in a new game the host starts.
     /// </summary>
     public class SaveTests : IDisposable
     {
-        private const string JapanesePack = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
-        private readonly string folder;
-
         public SaveTests()
         {
-            folder = TestUtil.FreshEngine();
-            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
+            FreshGame();
         }
 
-        public void Dispose()
-        {
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            Engine.Reset();
-            Directory.Delete(folder, true);
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done());
-        }
+        public void Dispose() => EndGame();
 
         private static T Run<T>(UniTask<T> task)
         {
@@ -73,68 +56,30 @@ namespace Game.Tests
             return slot;
         }
 
-        private static SaveSystem SaveSystem => SubsystemManager.GetSystem<SaveSystem>();
-
-        private static UIFade Fade(GameObject go) => GameScenes.Add<UIFade>(go, "targetGraphics", new Graphic[] { GameScenes.Add<Image>(go) });
-
-        /// <summary>
-        /// Loads SaveUnitLoading as the title does for a new game. The area's objects come from area,
-        /// which returns the ones its AreaInitializer initializes.
-        /// </summary>
-        private static void StartGame(Func<Component[]> area = null)
-        {
-            GameScenes.Register();
-            var main = GameScenes.BuildMainSystemPrefab();
-            var hud = main.GetComponentInChildren<HUDManager>(true).transform;
-            var progressNode = GameScenes.Node("ProgressPanel", hud);
-            var progress = GameScenes.Add<UIProgressPanel>(progressNode, "fade", Fade(progressNode),
-                "label", GameScenes.Add<Text>(GameScenes.Node("Label", progressNode.transform)));
-            var language = GameScenes.Add<LocalizationManager>(GameScenes.Node("Localization", main.transform), "DefaultPackGuid", JapanesePack);
-            GameScenes.Add<JalneNixEventScriptPlayer>(GameScenes.Node("EventPlayer", main.transform));
-            var mainSystem = main.GetComponent<MainSystem>();
-            TestUtil.Set(mainSystem, "subsystems", TestUtil.Get<Object[]>(mainSystem, "subsystems").Append(progress).Append(language).ToArray());
-            AssetRegistry.Register(GameScenes.MainSystemKey, main);
-            SceneRegistry.Register(GameScenes.FirstArea, () =>
-            {
-                GameScenes.BuildArea();
-                TestUtil.Set(GameObject.Find("AreaRoot").GetComponent<AreaInitializer>(), "Initializables", area?.Invoke());
-            });
-
-            SaveUnitLoading.ReserveSaveSlotToLoad(null);
-            SceneManager.LoadScene("SaveUnitLoading");
-            StepUntil(() => Initialized && !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
-        }
-
-        private static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
-
         /// <summary>
         /// Plays commands through the game's event player; returns the play's context.
         /// </summary>
-        private static EventExecutionContext Play(params EventCommand[] commands)
-        {
-            var script = new EventScript();
-            foreach (var command in commands) script.CommandList.Add(command);
-            return Run(JalneNixEventScriptPlayer.Instance.PlayAsync(new JalneNixEventPlayingOption(script)));
-        }
+        private static EventExecutionContext Play(params EventCommand[] commands) =>
+            Run(JalneNixEventScriptPlayer.Instance.PlayAsync(new JalneNixEventPlayingOption(new EventScript { CommandList = List(commands) })));
 
-        private static T Command<T>(params object[] fields) where T : EventCommand, new() => GameScenes.Set(new T(), fields);
+        private static T Command<T>(params object[] fields) where T : EventCommand, new() => Set(new T(), fields);
 
-        private static BoolVariableReference Temp(string key) => GameScenes.Set(new BoolVariableReference(), "scope", VariableScope.Temporary, "key", key);
+        private static BoolVariableReference Temp(string key) => Variable(VariableScope.Temporary, key);
 
         [Fact]
         public void J04_SystemPageReloadsTheActiveSlotQuitsAndReturnsToTitle()
         {
-            StartGame();
+            NewGame();
             var first = MainSystem.Instance;
             var slot = SaveUnitLoading.LatestActiveSaveSlot;
-            SaveSystem.GameContext.s_PlayerInfo.PlayerHP = 1;
+            Saves.GameContext.s_PlayerInfo.PlayerHP = 1;
 
             Page().ButtonReload();
             StepUntil(() => Initialized && MainSystem.Instance != first && !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
 
             Assert.False(first);
             Assert.Equal(slot.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
-            Assert.Equal(6, SaveSystem.GameContext.s_PlayerInfo.PlayerHP);
+            Assert.Equal(6, Saves.GameContext.s_PlayerInfo.PlayerHP);
 
             MainSystem.Instance.QuitGame();
             Assert.True(Engine.Quitting);
@@ -148,13 +93,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The pause menu's system page with its fade, and the menu manager it locks.
+        /// The pause menu's system page with its fade.
         /// </summary>
         private static UISystemMenuSystemPage Page()
         {
-            GameScenes.Add<SkeuManager>(GameScenes.Node("SkeuManager", MainSystem.Instance.transform));
-            var page = GameScenes.Node("SystemPage", MainSystem.Instance.transform);
-            return GameScenes.Add<UISystemMenuSystemPage>(page, "fade", Fade(page));
+            var page = Node("SystemPage", MainSystem.Instance.transform);
+            return Add<UISystemMenuSystemPage>(page, "fade", Fade(page));
         }
 
         [Fact]
@@ -195,23 +139,23 @@ namespace Game.Tests
             SaveMonument monument = null;
             IxrolorSavePoint point = null;
             SavePoint old = null;
-            StartGame(area: () =>
+            NewGame(area: () =>
             {
-                var node = GameScenes.Node("Monument");
-                GameScenes.Add<SpriteRenderer>(node).sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+                var node = Node("Monument");
+                Add<SpriteRenderer>(node).sharedMaterial = new Material(Shader.Find("Sprites/Default"));
                 node.GetComponent<SpriteRenderer>().sharedMaterial.SetFloat("_EmissionMultiplier", 2f);
-                monument = GameScenes.Add<SaveMonument>(node, "chargeEffect", GameScenes.Add<ParticleSystem>(node));
+                monument = Add<SaveMonument>(node, "chargeEffect", Add<ParticleSystem>(node));
                 var asset = ScriptableObject.CreateInstance<EventScriptAsset>();
                 asset.Script.CommandList.Add(new SaveCommand());
-                point = GameScenes.Add<IxrolorSavePoint>(GameScenes.Node("Point"), "savingPointName", "Gate", "serializedAsset", asset);
-                old = GameScenes.Add<SavePoint>(GameScenes.Node("OldPoint"), "SavingPointName", "Hall", "LoadingType", FieldEvent.EventScriptLoadingType.Inline);
+                point = Add<IxrolorSavePoint>(Node("Point"), "savingPointName", "Gate", "serializedAsset", asset);
+                old = Add<SavePoint>(Node("OldPoint"), "SavingPointName", "Hall", "LoadingType", FieldEvent.EventScriptLoadingType.Inline);
                 return new Component[] { point, old };
             });
             var material = monument.GetComponent<SpriteRenderer>().material;
             var label = Object.FindObjectOfType<UIProgressPanel>().GetComponentInChildren<Text>();
             Engine.Step(70);
             Assert.Equal(0f, material.GetFloat("_EmissionMultiplier"));
-            SaveSystem.GameContext.s_PlayerInfo.PlayerHP = 2;
+            Saves.GameContext.s_PlayerInfo.PlayerHP = 2;
 
             monument.Act();
 
@@ -222,7 +166,7 @@ namespace Game.Tests
             Assert.InRange(material.GetFloat("_EmissionMultiplier"), 0.01f, 1.99f);
             Engine.Step(60);
             Assert.Equal(0f, material.GetFloat("_EmissionMultiplier"));
-            Assert.Equal(6, SaveSystem.GameContext.s_PlayerInfo.PlayerHP);
+            Assert.Equal(6, Saves.GameContext.s_PlayerInfo.PlayerHP);
             Assert.Equal(2, SaveUnitIO.GetExistingSlots().Count());
             var saved = Run(SaveUnitIO.LoadAsync(Listed(SaveUnitLoading.LatestActiveSaveSlot)));
             Assert.Equal("URuins_B4/Monument", saved.GameContext.s_PlayerInfo.SavingPoint);
@@ -238,17 +182,17 @@ namespace Game.Tests
 
             // The old event system's save point only records the place.
             old.Act();
-            Assert.Equal("Hall", SaveSystem.Current.Header.PlaceId);
-            Assert.Equal("URuins_B4/OldPoint", SaveSystem.GameContext.s_PlayerInfo.SavingPoint);
+            Assert.Equal("Hall", Saves.Current.Header.PlaceId);
+            Assert.Equal("URuins_B4/OldPoint", Saves.GameContext.s_PlayerInfo.SavingPoint);
         }
 
         [Fact]
         public void J07_IncrementalFlagIsSetSavedAndRead()
         {
-            StartGame();
+            NewGame();
 
             var context = Play(
-                Command<SetIncrementalGameContextFlag>("targetKey", "door", "value", GameScenes.Set(new BoolVariableReference(), "scope", VariableScope.Constant, "constant", true)),
+                Command<SetIncrementalGameContextFlag>("targetKey", "door", "value", Variable(VariableScope.Constant, null, true)),
                 Command<GetIncrementalGameContextFlag>("targetKey", "door", "target", Temp("door")),
                 Command<GetIncrementalGameContextFlag>("targetKey", "unset", "target", Temp("unset"), "defaultValue", true));
 
@@ -263,9 +207,9 @@ namespace Game.Tests
         public void J08_ScenarioCommandsDriveStateActivationAndBranches()
         {
             ActivateByScenarioState chapter2 = null;
-            StartGame(area: () =>
+            NewGame(area: () =>
             {
-                chapter2 = GameScenes.Add<ActivateByScenarioState>(GameScenes.Node("Chapter2"),
+                chapter2 = Add<ActivateByScenarioState>(Node("Chapter2"),
                     "activateAfter", "MS-A-c2-p0000", "activateUntil", "MS-A-c3-p0000");
                 return new Component[] { chapter2 };
             });
@@ -279,7 +223,7 @@ namespace Game.Tests
                 Command<GetScenarioStateCommand>("targetPhase", "MS-A-c3-p0000", "destination", Temp("chapter3")),
                 Command<IfScenarioStateCommand>("bifurcations", branches));
 
-            Assert.Equal("MS-A-c2-p0001", SaveSystem.GameContext.ScenarioStates.MainScenario.ToString());
+            Assert.Equal("MS-A-c2-p0001", Saves.GameContext.ScenarioStates.MainScenario.ToString());
             Assert.True(chapter2.gameObject.activeSelf);
             Assert.True(context.TemporaryVariables.GetValue<bool>("reached"));
             Assert.False(context.TemporaryVariables.GetValue<bool>("chapter3"));
@@ -292,35 +236,31 @@ namespace Game.Tests
             a.SetEventVariableBool("open", true);
             Assert.True(a.GetEventVariableBool("open"));
             Assert.False(b.GetEventVariableBool("open"));
-            Assert.True(SaveSystem.GameContext.GetBool(GameContext.GetKey(VariableType.EventVariable, "open", a)));
+            Assert.True(Saves.GameContext.GetBool(GameContext.GetKey(VariableType.EventVariable, "open", a)));
         }
 
         [Fact]
         public void SetScenarioStateWithUnparsableTextEndsThePlayWithAnError()
         {
-            StartGame();
+            NewGame();
 
             Play(Command<SetScenarioStateCommand>("targetState", "MS-A-2"));
 
             Assert.Contains(Engine.LogMessages, m => m.Type == LogType.Exception && m.Message.Contains("FormatException"));
-            Assert.Equal("MS-A-c1-p0000", SaveSystem.GameContext.ScenarioStates.MainScenario.ToString());
+            Assert.Equal("MS-A-c1-p0000", Saves.GameContext.ScenarioStates.MainScenario.ToString());
         }
 
         /// <summary>
         /// A branch whose commands mark key in the temporary variables.
         /// </summary>
-        private static IfScenarioStateBifurcation Branch(string label, string key)
-        {
-            var commands = new EventCommandList();
-            commands.Add(Command<GetIncrementalGameContextFlag>("targetKey", "none", "target", Temp(key)));
-            return GameScenes.Set(new IfScenarioStateBifurcation(), "label", label, "commandList", commands);
-        }
+        private static IfScenarioStateBifurcation Branch(string label, string key) => Set(new IfScenarioStateBifurcation(), "label", label,
+            "commandList", List(Command<GetIncrementalGameContextFlag>("targetKey", "none", "target", Temp(key))));
 
         private static FieldEvent ObjectWithId(string name)
         {
             var id = new ObjectId();
             id.UpdateId();
-            return GameScenes.Add<FieldEvent>(GameScenes.Node(name), "_ObjectId", id);
+            return Add<FieldEvent>(Node(name), "_ObjectId", id);
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using Host;
 using JalneNix;
 using JalneNix.MainSystems.Save;
 using Skeu;
@@ -11,6 +9,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestUtil;
+using static Host.GameScenes;
 
 namespace Game.Tests
 {
@@ -20,45 +20,19 @@ namespace Game.Tests
     /// </summary>
     public class StartTests : IDisposable
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
-
         public StartTests()
         {
-            TestUtil.FreshEngine();
-            Directory.CreateDirectory(folder);
-            Engine.SetPaths(folder, null);
-            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
-            GameScenes.Register();
+            FreshGame();
         }
 
-        public void Dispose()
-        {
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            // The game quits: DiscordIntegration drops its client.
-            Application.Quit();
-            Engine.Reset();
-            Directory.Delete(folder, true);
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done());
-        }
-
-        private static void Press(KeyCode key)
-        {
-            StandInKeyboard.Press(key);
-            Engine.Step(2);
-        }
+        // The game quits: DiscordIntegration drops its client.
+        public void Dispose() => EndGame();
 
         private static void BootToMenu()
         {
-            GameScenes.Boot();
+            Boot();
             StepUntil(() => SkeuManager.Instance && SkeuManager.Instance.FocusedMenuItem != null);
         }
-
-        private static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
 
         /// <summary>
         /// Saves a new game's unit, changed first, to a new auto slot as the game saves.
@@ -77,7 +51,7 @@ namespace Game.Tests
         [Fact]
         public void J01_BootRunsTheHooksAndLoadsTitle()
         {
-            GameScenes.Boot();
+            Boot();
             Engine.Step(2);
 
             Assert.Equal("Title", SceneManager.GetActiveScene().name);
@@ -113,26 +87,23 @@ namespace Game.Tests
             StepUntil(() => Initialized);
 
             Assert.Equal(newer.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
-            Assert.Equal(3, SubsystemManager.GetSystem<SaveSystem>().GameContext.s_PlayerInfo.PlayerHP);
+            Assert.Equal(3, Saves.GameContext.s_PlayerInfo.PlayerHP);
             Assert.Equal(2, SaveUnitIO.GetExistingSlots().Count());
         }
 
         [Fact]
         public void J03_NewGameSavesLoadsTheAreaAndSpawnsThePlayerAtSP0()
         {
-            BootToMenu();
-            Press(KeyCode.Return);
-            StepUntil(() => Initialized);
-            StepUntil(() => !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
+            NewGame();
 
             var slot = Assert.Single(SaveUnitIO.GetExistingSlots());
             Assert.Equal(SaveSlotType.Auto, slot.SlotType);
             Assert.Equal(slot.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
             var area = SubsystemManager.GetSystem<AreaSystem>();
-            Assert.Equal(GameScenes.FirstArea, area.Primary.AreaName);
+            Assert.Equal(FirstArea, area.Primary.AreaName);
             Assert.Equal(AreaSystem.AreaState.Ready, area.Primary.CurrentState);
-            var players = SubsystemManager.GetSystem<PlayerSystem>();
-            var savePoint = area.GetSavePoint(GameScenes.FirstArea, "SP0").position;
+            var players = Players;
+            var savePoint = area.GetSavePoint(FirstArea, "SP0").position;
             Assert.Equal(new Vector3(savePoint.x, savePoint.y, -1.5f), players.Yokaze.transform.position);
             Assert.Equal(PlayerSubject.PlayerOperationStateType.DefaultBody, players.CurrentPlayerSubject.PlayerOperationState);
         }
@@ -140,7 +111,7 @@ namespace Game.Tests
         [Fact]
         public void SaveUnitLoadingSendsASlotWithoutHeaderBackToTitle()
         {
-            SaveUnitLoading.ReserveSaveSlotToLoad(new SaveSlot(folder, SaveSlotType.Manual));
+            SaveUnitLoading.ReserveSaveSlotToLoad(new SaveSlot(Application.persistentDataPath, SaveSlotType.Manual));
             SceneManager.LoadScene("SaveUnitLoading");
             StepUntil(() => SceneManager.GetActiveScene().name == "Title");
 

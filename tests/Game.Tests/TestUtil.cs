@@ -4,15 +4,19 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Host;
+using Ixrolor;
 using JalneNix;
-using Seldemex.Utilities;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
+using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Shared test helpers: serialized-field access by reflection, as the editor sets them, and a
-    /// fresh engine with temporary data folders.
+    /// Shared test helpers: serialized-field access by reflection, as the editor sets them, a
+    /// fresh engine with temporary data folders, frames and keys, and a new game from the title.
     /// </summary>
     public static class TestUtil
     {
@@ -77,6 +81,87 @@ namespace Game.Tests
             Directory.CreateDirectory(dir);
             Engine.SetPaths(dir, UnityEngine.Application.streamingAssetsPath);
             return dir;
+        }
+
+        /// <summary>
+        /// FreshEngine, the save slots read from the new folder and the host's scenes registered;
+        /// returns the registered MainSystem prefab.
+        /// </summary>
+        public static GameObject FreshGame()
+        {
+            FreshEngine();
+            SaveUnitIO.UpdateSaveSlotsFromFileSystem();
+            return GameScenes.Register();
+        }
+
+        /// <summary>
+        /// Ends the game as the process does: subsystems disposed, Application.Quit, engine reset.
+        /// </summary>
+        public static void EndGame()
+        {
+            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
+            Application.Quit();
+            Engine.Reset();
+        }
+
+        public static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
+
+        public static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
+
+        public static SaveSystem Saves => SubsystemManager.GetSystem<SaveSystem>();
+
+        public static void NoErrors() => Assert.Equal("", string.Join("\n", Engine.LogMessages
+            .Where(m => m.Type == LogType.Exception || m.Type == LogType.Error).Select(m => m.Message)));
+
+        /// <summary>
+        /// Runs frames until done, at most frames; fails with the last log lines.
+        /// </summary>
+        public static void StepUntil(Func<bool> done, int frames = 6000)
+        {
+            for (int i = 0; i < frames && !done(); i++) Engine.Step();
+            Assert.True(done(), string.Join("\n", Engine.LogMessages.Skip(Math.Max(0, Engine.LogMessages.Count - 30)).Select(m => m.Message)));
+        }
+
+        /// <summary>
+        /// Holds key for frames, then runs one frame more.
+        /// </summary>
+        public static void Press(KeyCode key, int frames = 1)
+        {
+            StandInKeyboard.Press(key, frames);
+            Engine.Step(frames + 1);
+        }
+
+        /// <summary>
+        /// A new game from the title as the host starts it, until the first area is ready and
+        /// SaveUnitLoading gone. area, when given, adds to the first area and returns what its
+        /// AreaInitializer initializes.
+        /// </summary>
+        public static void NewGame(Func<IEnumerable<Component>> area = null)
+        {
+            if (area != null)
+            {
+                SceneRegistry.Register(GameScenes.FirstArea, () =>
+                {
+                    GameScenes.BuildArea();
+                    Set(GameObject.Find("AreaRoot").GetComponent<AreaInitializer>(), "Initializables", area().ToArray());
+                });
+            }
+
+            GameScenes.Boot();
+            StepUntil(() => Skeu.SkeuManager.Instance && Skeu.SkeuManager.Instance.FocusedMenuItem != null);
+            Press(KeyCode.Return);
+            StepUntil(() => Initialized && SubsystemManager.GetSystem<AreaSystem>().Primary?.CurrentState == AreaSystem.AreaState.Ready
+                && !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
+        }
+
+        public static BoolVariableReference Variable(VariableScope scope, string key, bool constant = false) =>
+            GameScenes.Set(new BoolVariableReference(), "scope", scope, "key", key, "constant", constant);
+
+        public static EventCommandList List(params EventCommand[] commands)
+        {
+            var list = new EventCommandList();
+            foreach (var command in commands) list.Add(command);
+            return list;
         }
     }
 }

@@ -21,6 +21,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestUtil;
 
 namespace Game.Tests
 {
@@ -29,7 +30,7 @@ namespace Game.Tests
     /// </summary>
     public class TextTests : IDisposable
     {
-        private const string Ja = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
+        private const string Ja = GameScenes.JapanesePack;
         private const string En = "en-test-pack";
         private const string SavingPath = "UI/System/Progress_SavingMessage";
 
@@ -84,12 +85,12 @@ namespace Game.Tests
         private static void StartLocalizationManager()
         {
             var manager = new GameObject("LocalizationManager").AddComponent<LocalizationManager>();
-            var ja = TestUtil.Set(new LocalizationPackEntry(), "language", SystemLanguage.Japanese);
-            TestUtil.Set(ja, "packGuid", Ja);
-            var en = TestUtil.Set(new LocalizationPackEntry(), "language", SystemLanguage.English);
-            TestUtil.Set(en, "packGuid", En);
-            TestUtil.Set(manager, "DefaultPackGuid", Ja);
-            TestUtil.Set(manager, "PackEntries", new[] { ja, en });
+            var ja = Set(new LocalizationPackEntry(), "language", SystemLanguage.Japanese);
+            Set(ja, "packGuid", Ja);
+            var en = Set(new LocalizationPackEntry(), "language", SystemLanguage.English);
+            Set(en, "packGuid", En);
+            Set(manager, "DefaultPackGuid", Ja);
+            Set(manager, "PackEntries", new[] { ja, en });
             manager.RegisterSystem();
             SubsystemManager.InitializeSystems();
         }
@@ -178,7 +179,7 @@ namespace Game.Tests
             var item = go.AddComponent<DynamicMenuItemButton>();
             var caption = new GameObject("Caption").AddComponent<Text>();
             caption.transform.SetParent(go.transform, false);
-            TestUtil.Set(item, "Caption", caption);
+            Set(item, "Caption", caption);
             return item;
         }
 
@@ -186,8 +187,8 @@ namespace Game.Tests
         {
             var go = new GameObject(name);
             var group = go.AddComponent<T>();
-            TestUtil.Set(group, "_ChildMenuNodes", items.Select(i => (DynamicMenuItem)MenuButton(i, go.transform)).ToArray());
-            TestUtil.Set(group, "AutoSelectDefaultNode", true);
+            Set(group, "_ChildMenuNodes", items.Select(i => (DynamicMenuItem)MenuButton(i, go.transform)).ToArray());
+            Set(group, "AutoSelectDefaultNode", true);
             return group;
         }
 
@@ -197,23 +198,15 @@ namespace Game.Tests
         /// </summary>
         private static void MenuSystem()
         {
-            var events = new GameObject("EventSystem");
-            events.AddComponent<UnityEngine.EventSystems.EventSystem>();
-            events.AddComponent<StandaloneInputModule>();
+            GameScenes.Events();
             var manager = new GameObject("UIOperationManager");
             manager.SetActive(false);
             var operation = manager.AddComponent<UIOperationManager>();
-            TestUtil.Set(operation, "RegisterAsStandalone", true);
+            Set(operation, "RegisterAsStandalone", true);
             operation.MonoColors = new[] { Color.black, Color.gray, Color.white, Color.red };
             operation.TintColors = new[] { Color.cyan };
             manager.SetActive(true);
             Assert.Same(operation, UIOperationManager.Instance);
-        }
-
-        private static void Press(KeyCode key)
-        {
-            StandInKeyboard.Press(key);
-            Engine.Step(2);
         }
 
         private static string Selected => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name;
@@ -263,11 +256,11 @@ namespace Game.Tests
         {
             MenuSystem();
             var root = Group<MenuGroup>("Root", "A", "B");
-            TestUtil.Set(root, "KeepSelectedOnDeactivate", true);
+            Set(root, "KeepSelectedOnDeactivate", true);
             var sub = Group<MenuGroup>("Sub", "S0");
-            TestUtil.Set(sub, "CanGoBackByCancelButton", true);
+            Set(sub, "CanGoBackByCancelButton", true);
             var canceled = 0;
-            TestUtil.Get<UnityEngine.Events.UnityEvent>(sub, "OnCanceledEvent").AddListener(() => canceled++);
+            Get<UnityEngine.Events.UnityEvent>(sub, "OnCanceledEvent").AddListener(() => canceled++);
             Engine.Step();
             ((DynamicMenuItemButton)root.ChildMenuNodes[1]).onClick.AddListener(() => sub.Activate(true));
             root.Activate(false);
@@ -321,7 +314,7 @@ namespace Game.Tests
             var go = new GameObject("Message");
             go.AddComponent<Text>();
             var host = go.AddComponent<TextEffectHost>();
-            TestUtil.Set(host, "effects", new TextEffectSettings[]
+            Set(host, "effects", new TextEffectSettings[]
                 { go.AddComponent<TextEffectFlipSettings>(), go.AddComponent<TextEffectCircleSettings>() });
             Engine.Step();
             return host;
@@ -359,7 +352,7 @@ namespace Game.Tests
             var text = label.AddComponent<Text>();
             text.text = "Old";
             var shuffle = label.AddComponent<UITextShuffle>();
-            TestUtil.Set(shuffle, "target", text);
+            Set(shuffle, "target", text);
             label.SetActive(true);
             shuffle.SetText("Hello").Forget();
             Engine.Step(12);
@@ -444,12 +437,6 @@ namespace Game.Tests
 
         // ---- J39 endings ----
 
-        private static UIFade Cover(string name)
-        {
-            var go = new GameObject(name);
-            return TestUtil.Set(go.AddComponent<UIFade>(), "targetGraphics", new Graphic[] { go.AddComponent<Image>() });
-        }
-
         /// <summary>
         /// The Digigame ending ignores Act1 for its first 5 s, then fades in (2 s) and loads Title;
         /// TFCDMoveToEnding loads TFCD_Ending, whose GoTitle fades and loads Title.
@@ -462,8 +449,8 @@ namespace Game.Tests
             {
                 var go = new GameObject("Digigame");
                 go.SetActive(false);
-                TestUtil.Set(go.AddComponent<Digigame>(), "fadeCover", Cover("Cover"));
-                TestUtil.Set(go.GetComponent<Digigame>(), "nextAction",
+                Set(go.AddComponent<Digigame>(), "fadeCover", GameScenes.Fade(new GameObject("Cover")));
+                Set(go.GetComponent<Digigame>(), "nextAction",
                     InputActionReference.Create(new InputAction("Next", InputActionType.Button, "<Keyboard>/x")));
                 go.SetActive(true);
             });
@@ -473,8 +460,8 @@ namespace Game.Tests
                 var go = new GameObject("Ending");
                 go.SetActive(false);
                 var fade = go.AddComponent<JalneNix.EventSystem.Fade>();
-                TestUtil.Set(fade, "Target", new Graphic[] { go.AddComponent<Image>() });
-                ending = TestUtil.Set(go.AddComponent<TFCDEnding>(), "Fade", fade);
+                Set(fade, "Target", new Graphic[] { go.AddComponent<Image>() });
+                ending = Set(go.AddComponent<TFCDEnding>(), "Fade", fade);
                 go.SetActive(true);
             });
 
@@ -511,10 +498,10 @@ namespace Game.Tests
         [Fact]
         public void TFCDMoveToEnding_InGame_UnloadsMainSystemFirst()
         {
-            GameScenes.Register();
+            var prefab = GameScenes.Register();
             SceneRegistry.Register("TFCD_Ending", () => new GameObject("Ending"));
             // As SaveUnitLoading starts a new game, without its save to a slot.
-            var main = UnityEngine.Object.Instantiate(GameScenes.BuildMainSystemPrefab()).GetComponent<MainSystem>();
+            var main = UnityEngine.Object.Instantiate(prefab).GetComponent<MainSystem>();
             Engine.Step();
             main.Initialize(SaveUnit.CreateNewSaveUnit()).Forget();
             StepUntil(() => main.Status.Value == MainSystemStatus.Initialized);
@@ -537,12 +524,6 @@ namespace Game.Tests
             Assert.False(main);
             Assert.Equal("TFCD_Ending", SceneManager.GetActiveScene().name);
             Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception);
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 6000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done());
         }
     }
 }

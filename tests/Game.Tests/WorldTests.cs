@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
-using Host;
 using Ixrolor;
 using JalneNix;
 using JalneNix.Environment;
@@ -10,7 +9,6 @@ using JalneNix.Ixrolor;
 using JalneNix.MainSystems;
 using JalneNix.MainSystems.Save;
 using JalneNix.Objects;
-using JalneNix.UI;
 using JalneNix.Wwise;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -18,14 +16,14 @@ using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
 using static Game.Tests.TestUtil;
+using static Host.GameScenes;
 using Object = UnityEngine.Object;
 using State = AK.Wwise.State;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// J09-J15: a started game (the host's MainSystem prefab with BGM, environment effects and an
-    /// event player) over four areas in a row, AreaA..AreaD, 100 units apart, each depending on its
+    /// J09-J15: a started game (the host's MainSystem prefab) over four areas in a row, AreaA..AreaD, 100 units apart, each depending on its
     /// neighbours.
     /// </summary>
     public class WorldTests : IDisposable
@@ -35,19 +33,8 @@ namespace Game.Tests
 
         public WorldTests()
         {
-            FreshEngine();
-            GameScenes.Register();
-            mainPrefab = GameScenes.BuildMainSystemPrefab();
-            var main = mainPrefab.GetComponent<MainSystem>();
-            var bgm = GameScenes.Add<BGMSystem>(GameScenes.Node("BGMSystem", mainPrefab.transform), "stNone", State("BGM", "None"),
-                "evPlayBgmMain", new AK.Wwise.Event { Name = "Play_BGM" });
-            var effects = GameScenes.Add<EnvironmentEffectSystem>(GameScenes.Node("Effects", mainPrefab.transform), "stNone", State("Env", "None"));
-            Set(main, "subsystems", Get<Object[]>(main, "subsystems").Append(bgm).Append(effects).ToArray());
-            GameScenes.Node("EventScriptPlayer", mainPrefab.transform).AddComponent<JalneNixEventScriptPlayer>();
-            // The player's body touches triggers.
-            Get<GameObject>(mainPrefab.GetComponentInChildren<PlayerSystem>(true), "DefaultBodyPrefab").AddComponent<CircleCollider2D>().radius = 0.5f;
-
-            var layout = Get<AreaLayout>(main, "areaLayout");
+            mainPrefab = FreshGame();
+            var layout = Get<AreaLayout>(mainPrefab.GetComponent<MainSystem>(), "areaLayout");
             for (int i = 0; i < Names.Length; i++)
             {
                 int index = i;
@@ -60,13 +47,8 @@ namespace Game.Tests
             }
         }
 
-        public void Dispose()
-        {
-            if (SubsystemManager.IsInitialized) SubsystemManager.DisposeSystems();
-            // The game quits: DiscordIntegration drops its client.
-            Application.Quit();
-            Engine.Reset();
-        }
+        // The game quits: DiscordIntegration drops its client.
+        public void Dispose() => EndGame();
 
         private static State State(string group, string name) => new State { GroupName = group, Name = name };
 
@@ -79,28 +61,22 @@ namespace Game.Tests
         {
             string name = Names[i];
             var at = new Vector3(100f * i, 0f, 0f);
-            var root = GameScenes.Node("AreaRoot");
-            var bounds = GameScenes.Node("AreaDefinition", root.transform, at);
+            var root = Node("AreaRoot");
+            var bounds = Node("AreaDefinition", root.transform, at);
             bounds.layer = LayerMask.NameToLayer("AreaDefinition");
             var area = bounds.AddComponent<BoxCollider2D>();
             area.isTrigger = true;
             area.size = new Vector2(80f, 40f);
-            var confiner = GameScenes.Node("Confiner", root.transform, at).AddComponent<BoxCollider2D>();
+            var confiner = Node("Confiner", root.transform, at).AddComponent<BoxCollider2D>();
             confiner.size = new Vector2(80f, 40f);
-            var env = GameScenes.Node("Environment", root.transform);
-            var environment = GameScenes.Add<AreaEnvironment>(env, "Volumables", new[] { env.AddComponent<EnvironmentVolumable>() },
-                "switchables", new EnvironmentSwitchable[] { GameScenes.Add<EnvironmentSwitchableWwiseState>(env, "stActive", new[] { State("Place", name) }) },
+            var env = Node("Environment", root.transform);
+            var environment = Add<AreaEnvironment>(env, "Volumables", new[] { env.AddComponent<EnvironmentVolumable>() },
+                "switchables", new EnvironmentSwitchable[] { Add<EnvironmentSwitchableWwiseState>(env, "stActive", new[] { State("Place", name) }) },
                 "stBgm", State("BGM", "Bgm" + name), "stEnvironment", State("Env", "Env" + name),
-                "PPSVolume", GameScenes.Add<PPSVolumeController>(env, "PPVolume", env.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>()));
-            GameScenes.Add<AreaInitializer>(root, "InternalSavePoints", new[] { GameScenes.Node("SP0", root.transform, at) },
+                "PPSVolume", Add<PPSVolumeController>(env, "PPVolume", env.AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>()));
+            Add<AreaInitializer>(root, "InternalSavePoints", new[] { Node("SP0", root.transform, at) },
                 "_AreaName", name, "_AreaNameCaption", "Caption" + name, "Confiners", new Collider2D[] { confiner },
                 "_Environment", environment);
-        }
-
-        private static void StepUntil(Func<bool> done, int frames = 3000)
-        {
-            for (int i = 0; i < frames && !done(); i++) Engine.Step();
-            Assert.True(done(), string.Join("\n", Engine.LogMessages.Skip(Math.Max(0, Engine.LogMessages.Count - 30))));
         }
 
         /// <summary>
@@ -119,7 +95,6 @@ namespace Game.Tests
         }
 
         private static AreaSystem Areas => SubsystemManager.GetSystem<AreaSystem>();
-        private static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
         private static TimeManager Times => SubsystemManager.GetSystem<TimeManager>();
 
         private static string[] Loaded => Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)
@@ -137,9 +112,6 @@ namespace Game.Tests
         {
             Players.Yokaze.transform.position = new Vector3(x, 0f, -1.5f);
         }
-
-        private static void NoErrors() =>
-            Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception || m.Type == LogType.Error);
 
         private static uint StateOf(string group) => AkSoundEngine.GetState(group, out var id) == AKRESULT.AK_Success ? id : 0u;
 
@@ -168,7 +140,7 @@ namespace Game.Tests
         public void J10_FieldWarpMovesThePlayerToTheSavePointOfTheOtherArea()
         {
             StartAt("AreaA");
-            var warp = GameScenes.Add<FieldWarp>(new GameObject("Warp"), "areaName", "AreaC", "savePointName", "SP0");
+            var warp = Add<FieldWarp>(new GameObject("Warp"), "areaName", "AreaC", "savePointName", "SP0");
 
             warp.Act();
             Engine.Step();
@@ -202,7 +174,7 @@ namespace Game.Tests
             var trigger = new GameObject("Hall");
             trigger.transform.position = new Vector3(10f, 0f, 0f);
             trigger.AddComponent<BoxCollider2D>().isTrigger = true;
-            GameScenes.Add<AreaNameTrigger>(trigger, "name", "Hall", "caption", "Lower hall");
+            Add<AreaNameTrigger>(trigger, "name", "Hall", "caption", "Lower hall");
             WalkTo(10f);
             StepUntil(() => text.text == "Hall");
             NoErrors();
@@ -300,13 +272,6 @@ namespace Game.Tests
             NoErrors();
         }
 
-        private static EventCommandList List(params EventCommand[] commands)
-        {
-            var list = new EventCommandList();
-            foreach (var command in commands) list.Add(command);
-            return list;
-        }
-
         [Fact]
         public void FreezeSessionsWithOwnHandlesNestAndOverlapButOneHandleIsOneFreeze()
         {
@@ -397,7 +362,7 @@ namespace Game.Tests
             AssertState("BGM", "BgmAreaA");
 
             var node = new GameObject("Source");
-            var source = GameScenes.Add<WwiseBGMSource>(node, "playOnStart", true);
+            var source = Add<WwiseBGMSource>(node, "playOnStart", true);
             Set(Get<WwiseBGMState>(source, "state"), "evPlay", new AK.Wwise.Event { Name = "Play_Title" });
             Engine.Step();
             Assert.True(source.IsPlaying);
