@@ -41,7 +41,7 @@ namespace Host
         public const string FirstArea = "URuins_B4";
         public const string JapanesePack = "3f2a7c1e-5b8d-4e6a-9c0f-7d1e2b4a6c58";
 
-        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         /// <summary>
         /// Runs the [RuntimeInitializeOnLoadMethod] hooks in Unity's order, AfterSceneLoad ones once
@@ -320,17 +320,21 @@ namespace Host
         /// </summary>
         public static T Set<T>(T target, params object[] fields)
         {
-            for (int i = 0; i < fields.Length; i += 2)
-            {
-                FieldInfo field = null;
-                for (var type = target.GetType(); field == null && type != null; type = type.BaseType)
-                {
-                    field = type.GetField((string)fields[i], Fields);
-                }
-                if (field == null) throw new MissingFieldException(target.GetType().Name, (string)fields[i]);
-                field.SetValue(target, fields[i + 1]);
-            }
+            for (int i = 0; i < fields.Length; i += 2) Field(target.GetType(), (string)fields[i]).SetValue(target, fields[i + 1]);
             return target;
+        }
+
+        /// <summary>
+        /// The field (or auto-property's backing field) of that name on start or a base type.
+        /// </summary>
+        public static FieldInfo Field(Type start, string name)
+        {
+            for (var type = start; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, Fields) ?? type.GetField($"<{name}>k__BackingField", Fields);
+                if (field != null) return field;
+            }
+            throw new MissingFieldException(start.Name, name);
         }
     }
 }

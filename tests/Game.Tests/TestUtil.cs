@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Host;
 using Ixrolor;
 using JalneNix;
@@ -20,27 +19,9 @@ namespace Game.Tests
     /// </summary>
     public static class TestUtil
     {
-        private const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        public static T Set<T>(T target, string field, object value) => GameScenes.Set(target, field, value);
 
-        public static T Set<T>(T target, string field, object value)
-        {
-            Field(target.GetType(), field).SetValue(target, value);
-            return target;
-        }
-
-        public static TValue Get<TValue>(object target, string field) => (TValue)Field(target.GetType(), field).GetValue(target);
-
-        private static FieldInfo Field(Type start, string field)
-        {
-            for (var type = start; type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, Fields | BindingFlags.DeclaredOnly)
-                    ?? type.GetField($"<{field}>k__BackingField", Fields | BindingFlags.DeclaredOnly);
-                if (info != null) return info;
-            }
-
-            throw new MissingFieldException(start.Name, field);
-        }
+        public static TValue Get<TValue>(object target, string field) => (TValue)GameScenes.Field(target.GetType(), field).GetValue(target);
 
         /// <summary>
         /// Resets the engine and the game's static state that an earlier test may have left
@@ -60,7 +41,7 @@ namespace Game.Tests
                 }
             }
 
-            ((IList)Field(typeof(SubsystemManager), "subsystems").GetValue(null)).Clear();
+            ((IList)GameScenes.Field(typeof(SubsystemManager), "subsystems").GetValue(null)).Clear();
             Engine.Reset();
             AssetRegistry.Clear();
             foreach (var locker in new[] { SaveUnitIO.IsBusyForSavingLocker, SaveUnitIO.IsBusyForLoadingLocker })
@@ -69,7 +50,7 @@ namespace Game.Tests
             }
 
             // Engine.Reset drops the waits of a save left running, which would hold the queue.
-            var queue = Field(typeof(JalneNixIO), "Saving").GetValue(null);
+            var queue = GameScenes.Field(typeof(JalneNixIO), "Saving").GetValue(null);
             Set(queue, "IsRunning", false);
             foreach (var name in new[] { "Requests", "SavingRecords" })
             {
