@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using LogicGraphs;
 using Seldemex.Utilities;
 using UnityEngine;
@@ -92,7 +91,7 @@ namespace Game.Tests
         private static ExposedUnityEvent Calls(string targetName, string method)
         {
             var e = new ExposedUnityEvent();
-            var list = (IList)typeof(ExposedUnityEvent).GetField("calls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e);
+            var list = TestUtil.Get<IList>(e, "calls");
             var call = Activator.CreateInstance(list.GetType().GetGenericArguments()[0], true);
             TestUtil.Set(call, "target", Ref<Object>(targetName));
             TestUtil.Set(call, "methodName", method);
@@ -103,8 +102,6 @@ namespace Game.Tests
         private LogicGraphHost Host(LogicGraphAsset asset, bool groupByAsset = true)
         {
             var host = new GameObject("Host").AddComponent<LogicGraphHost>();
-            var field = typeof(LogicGraphHost).GetField("exposedReferences", BindingFlags.Instance | BindingFlags.NonPublic);
-            field.SetValue(host, Activator.CreateInstance(field.FieldType));
             TestUtil.Set(host, "graphAsset", asset);
             TestUtil.Set(host, "stateGroupType", groupByAsset ? LogicGraphHost.StateGroupType.GraphAsset : LogicGraphHost.StateGroupType.ThisComponent);
             foreach (var pair in scene) host.SetReferenceValue(new PropertyName(pair.Key), pair.Value);
