@@ -109,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HostRunsGraphSavesRestoresTriggersAndLocksGroup()
+        public void J41_HostRunsGraphSavesRestoresTriggersAndLocksGroup()
         {
             var a = In("a");
             var b = In("b");

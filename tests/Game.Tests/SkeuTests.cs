@@ -125,7 +125,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Skeu_EnterSubmenuBySubmit_CancelReturns_AnimationsReachEnds()
+        public void J40_EnterSubmenuBySubmit_CancelReturns_AnimationsReachEnds()
         {
             Build();
             Assert.Same(main, manager.ActiveMenuGroup);
