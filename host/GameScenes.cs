@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Cinemachine;
+using Ixrolor;
 using Ixrolor.Dialog;
 using JalneNix;
 using JalneNix.Effects;
@@ -15,13 +16,16 @@ using JalneNix.MainSystems;
 using JalneNix.Objects;
 using JalneNix.Operation;
 using JalneNix.UI;
+using JalneNix.UI.UIOperation;
 using JalneNix.Wwise;
 using ORLL.Unity;
 using Seldemex.Utilities;
 using Skeu;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -35,7 +39,7 @@ namespace Host
     /// Unity's part on the start path: the boot hooks, and the scenes and assets the game loads by
     /// name, built from the project's classes (the editor's scenes and prefabs are not in the tree).
     /// </summary>
-    public static class GameScenes
+    public static partial class GameScenes
     {
         public const string MainSystemKey = "MainSystem";
         public const string FirstArea = "URuins_B4";
@@ -61,7 +65,7 @@ namespace Host
             RunHooks(RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
-        private static void RunHooks(params RuntimeInitializeLoadType[] order)
+        public static void RunHooks(params RuntimeInitializeLoadType[] order)
         {
             var hooks = typeof(MainSystem).Assembly.GetTypes()
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -94,7 +98,6 @@ namespace Host
             SceneRegistry.Register(FirstArea, BuildArea);
             var main = BuildMainSystemPrefab();
             AssetRegistry.Register(MainSystemKey, main);
-            AssetRegistry.Register("ScrewIcon", Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), Vector2.zero));
             return main;
         }
 
@@ -113,13 +116,19 @@ namespace Host
             var newGame = Item("NewGame", menu, slots, "New Game");
             var templates = Node("Templates", canvas);
             templates.SetActive(false);
+            var slot = Item("SaveSlot", menu, templates.transform, "");
             var logo = Node("Logo", canvas);
             // The logo's own material, whose _Cutout the dissolve drives.
             Add<Image>(logo).material = new Material(Shader.Find("UI/Default"));
-            Add<UITitle>(Node("UITitle"), "versionText", Add<Text>(Node("Version", canvas)), "fade", Fade(Node("Fade", canvas)),
+            var description = Label("Description", canvas);
+            var title = Add<UITitle>(Node("UITitle"), "versionText", Add<Text>(Node("Version", canvas)), "fade", Fade(Node("Fade", canvas)),
                 "titleLogoCover", Fade(Node("LogoCover", canvas)), "logo", Add<UIEmissiveDissolveExposition>(logo),
-                "initialMenu", menu, "saveSlotItemTemplate", Item("SaveSlot", menu, templates.transform, "").gameObject,
-                "newGameSaveSlotItem", newGame, "saveSlotItemRoot", slots, "bgmSource", Add<WwiseBGMSource>(Node("BGM")));
+                "initialMenu", menu, "saveSlotItemTemplate", slot.gameObject, "newGameSaveSlotItem", newGame, "saveSlotItemRoot", slots,
+                "bgmSource", Add<WwiseBGMSource>(Node("BGM")), "previewSaveUnitText", Label("Preview", canvas),
+                "actionDescription", Add<UITextShuffle>(description.gameObject, "target", description));
+            // Each entry describes itself when focused.
+            UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(newGame, "onFocused"), title.UpdateActionDescription, "新しくゲームを始めます");
+            UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(slot, "onFocused"), title.UpdateActionDescription, "この記録から再開します");
         }
 
         /// <summary>
@@ -132,8 +141,8 @@ namespace Host
         }
 
         /// <summary>
-        /// The first area: AreaRoot with its AreaInitializer, the save point SP0 a new game starts at
-        /// and the area's AreaDefinition collider.
+        /// The first area: AreaRoot with its AreaInitializer, the save point SP0 a new game starts at,
+        /// the ground under it and the area's AreaDefinition collider.
         /// </summary>
         public static void BuildArea()
         {
@@ -143,6 +152,10 @@ namespace Host
             var area = Add<BoxCollider2D>(bounds);
             area.isTrigger = true;
             area.size = new Vector2(80f, 40f);
+            // Its top is at y -2.5, where the body's foot stands.
+            var ground = Node("Ground", root.transform, new Vector3(4f, -3f, 0f));
+            ground.layer = LayerMask.NameToLayer("Ground");
+            Add<BoxCollider2D>(ground).size = new Vector2(80f, 1f);
             Add<AreaInitializer>(root, "InternalSavePoints", new[] { Node("SP0", root.transform, new Vector3(4f, -2f, 0f)) },
                 "_AreaName", FirstArea);
         }
@@ -150,8 +163,10 @@ namespace Host
         /// <summary>
         /// The MainSystem prefab and the player prefabs, kept under an inactive holder as assets
         /// outside the scenes: MainSystem with the menu and event systems, the player, camera, HUD,
-        /// language, progress, BGM and environment subsystems, the waiting panel, the item notice,
-        /// the effect spawner, the event players and the area, item and scenario data.
+        /// language, progress, BGM, environment, shop and tutorial subsystems, the pause menu, the
+        /// waiting panel, the item notice, the effect spawner, the event players with their dialog
+        /// windows, the legacy menus, the Discord activity and the area, item, scenario and shinen
+        /// data.
         /// </summary>
         public static GameObject BuildMainSystemPrefab()
         {
@@ -170,7 +185,7 @@ namespace Host
             Add<CompositeCollider2D>(cameraNode);
             var cameraManager = Add<CameraManager>(cameraNode, "Cam", camera, "VCam", Add<CinemachineVirtualCamera>(Node("VCam", t)),
                 "Confiner", Add<CinemachineConfiner>(cameraNode), "Tracker", Add<PlayerTracker>(Node("Tracker", t)),
-                "APFieldPlane", Node("APFieldPlane", camera.transform));
+                "APFieldPlane", Node("APFieldPlane", camera.transform), "HUDCamera", Add<Camera>(Node("HUDCamera", t)));
 
             var hudNode = Node("HUD", t);
             var hudRect = hudNode.AddComponent<RectTransform>();
@@ -223,13 +238,8 @@ namespace Host
             var apNode = Node("APField", t);
             var apField = Add<APField>(apNode, "APFieldColliderPrefab", apCollider, "APFieldEffect", Add<MeshRenderer>(apNode),
                 "APFieldSESource", Add<AudioSource>(apNode));
-            // The body touches triggers as the player.
-            var yokaze = Body<EntityYokaze>("Yokaze", holder.transform);
-            yokaze.tag = "Player";
-            Add<BoxCollider2D>(yokaze);
-            Add<EntityYokaze>(yokaze, "DamageSoundSource", Add<AudioSource>(yokaze));
             var line = Node("PossessionLine", t);
-            var playerSystem = Add<PlayerSystem>(playerNode, "DefaultBodyPrefab", yokaze,
+            var playerSystem = Add<PlayerSystem>(playerNode, "DefaultBodyPrefab", BuildBody(holder.transform),
                 "DefaultGhostPrefab", Body<EntityAsagiGhost>("Asagi", holder.transform), "_InputReceiverMain", input,
                 "AreaDefinition", (LayerMask)LayerMask.GetMask("AreaDefinition"), "_APField", apField, "_ActionNavigator", navigator,
                 "_AreaName", areaName, "_GameOverPanel", gameOver, "Actable", (LayerMask)LayerMask.GetMask("Actable"),
@@ -237,34 +247,71 @@ namespace Host
             var bgm = Add<BGMSystem>(Node("BGMSystem", t), "stNone", new AK.Wwise.State { GroupName = "BGM", Name = "None" },
                 "evPlayBgmMain", new AK.Wwise.Event { Name = "Play_BGM" });
             var environment = Add<EnvironmentEffectSystem>(Node("EnvironmentEffects", t), "stNone", new AK.Wwise.State { GroupName = "Env", Name = "None" });
-            var eventPlayer = Node("EventScriptPlayer", t);
-            Add<JalneNixEventScriptPlayer>(eventPlayer);
-            Add<DialogModule>(eventPlayer);
+            var (soulGlyphs, tutorial) = BuildHud(hud, holder.transform, input);
+            var itemPage = BuildPauseMenu(hud, holder.transform, playerSystem);
+            var shop = BuildShop(hud, holder.transform);
+            var eventPlayer = BuildEventPlayers(main, holder.transform);
+            Add<DiscordActivityUpdater>(Node("DiscordActivity", t));
 
             var layout = ScriptableObject.CreateInstance<AreaLayout>();
             layout.Areas.Add(new AreaLayoutNode { AreaName = FirstArea, NodeGuid = FirstArea });
             Add<MainSystem>(main, "subsystems", new Object[] { playerSystem, cameraManager, hud,
-                    Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JapanesePack), progress, bgm, environment },
-                "GameContextHolder", new MonoBehaviour[] { hud }, "areaLayout", layout,
-                "itemDictionary", Set(ScriptableObject.CreateInstance<ItemDictionary>(), "_Entries", Screws()),
-                "scenarioStateDefinition", ScriptableObject.CreateInstance<ScenarioStateDefinition>(),
+                    Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JapanesePack), progress, bgm, environment, shop, tutorial },
+                "GameContextHolder", new MonoBehaviour[] { hud, itemPage, soulGlyphs }, "areaLayout", layout,
+                "itemDictionary", Set(ScriptableObject.CreateInstance<ItemDictionary>(), "_Entries", Items()),
+                "scenarioStateDefinition", ScriptableObject.CreateInstance<ScenarioStateDefinition>(), "shinenData", Shinens(),
                 "waitingPanel", waiting, "_HUDManagerInstance", hud, "itemGet", itemGet,
-                "_EventScriptPlayer", Add<JalneNix.EventSystem.EventScriptPlayer>(main));
+                "_UIOperationManagerInstance", Add<UIOperationManager>(Node("UIOperation", t), "MonoColors",
+                    new[] { Color.white, Color.white, Color.white, Color.gray }, "TintColors", new[] { Color.cyan }),
+                "_EventScriptPlayer", eventPlayer);
             return main;
         }
 
         /// <summary>
-        /// The screws enemies drop and shops take.
+        /// The body prefab: the entity on the layer enemies' attacks hit, touching triggers as the
+        /// player, with its slash, double-jump effect, soul tip collector and lantern light.
         /// </summary>
-        private static ItemDictionaryEntryList Screws() => new ItemDictionaryEntryList
+        private static GameObject BuildBody(Transform holder)
         {
-            new ItemDictionaryEntry
+            var yokaze = Body<EntityYokaze>("Yokaze", holder);
+            yokaze.tag = "Player";
+            yokaze.layer = LayerMask.NameToLayer("Physical");
+            Add<BoxCollider2D>(yokaze);
+            var slash = Node("Slash", holder);
+            Add<AttackUnit>(slash, "_Animator", Add<Animator>(slash));
+            var collector = Node("SoulTipCollector", yokaze.transform);
+            var reach = Add<CircleCollider2D>(collector);
+            reach.isTrigger = true;
+            reach.radius = 2f;
+            Add<SoulTipCollector>(collector);
+            Node("ItemLanternLight", yokaze.transform).SetActive(false);
+            Add<EntityYokaze>(yokaze, "DamageSoundSource", Add<AudioSource>(yokaze), "SlashEffects", new[] { slash },
+                "doubleJumpEffect", Add<ParticleSystem>(Node("DoubleJumpEffect", yokaze.transform)), "SpeedForce", 10f, "JumpForce", 5f);
+            return yokaze;
+        }
+
+        /// <summary>
+        /// The items of the game, their names and descriptions in the language packs: screws that
+        /// enemies drop and shops take, the teas that heal and the lantern.
+        /// </summary>
+        private static ItemDictionaryEntryList Items()
+        {
+            var entries = new ItemDictionaryEntryList();
+            foreach (var (name, className, cap, usable) in new[]
+                { ("Screw", "ItemStatic", 9999, false), ("GreenTea", "ItemGreenTea", 3, true), ("GreenTeaGyokuro", "ItemGreenTeaGyokuro", 1, true),
+                    ("Lantern", "ItemLantern", 1, false) })
             {
-                Name = "Screw", ClassName = "ItemStatic", UseEntry = true, IsGroupable = true, MaxGroupingCount = 9999,
-                DisplayName = new LocalizedString("Item/DisplayName/Screw", "Screw"),
-                Description = new LocalizedString("Item/Description/Screw", "Screw"), ItemIconReference = new AssetReferenceSprite("ScrewIcon")
+                AssetRegistry.Register(name + "Icon", NewSprite());
+                entries.Add(new ItemDictionaryEntry
+                {
+                    Name = name, ClassName = className, UseEntry = true, IsGroupable = true, MaxGroupingCount = cap,
+                    IsUsable = usable, ShowUse = usable, DoConsume = usable, IsThrowable = usable, ShowThrow = usable,
+                    DisplayName = new LocalizedString("Item/DisplayName/" + name, name),
+                    Description = new LocalizedString("Item/Description/" + name, name), ItemIconReference = new AssetReferenceSprite(name + "Icon")
+                });
             }
-        };
+            return entries;
+        }
 
         /// <summary>
         /// A player body prefab: the entity with the components it requires and its foot point.
@@ -279,12 +326,52 @@ namespace Host
                 "Ground", (LayerMask)LayerMask.GetMask("Ground")).gameObject;
         }
 
+        /// <summary>
+        /// The shinen list: one category with one memory, whose event script (a line in the
+        /// regular message window) is an addressable asset.
+        /// </summary>
+        private static ShinenData Shinens()
+        {
+            var script = ScriptableObject.CreateInstance<EventScriptAsset>();
+            script.name = "Shinen01";
+            script.Script.CommandList.Add(Set(new DialogShowMessageCommand(), "providerName", "JalneNixRegular",
+                "settings", Set(new JalneNixRegularDialogShowMessageSettings(), "message", "……遠い日の記憶。")));
+            script.Script.CommandList.Add(new DialogCloseCommand());
+            AssetRegistry.Register("Shinen01", script);
+            var shinen = new ShinenInfo
+            {
+                id = "S01", title = new LocalizedString("Shinen/S01", "はじまりの記憶"), location = new LocalizedString("Shinen/S01Place", "遺跡"),
+                date = new ShinenDate { year = 2020, month = 5, day = 4 }, eventScript = new AssetReferenceEventScriptAsset("Shinen01")
+            };
+            return Set(ScriptableObject.CreateInstance<ShinenData>(), "categories", new[]
+            {
+                new ShinenCategoryInfo { id = "C01", title = new LocalizedString("Shinen/C01", "記憶"), shinens = new ShinenCategoryInfo.ShinenInfoList { shinen } }
+            });
+        }
+
         private static SkeuMenuItem Item(string name, SkeuMenuGroup group, Transform parent, string label)
         {
             var item = Add<SkeuMenuItem>(Node(name, parent), "hostMenuGroup", group);
             Add<Text>(Node("Label", item.transform)).text = label;
             return item;
         }
+
+        /// <summary>
+        /// A Skeu menu group that shows itself when entered.
+        /// </summary>
+        private static SkeuMenuGroup Group(string name, Transform parent, bool returnByCancel = true) =>
+            Add<SkeuMenuGroup>(Node(name, parent), "showOnActivate", true, "returnByCancel", returnByCancel);
+
+        private static SkeuMenuItem MenuItem(string name, SkeuMenuGroup group) =>
+            Add<SkeuMenuItem>(Node(name, group.transform), "hostMenuGroup", group);
+
+        private static RectTransform Ui(string name, Transform parent) => Node(name, parent).AddComponent<RectTransform>();
+
+        public static Text Label(string name, Transform parent) => Add<Text>(Ui(name, parent).gameObject);
+
+        private static Image Img(string name, Transform parent) => Add<Image>(Node(name, parent));
+
+        public static Sprite NewSprite() => Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), Vector2.zero);
 
         /// <summary>
         /// An EventSystem with the standalone input module.
@@ -314,6 +401,11 @@ namespace Host
         {
             return Set(go.GetComponent<T>() ?? go.AddComponent<T>(), fields);
         }
+
+        /// <summary>
+        /// A field's value by name (private ones and those of base classes too).
+        /// </summary>
+        public static TValue Get<TValue>(object target, string field) => (TValue)Field(target.GetType(), field).GetValue(target);
 
         /// <summary>
         /// Sets fields by name (private ones and those of base classes too): name, value, name, value...

@@ -25,7 +25,7 @@ namespace Game.Tests
     /// </summary>
     public class EventTests : IDisposable
     {
-        private readonly GameObject mainPrefab = FreshGame();
+        public EventTests() => FreshGame();
 
         public void Dispose() => EndGame();
 
@@ -50,41 +50,6 @@ namespace Game.Tests
             var actable = go.AddComponent<T>();
             ((IActable)actable).ActionInfo.Verb = "Talk";
             return actable;
-        }
-
-        private static InputActionReference KeyAction(string key) =>
-            InputActionReference.Create(new InputAction(binding: "<Keyboard>/" + key));
-
-        private static T Part<T>(string name, Transform parent, params object[] fields) where T : Component =>
-            Add<T>(Node(name, parent), fields);
-
-        /// <summary>
-        /// The three dialog providers under the event player, acted with X (accel) and C (skip).
-        /// </summary>
-        private static (Text Message, Text Subtitle, Text Simple) BuildDialogs()
-        {
-            var root = JalneNixEventScriptPlayer.Instance.transform;
-            var window = Node("SmallMessageWindow", root);
-            var message = Part<Text>("Message", window.transform);
-            var messageWindow = Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
-                "messageWindow", Add<Image>(window), "messageText", message,
-                "speakerNameText", Part<Text>("Speaker", window.transform), "faceImage", Part<Image>("Face", window.transform),
-                "scrollSoundSource", Add<AudioSource>(window), "cursor", Node("Cursor", window.transform),
-                "textEffect", Add<TextEffectHost>(message.gameObject));
-            var templates = Node("Templates", root);
-            templates.SetActive(false);
-            var item = Part<UICommandMenuItem>("MenuItem", templates.transform, "autoFindParentMenuGroupIfNeeded", true);
-            Set(item, "labelText", Part<Text>("Label", item.transform));
-            var menu = Part<UICommandMenuGroup>("SmallMenu", root, "menuItemPrefab", item.gameObject, "showOnActivate", true);
-            Add<JalneNixRegularDialogProvider>(window, "messageWindow", messageWindow,
-                "menuWindow", Add<SmallMenuWindow>(menu.gameObject, "commandMenuGroup", menu));
-            var subtitle = Part<Text>("Subtitle", root);
-            Add<CutSubtitlesDialogProvider>(subtitle.gameObject, "subtitle", subtitle, "scrollIcon",
-                Node("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
-            var simple = Part<Text>("SimpleText", root);
-            Add<SimpleTextDialogProvider>(simple.gameObject, "label", simple, "scrollIcon",
-                Node("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
-            return (message, subtitle, simple);
         }
 
         private static DialogShowMessageCommand Message(string provider, string text) =>
@@ -120,34 +85,12 @@ namespace Game.Tests
             return list;
         }
 
-        /// <summary>
-        /// The old player's environment: small window (acted with X), letterbox bars and a fade.
-        /// </summary>
-        private static (Text Message, Image Bar, Image Fade) BuildOldEnvironment()
-        {
-            var player = MainSystem.Instance.EventScriptPlayer;
-            var root = player.transform;
-            var window = Node("SmallWindow", root);
-            var message = Part<Text>("Message", window.transform);
-            var dialogue = Add<Old.SmallWindowDialoguePlayer>(window, "Window", Node("Frame", window.transform),
-                "MessageText", message, "DefaultSpeed", 30f, "NextCursor", Node("Cursor", window.transform),
-                "SpeakerName", Part<Text>("Speaker", window.transform), "SpeakerFace", Part<Image>("Face", window.transform),
-                "ScrollSoundSource", Add<AudioSource>(window), "EventScriptPlayer", player);
-            var bar = Part<Image>("Bar", root);
-            bar.gameObject.AddComponent<RectTransform>();
-            var letterbox = Part<Old.Letterbox>("Letterbox", root, "Bars", new[] { bar.gameObject }, "DefaultHeight", 100f);
-            var fade = Part<Image>("Fade", root);
-            Set(player.EventPlayingEnvironment, "_SmallWindowDialoguePlayer", dialogue, "_Letterbox", letterbox,
-                "_Fade", Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
-                "SpeakerInfoDictionary", ScriptableObject.CreateInstance<Old.SpeakerInfoDictionary>());
-            return (message, bar, fade);
-        }
-
         [Fact]
         public void J27_ActedFieldEventPlaysItsScriptLockedAndFrozenAndKeepsTheEventVariableInTheSave()
         {
             NewGame();
             var asset = Asset("Event0001",
+                Set(new ShowLetterBoxCommand(), "transition", Old.Letterbox.LetterboxTransition.Fade, "duration", 0.2f),
                 Set(new SetScenarioStateCommand(), "targetState", "MS-A-c1-p0005"),
                 Set(new IfScenarioStateCommand(), "bifurcations", new[]
                 {
@@ -169,6 +112,8 @@ namespace Game.Tests
             Assert.NotNull(JalneNixEventScriptPlayer.Instance.CurrentContext);
             Assert.True(locker.IsLocked);
             Assert.Equal(0f, Time.timeScale);
+            Engine.Step(20);
+            Assert.Equal(1f, Find<Image>("LetterboxBar").color.a);
             // The save queue spaces writes by the saves of the last 30 s (earlier tests count too).
             StepUntil(() => JalneNixEventScriptPlayer.Instance.CurrentContext == null);
             Engine.Step();
@@ -193,8 +138,7 @@ namespace Game.Tests
         public void J28_MessagesAdvanceOnTheActKeyAndTheChosenMenuBranchRuns()
         {
             NewGame();
-            var (message, subtitle, simple) = BuildDialogs();
-            Engine.Step();
+            var (message, subtitle, simple) = (Find<Text>("Message"), Find<Text>("Subtitle"), Find<Text>("SimpleText"));
             var asset = Asset("Dialog",
                 Message("JalneNixRegular", "Hello there"),
                 Set(new DialogShowMenuCommand(), "bifurcations", new[] { Choice("Action/Default/Pick", "pick"), Choice("Action/Default/Possess", "possess") }),
@@ -226,13 +170,15 @@ namespace Game.Tests
         public void J29_ActedFieldEventRunsTheOldCommandsInOrder()
         {
             NewGame();
-            var (message, bar, fade) = BuildOldEnvironment();
+            var (message, bar, fade) = (Find<Text>("OldMessage"), Find<Image>("LetterboxBar"), Find<Image>("OldFade"));
             var doorIsOpen = Set(new Old.ConditionList(), "Operator", Old.ConditionList.ConditionOperator.And);
             doorIsOpen.Add(Set(new Old.Condition(), "ConditionType", Old.ConditionType.EventVariable, "VariableKey", "door"));
             var script = Set(new Old.EventScript(), "_Commands", OldList(
                 Command<OldCommands.ShowLetterbox>("Transition", Old.Letterbox.LetterboxTransition.Fade, "Duration", 0.2f),
                 Command<OldCommands.StartMessaging>(),
                 Command<OldCommands.ShowMessage>("_Speaker", "Guard", "_Message", "Hello"),
+                Command<OldCommands.ShowSwitch>("_Choices", new[] { "Stay", "Go" },
+                    "_Bifurcations", new System.Collections.Generic.List<Old.EventCommandList> { OldList(SetGlobal("go", false)), OldList(SetGlobal("go", true)) }),
                 Command<OldCommands.EndMessaging>(),
                 Command<OldCommands.SetVariableBool>("TargetKey", "door", "Value", true, "VariableType", VariableType.EventVariable),
                 Command<OldCommands.IfVariableBool>("Conditions", doorIsOpen,
@@ -257,6 +203,9 @@ namespace Game.Tests
             Assert.Equal(1f, bar.color.a);
             Engine.Step(5);
             Press(KeyCode.X);
+            StepUntil(() => Find<JalneNix.UI.UIOperation.DynamicMenuItemButton>("Choice0").Text == "Stay", 120);
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
             StepUntil(() => fade.color.a == 1f, 120);
             Assert.Equal(0f, Time.timeScale);
             StepUntil(() => !player.IsRunning, 120);
@@ -264,6 +213,7 @@ namespace Game.Tests
 
             Assert.Equal(hp - 2, Saves.GameContext.s_PlayerInfo.PlayerHP);
             Assert.True(fieldEvent.GetEventVariableBool("door"));
+            Assert.True(Saves.GameContext.GetBool("go"));
             Assert.False(fieldEvent.IsFirstTimeInGameContext);
             Assert.Equal(0f, fade.color.a);
             Assert.Equal(0f, bar.color.a);
@@ -271,58 +221,22 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
         }
 
-        /// <summary>
-        /// The shinen list the MainSystem prefab holds: one category with one shinen whose script is
-        /// an addressable asset.
-        /// </summary>
-        private void RegisterShinen(EventScriptAsset script)
-        {
-            AssetRegistry.Register("shinen-guid", script);
-            var shinen = new ShinenInfo
-            {
-                id = "S01", title = new ORLL.Unity.LocalizedString("Shinen/S01", "The first vision"),
-                location = new ORLL.Unity.LocalizedString("Shinen/S01Place", "Ruins"),
-                date = new ShinenDate { year = 2020, month = 5, day = 4 }, eventScript = new AssetReferenceEventScriptAsset("shinen-guid"),
-            };
-            var category = new ShinenCategoryInfo
-            {
-                id = "C01", title = new ORLL.Unity.LocalizedString("Shinen/C01", "Memories"), shinens = new ShinenCategoryInfo.ShinenInfoList { shinen },
-            };
-            var data = Set(ScriptableObject.CreateInstance<ShinenData>(), "categories", new[] { category });
-            Set(mainPrefab.GetComponent<MainSystem>(), "shinenData", data);
-        }
-
         private static GetIncrementalGameContextFlag SetTrue(VariableScope scope, string key) =>
             Set(Set(Set(new GetIncrementalGameContextFlag(), "targetKey", "none"), "defaultValue", true), "target", Variable(scope, key));
 
         [Fact]
-        public void J30_ActedFieldShinenPlaysIntroShinenAndOutroAndTheViewListsTheShinens()
+        public void J30_ActedFieldShinenPlaysIntroShinenAndOutro()
         {
-            var shinenScript = Asset("Shinen01", SetTrue(VariableScope.Event, "seen"));
-            RegisterShinen(shinenScript);
             NewGame();
             var outro = Asset("Outro", SetTrue(VariableScope.Event, "outro"));
             var fieldShinen = PlaceActable<FieldShinen>("FieldShinen");
-            Set(Set(Set(fieldShinen, "shinenId", "S01"), "introEvent", Asset("Intro", SetTrue(VariableScope.Temporary, "seeShinen"))),
-                "outroEvent", outro);
-            var templates = Node("Templates");
-            templates.SetActive(false);
-            var itemNode = Node("Item", templates.transform);
-            var item = Add<UIShinenItem>(itemNode, "dateText", Part<Text>("Date", itemNode.transform),
-                "titleText", Part<Text>("Title", itemNode.transform), "locationText", Part<Text>("Location", itemNode.transform));
-            var categoryNode = Node("Category", templates.transform);
-            var categoryPrefab = Add<UIShinenCategory>(categoryNode, "shinenItemsRoot", Part<RectTransform>("Items", categoryNode.transform),
-                "categoryTitleText", Part<Text>("Title", categoryNode.transform), "shinenItemPrefab", item);
-            var view = Node("ShinenView");
-            Add<UIShinenView>(view, "categoriesRoot", Part<RectTransform>("Categories", view.transform),
-                "shinenCategoryItemPrefab", categoryPrefab);
+            Set(fieldShinen, "shinenId", "S01", "introEvent", Asset("Intro", SetTrue(VariableScope.Temporary, "seeShinen")), "outroEvent", outro);
             Engine.Step(3);
 
-            var texts = view.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
-            Assert.Equal(new[] { new DateTime(2020, 5, 4).ToShortDateString(), "The first vision", "Ruins", "Memories" }, texts);
             Press(KeyCode.X);
             var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
-            StepUntil(() => Saves.GameContext.s_ScriptVariables.GetStore(shinenScript).HasKey("seen"), 600);
+            // The host's shinen S01 speaks in the regular window while the game is frozen.
+            ReadAndAdvance(Find<Text>("Message"), "……遠い日の記憶。");
             Assert.Equal(0f, Time.timeScale);
             StepUntil(() => Saves.GameContext.s_ScriptVariables.GetStore(outro).HasKey("outro"), 600);
             Engine.Step(2);

@@ -80,6 +80,9 @@ namespace Game.Tests
 
         private static LayerMask GroundMask => LayerMask.GetMask("Ground");
 
+        // The scene's bodies (Default) and the player's (Physical).
+        private static LayerMask Solid => LayerMask.GetMask("Default", "Physical");
+
         private static int Count(string prefab) => Object.FindObjectsOfType<Transform>().Count(t => t.name.StartsWith(prefab + "(Clone)"));
 
         // A SaveSystem holding unit, registered alone as MainSystem registers it.
@@ -138,7 +141,7 @@ namespace Game.Tests
         private static LaserIrradiator Turret(GameObject node, params object[] fields)
         {
             var pivot = Child(node, "Pivot");
-            return Set(Add<LaserIrradiator>(node, "_Laser", Beam(node), "TargetLayer", (LayerMask)1, "pointingLaserPivot", pivot.transform,
+            return Set(Add<LaserIrradiator>(node, "_Laser", Beam(node), "TargetLayer", Solid, "pointingLaserPivot", pivot.transform,
                 "pointingLaser", Add<ParticleSystem>(Child(pivot, "Pointer")), "PointingSoundSource", Add<AudioSource>(node),
                 "pointingSound", Add<WwiseBGMSource>(node), "ChargeTime", 0.5f), fields);
         }
@@ -200,7 +203,7 @@ namespace Game.Tests
                     "RandomSoundSource", Add<AudioSource>(go), "dropAttackEffect", Add<ParticleSystem>(go));
                 go = Body("Amourphouse", -12f);
                 slammer = Add<EntityAmourphouseAlpha>(go, "_SpriteRenderer", go.GetComponent<SpriteRenderer>(), "FootPosition", go.transform.Find("Foot"),
-                    "DropAttackTarget", (LayerMask)1, "RandomSoundSource", Add<AudioSource>(go), "DropAttackEffect", Add<VisualEffect>(go));
+                    "DropAttackTarget", Solid, "RandomSoundSource", Add<AudioSource>(go), "DropAttackEffect", Add<VisualEffect>(go));
                 var betaNode = Node("Beta", -12f, -5.5f);
                 Add<BoxCollider2D>(betaNode).size = new Vector2(0.4f, 0.2f);
                 beta = Add<EntityAmorphousBeta>(betaNode);
@@ -247,12 +250,12 @@ namespace Game.Tests
             {
                 var go = Body("Epsilon", 20f, -2f);
                 epsilon = Add<AmorphousEpsilon>(go, "rigidbody2D", go.GetComponent<Rigidbody2D>(), "spriteRenderer", go.GetComponent<SpriteRenderer>(),
-                    "footPosition", go.transform.Find("Foot"), "involvedLayer", (LayerMask)1, "horizontalSpeed", 3f, "movementForce", 10f);
+                    "footPosition", go.transform.Find("Foot"), "involvedLayer", Solid, "horizontalSpeed", 3f, "movementForce", 10f);
                 go = Body("Mu", 14f, 8f);
                 mu = Add<AmorphousMu>(go, "rigidbody2D", go.GetComponent<Rigidbody2D>(), "spriteRenderer", go.GetComponent<SpriteRenderer>(),
-                    "involvedLayer", (LayerMask)1, "accelForce", 5f, "maxAngularVelocity", 0.1f);
+                    "involvedLayer", Solid, "accelForce", 5f, "maxAngularVelocity", 0.1f);
                 return new Component[] { epsilon, mu, Add<AmorphousMuSoul>(Node("MuSoul"), "defaultBody", mu),
-                    Add<AmorphousEpsilonSoul>(Node("EpsilonSoul", 20f, -2f), "defaultBody", epsilon, "playerLayer", (LayerMask)1, "maxLifeTime", 60f) };
+                    Add<AmorphousEpsilonSoul>(Node("EpsilonSoul", 20f, -2f), "defaultBody", epsilon, "playerLayer", Solid, "maxLifeTime", 60f) };
             });
 
             // Epsilon pushes toward the player, charges within 2 units and blows up 2 s later.

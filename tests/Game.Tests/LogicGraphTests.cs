@@ -91,7 +91,7 @@ namespace Game.Tests
         private static ExposedUnityEvent Calls(string targetName, string method)
         {
             var e = new ExposedUnityEvent();
-            var list = TestUtil.Get<IList>(e, "calls");
+            var list = global::Host.GameScenes.Get<IList>(e, "calls");
             var call = Activator.CreateInstance(list.GetType().GetGenericArguments()[0], true);
             TestUtil.Set(call, "target", Ref<Object>(targetName));
             TestUtil.Set(call, "methodName", method);

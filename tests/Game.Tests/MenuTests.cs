@@ -28,7 +28,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// J31-J35: items, shop, pause menu, settings and HUD. The game starts as a new game from the
-    /// title with the menus the editor's MainSystem prefab holds, driven by the stand-in keyboard.
+    /// title with the menus the host's MainSystem prefab holds, driven by the stand-in keyboard.
     /// </summary>
     public class MenuTests : IDisposable
     {
@@ -57,174 +57,9 @@ namespace Game.Tests
             Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
         }
 
-        #region Building
-
-        private static RectTransform Ui(string name, Transform parent) => Node(name, parent).AddComponent<RectTransform>();
-
-        private static Text Label(string name, Transform parent) => Add<Text>(Ui(name, parent).gameObject);
-
-        private static Image Img(string name, Transform parent) => Add<Image>(Node(name, parent));
-
-        private static Sprite NewSprite() => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-
-        private static SkeuMenuGroup Group(string name, Transform parent, bool returnByCancel = true) =>
-            Add<SkeuMenuGroup>(Node(name, parent), "showOnActivate", true, "returnByCancel", returnByCancel);
-
-        private static SkeuMenuItem MenuItem(string name, SkeuMenuGroup group) =>
-            Add<SkeuMenuItem>(Node(name, group.transform), "hostMenuGroup", group);
-
-        private static UIConfirmDialog Dialog(string name, Transform parent)
-        {
-            var group = Group(name + "Group", parent);
-            return Add<UIConfirmDialog>(Node(name, parent), "targetMenuGroup", group, "titleText", Label(name + "Title", parent),
-                "messageText", Label(name + "Message", parent), "okText", Label(name + "Ok", parent),
-                "cancelText", Label(name + "Cancel", parent), "okButton", MenuItem("Ok", group), "cancelButton", MenuItem("Cancel", group));
-        }
-
-        private static ItemPreviewer Previewer(string name, Transform parent) => Add<ItemPreviewer>(Node(name, parent),
-            "iconImage", Img(name + "Icon", parent), "displayNameText", Label(name + "Name", parent), "descriptionText", Label(name + "Text", parent));
-
-        private static ItemDictionaryEntry Entry(string name, string className, int cap, bool usable)
-        {
-            AssetRegistry.Register(name + "Icon", NewSprite());
-            return new ItemDictionaryEntry
-            {
-                Name = name, ClassName = className, UseEntry = true, IsGroupable = true, MaxGroupingCount = cap,
-                IsUsable = usable, ShowUse = usable, DoConsume = usable, IsThrowable = usable, ShowThrow = usable,
-                DisplayName = new LocalizedString("Item/DisplayName/" + name, name),
-                Description = new LocalizedString("Item/Description/" + name, name + " text"),
-                ItemIconReference = new AssetReferenceSprite(name + "Icon")
-            };
-        }
-
-        /// <summary>
-        /// The host's MainSystem prefab with the menus of J31-J35 added (item entries, screw counter,
-        /// pause menu with item, system and shinen pages, shop and obsolete shop, HUD parts), a new
-        /// game started from the title, then the scene's persistent UnityEvent calls made.
-        /// </summary>
-        private static void StartGame()
-        {
-            var main = BuildMainSystemPrefab();
-            var holder = main.transform.parent;
-            var t = main.transform;
-            var ms = main.GetComponent<MainSystem>();
-            var hud = Get<HUDManager>(ms, "_HUDManagerInstance");
-            var ui = hud.transform;
-            var players = main.GetComponentInChildren<PlayerSystem>(true);
-            var yokaze = Get<GameObject>(players, "DefaultBodyPrefab");
-
-            // Items: dictionary, lantern light on the body and screw counter.
-            var entries = Get<ItemDictionaryEntryList>(Get<ItemDictionary>(ms, "itemDictionary"), "_Entries");
-            entries.Add(Entry("GreenTea", "ItemGreenTea", 3, true));
-            entries.Add(Entry("Lantern", "ItemLantern", 1, false));
-            Node("ItemLanternLight", yokaze.transform).SetActive(false);
-            Add<UIHUDScrews>(Node("Screws", ui), "screwsText", Label("ScrewsText", ui));
-
-            // Pause menu: tabs, item page with its commands and detail view, system and shinen pages.
-            var pause = Node("PauseMenu", ui);
-            var root = Node("PauseRoot", pause.transform).transform;
-            var tabs = Group("Tabs", root);
-            foreach (var tab in new[] { "ItemsTab", "SystemTab", "ShinenTab" }) MenuItem(tab, tabs);
-            Set(players, "_PauseMenu", Add<PauseMenu>(pause, "_HUDManager", hud, "pauseMenuRoot", root.gameObject,
-                "defaultMenuGroup", tabs, "statusPanel", Add<SkeuAnimatableGroup>(Node("Status", root))));
-            var row = Node("ItemRow", holder);
-            Add<UISystemMenuItemPageListItem>(row, "autoFindParentMenuGroupIfNeeded", true, "itemIconImage", Add<Image>(row),
-                "itemDisplayNameText", Label("RowName", row.transform), "itemCountText", Label("RowCount", row.transform));
-            var command = Node("CommandRow", holder);
-            Add<UICommandMenuItem>(command, "autoFindParentMenuGroupIfNeeded", true, "labelText", Label("CommandLabel", command.transform));
-            var items = Group("Items", root);
-            var page = Add<UISystemMenuItemPage>(Node("ItemPage", root), "itemsMenuGroup", items, "itemsMenuItemPrefab", row,
-                "commandsMenuGroup", Add<UICommandMenuGroup>(Node("Commands", root), "showOnActivate", true, "menuItemPrefab", command));
-            Add<UISystemMenuItemPageItemDetailView>(Node("ItemDetail", root), "targetMenuGroup", items, "itemIconImage", Img("DetailIcon", root),
-                "itemDisplayNameText", Label("DetailName", root), "itemDescriptionText", Label("DetailDescription", root),
-                "updateMode", Seldemex.Utilities.Math.UpdateMode.Unscaled);
-            var system = Group("System", root);
-            MenuItem("Reload", system);
-            MenuItem("ToTitle", system);
-            Add<UISystemMenuSystemPage>(Node("SystemPage", root), "fade", Fade(Node("SystemFade", root)));
-            var shinen = Node("ShinenItem", holder).transform;
-            var category = Node("ShinenCategory", holder).transform;
-            Add<UIShinenView>(Node("ShinenView", root), "categoriesRoot", Ui("Categories", root), "categoryMenu", Group("Shinen", root),
-                "shinenCategoryItemPrefab", Add<UIShinenCategory>(category.gameObject, "shinenItemsRoot", Ui("Entries", category),
-                    "categoryTitleText", Label("CategoryTitle", category), "shinenItemPrefab", Add<UIShinenItem>(shinen.gameObject,
-                        "dateText", Label("Date", shinen), "titleText", Label("Title", shinen), "locationText", Label("Location", shinen))));
-            var memory = new ShinenInfo { id = "S1", title = new LocalizedString("Shinen/S1", "First light"), location = new LocalizedString("Shinen/L1", "Ruins"), date = new ShinenDate() };
-            Set(ms, "shinenData", Set(ScriptableObject.CreateInstance<ShinenData>(), "categories", new[]
-            {
-                new ShinenCategoryInfo { id = "C", title = new LocalizedString("Shinen/C", "Memories"), shinens = new ShinenCategoryInfo.ShinenInfoList { memory } }
-            }));
-
-            // Shop: entry list, previewer and confirm dialog.
-            var shopNode = Node("Shop", ui).transform;
-            var shopRow = Node("ShopRow", holder);
-            Add<UIShopDataEntryListViewItem>(shopRow, "autoFindParentMenuGroupIfNeeded", true, "itemIconImage", Add<Image>(shopRow),
-                "itemDisplayNameText", Label("ShopName", shopRow.transform), "itemPriceText", Label("Price", shopRow.transform), "unpurchasableColor", Color.red);
-            var list = Ui("ShopList", shopNode);
-            var shop = Add<UIShop>(shopNode.gameObject, "listView", Add<UIShopDataEntryListView>(list.gameObject, "showOnActivate", true,
-                    "returnByCancel", false, "listViewItemPrefab", shopRow, "itemRoot", list),
-                "titleText", Label("ShopTitle", shopNode), "itemPreviewer", Previewer("Preview", shopNode), "confirmDialog", Dialog("Confirm", shopNode));
-
-            // Obsolete shop on the HUD: GeneralItemList with a RegularItemListView on the legacy menus.
-            Set(ms, "_UIOperationManagerInstance", Add<JalneNix.UI.UIOperation.UIOperationManager>(Node("UIOperation", t),
-                "MonoColors", new[] { Color.white, Color.white, Color.white, Color.gray }));
-            var legacyRow = Node("LegacyRow", holder);
-            Add<RegularItemListViewItem>(legacyRow, "itemNameLabel", Label("LegacyName", legacyRow.transform),
-                "itemIconImage", Img("LegacyIcon", legacyRow.transform), "itemSubLabel", Label("LegacyPrice", legacyRow.transform));
-            var legacy = Node("LegacyShop", ui).transform;
-            var panel = Node("LegacyPanel", legacy).transform;
-            var rows = Ui("LegacyRows", panel);
-            var view = Add<RegularItemListView>(panel.gameObject, "elementTemplete", legacyRow, "elementRoot", rows, "itemsPerPage", 5,
-                "itemHeight", 40, "menuGroup", Add<RegularItemListViewMenuGroup>(rows.gameObject, "AutoSelectDefaultNode", true),
-                "scrollTarget", rows, "scrollMask", Ui("LegacyMask", panel), "upMarker", Img("Up", panel), "downMarker", Img("Down", panel));
-            Set(hud, "shopPanel", Add<Shop>(legacy.gameObject, "target", panel.gameObject,
-                "itemList", Add<GeneralItemList>(panel.gameObject, "view", view, "previewer", Previewer("LegacyPreview", legacy))));
-
-            // HUD: panels, HP and SP stickers, soul glyphs, progress, tutorial, possessable info.
-            var tip = Ui("HpTip", holder);
-            var tipTemplate = Add<UIStatusStickerHpTip>(tip.gameObject, "tipImage", Img("TipFill", tip), "line", Img("TipLine", tip),
-                "filledColor", Color.green, "damagedColor", Color.red);
-            var hp = Ui("HpSticker", ui);
-            var sp = Node("SpSticker", ui);
-            var spTips = Ui("SpTips", sp.transform);
-            for (int i = 0; i < 5; i++) Add<Image>(Ui("SpTip" + i, spTips).gameObject);
-            Set(hud, "Panels", new[] { Node("PanelA", ui), Node("PanelB", ui) }, "hudComponents", new Object[]
-            {
-                Add<UIStatusSticker>(Node("StatusSticker", ui), "hudManager", hud,
-                    "hpSticker", Add<UIStatusStickerHp>(hp.gameObject, "tipsRoot", Ui("HpTips", hp), "templateTipHeadBottom", tipTemplate,
-                        "templateTipBottom", tipTemplate, "templateTipTop", tipTemplate),
-                    "spSticker", Add<UIStatusStickerSp>(sp, "tipsRoot", spTips, "tipActiveColor", Color.cyan, "tipInactiveColor", Color.gray))
-            });
-            var canvas = Ui("HUDCanvas", ui);
-            Add<Canvas>(canvas.gameObject);
-            var glyph = Ui("Glyph", holder).gameObject;
-            var soul = Add<UISoulGlyphsManager>(Node("SoulGlyphs", canvas), "glyphsRoot", Ui("Glyphs", canvas), "glyphSprites", new[] { NewSprite() },
-                "glyphTemplate", Add<UISoulGlyph>(glyph, "glyphImage", Add<Image>(glyph), "glyphParticleSystem", Add<ParticleSystem>(glyph)));
-            var tutorial = Add<UITutorial>(Node("Tutorial", ui), "fade", Fade(Node("TutorialFade", ui)),
-                "messageText", Add<TextMeshProUGUI>(Node("TutorialText", ui)), "inputReceiver", players.InputReceiverMain);
-            var info = Ui("InfoContainer", Node("PossessableInfo", ui).transform);
-            Add<UIPossessableInfo>(info.parent.gameObject, "container", info, "displayNameText", Label("InfoName", info), "iconImage", Img("InfoIcon", info),
-                "uiOperationGuide", Add<UIOperationGuide>(Node("OperationGuide", ui), "guideText", Add<TextMeshProUGUI>(Node("GuideText", ui))));
-            Set(main.GetComponentInChildren<CameraManager>(true), "HUDCamera", Add<Camera>(Node("HUDCamera", t)));
-
-            Set(ms, "subsystems", Get<Object[]>(ms, "subsystems").Concat(new Object[] { shop, tutorial }).ToArray(),
-                "GameContextHolder", Get<MonoBehaviour[]>(ms, "GameContextHolder").Concat(new MonoBehaviour[] { page, soul }).ToArray());
-            AssetRegistry.Register(MainSystemKey, main);
-
-            NewGame();
-
-            foreach (var tab in new[] { "Items", "System", "Shinen" })
-                Find<SkeuMenuItem>(tab + "Tab").OnSubmitObservable.Subscribe(_ => Find<SkeuMenuGroup>(tab).EnterMenuGroup());
-            Get<UnityEvent>(Object.FindObjectOfType<UISystemMenuItemPage>(), "togglePause")
-                .AddListener(Players.TogglePause);
-            var systemPage = Object.FindObjectOfType<UISystemMenuSystemPage>();
-            Find<SkeuMenuItem>("Reload").OnSubmitObservable.Subscribe(_ => systemPage.ButtonReload());
-            Find<SkeuMenuItem>("ToTitle").OnSubmitObservable.Subscribe(_ => systemPage.ButtonReturnToTitle());
-            Object.FindObjectOfType<UIShopDataEntryListView>().OnCancel.AddListener(Sys<UIShop>().CloseShop);
-        }
+        #region Helpers
 
         private static T Sys<T>() where T : ISubsystem => SubsystemManager.GetSystem<T>();
-
-        private static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>().First(c => c.name == name);
 
         private static string TextOf(string name) => Find<Text>(name).text;
 
@@ -248,16 +83,6 @@ namespace Game.Tests
             Engine.Step(frames);
         }
 
-        /// <summary>
-        /// Submits the item at index of the active group, moving there from its top.
-        /// </summary>
-        private static void Choose(int index)
-        {
-            for (int i = 0; i < 4; i++) Press(KeyCode.UpArrow, 2);
-            for (int i = 0; i < index; i++) Press(KeyCode.DownArrow, 2);
-            Press(KeyCode.Return);
-        }
-
         #endregion
 
         #region J31 Items
@@ -265,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void J31_PickUpNoticeGroupsCommandsAndScrewCounter()
         {
-            StartGame();
+            NewGame();
             var got = 0;
             var tea = new GameObject("Tea").AddComponent<FieldItem>();
             tea.SetItem("GreenTea", 2);
@@ -275,7 +100,7 @@ namespace Game.Tests
             Engine.Step(2);
             Assert.False(tea);
             Assert.Equal((1, 2), (got, Group("GreenTea").Count));
-            Assert.Equal("GreenTea x2", Find<ItemGetElement>("ItemGetElement(Clone)").GetComponentInChildren<Text>().text);
+            Assert.Equal("緑茶 x2", Find<ItemGetElement>("ItemGetElement(Clone)").GetComponentInChildren<Text>().text);
 
             Assert.Null(Items.AddItem("Screw", 42));
             Items.AddItem("Lantern");
@@ -294,7 +119,7 @@ namespace Game.Tests
         [Fact]
         public void PouchGroupsEqualItemsUpToTheirCap()
         {
-            StartGame();
+            NewGame();
             Assert.Null(Items.AddItem("GreenTea", 2, false));
             Items.AddItem(Items.CreateItem("GreenTea"), 1, false);
             Assert.Equal("You can't have it any more", Items.AddItem("GreenTea").Message);
@@ -323,7 +148,7 @@ namespace Game.Tests
         /// </summary>
         private static UIShop OpenShop(int screws)
         {
-            StartGame();
+            NewGame();
             Items.AddItem("Screw", screws, false);
             var field = new GameObject("ShopKeeper").AddComponent<JalneNix.EventSystem.FieldShop>();
             Set(field, "shopData", new ShopData(new LocalizedString("Shop/Title", "Tea shop"), new[]
@@ -343,13 +168,13 @@ namespace Game.Tests
             var rows = Object.FindObjectsOfType<UIShopDataEntryListViewItem>();
             Assert.True(shop.IsRunning && Frozen);
             Assert.Equal("Tea shop", TextOf("ShopTitle"));
-            Assert.Equal(new[] { "GreenTea", "Lantern" }, rows.Select(r => r.GetComponentInChildren<Text>().text));
+            Assert.Equal(new[] { "緑茶", "ランタン" }, rows.Select(r => r.GetComponentInChildren<Text>().text));
             Assert.Equal(Color.red, rows[1].transform.Find("Price").GetComponent<Text>().color);
-            Assert.Equal("GreenTea", TextOf("PreviewName"));
+            Assert.Equal("緑茶", TextOf("PreviewName"));
 
             Press(KeyCode.Return);
             Assert.Equal("ConfirmGroup", Active);
-            Assert.EndsWith("を ￥10 で購入しますか？", TextOf("ConfirmMessage"));
+            Assert.Equal("「緑茶」を ￥10 で購入しますか？", TextOf("ConfirmMessage"));
             Press(KeyCode.Return);
             Assert.Equal((20, 1, "000020", "ShopList"), (Group("Screw").Count, Group("GreenTea").Count, TextOf("ScrewsText"), Active));
 
@@ -386,7 +211,7 @@ namespace Game.Tests
         [Fact]
         public void ObsoleteShopListsEntriesWithPricesAndClosesOnSelection()
         {
-            StartGame();
+            NewGame();
             var shop = MainSystem.Instance.HUDManagerInstance.ShopPanel;
             var closed = false;
             shop.Show(new[] { new ShopEntry { ItemDictionaryName = "GreenTea", Price = 10 }, null, new ShopEntry { ItemDictionaryName = "Lantern", Price = 50 } })
@@ -394,9 +219,9 @@ namespace Game.Tests
             Engine.Step(5);
 
             var rows = Object.FindObjectsOfType<RegularItemListViewItem>();
-            Assert.Equal(new[] { "GreenTea", "Lantern" }, rows.Select(r => r.transform.Find("LegacyName").GetComponent<Text>().text));
+            Assert.Equal(new[] { "緑茶", "ランタン" }, rows.Select(r => r.transform.Find("LegacyName").GetComponent<Text>().text));
             Assert.Equal(new[] { "10", "50" }, rows.Select(r => r.transform.Find("LegacyPrice").GetComponent<Text>().text));
-            Assert.Equal("GreenTea", TextOf("LegacyPreviewName"));
+            Assert.Equal("緑茶", TextOf("LegacyPreviewName"));
             Assert.Throws<InvalidOperationException>(() => shop.Show(new ShopEntry[0]));
 
             // The row's submit trigger selects it; the shop's own handler closes the list first.
@@ -426,16 +251,16 @@ namespace Game.Tests
         [Fact]
         public void J33_PauseMenuItemCommandsSystemAndShinenPages()
         {
-            StartGame();
+            NewGame();
             Items.AddItem("GreenTea", 2, false);
             Items.AddItem("Lantern", 1, false);
             Player.PlayerHP = 1;
 
             OpenItemPage();
             Assert.True(Frozen && Sys<BGMSystem>().SuppressionEffect.IsLocked);
-            Assert.Equal(new[] { "GreenTea", "Lantern" }, Object.FindObjectsOfType<UISystemMenuItemPageListItem>()
+            Assert.Equal(new[] { "緑茶", "ランタン" }, Object.FindObjectsOfType<UISystemMenuItemPageListItem>()
                 .Select(r => r.transform.Find("RowName").GetComponent<Text>().text));
-            Assert.Equal(("GreenTea", "GreenTea text"), (TextOf("DetailName"), TextOf("DetailDescription")));
+            Assert.Equal(("緑茶", "温かい緑茶。HPが2回復する。"), (TextOf("DetailName"), TextOf("DetailDescription")));
             Press(KeyCode.Return);
             Assert.Equal("Commands", Active);
             Assert.Equal(new[] { "使う", "すてる", "もどる" }, Commands());
@@ -448,7 +273,7 @@ namespace Game.Tests
             Press(KeyCode.X);
             Choose(2);
             Assert.Equal("Shinen", Active);
-            Assert.Equal(new[] { "Memories", "First light", "Ruins" }, new[] { "CategoryTitle", "Title", "Location" }.Select(TextOf));
+            Assert.Equal(new[] { "記憶", "はじまりの記憶", "遺跡" }, new[] { "CategoryTitle", "Title", "Location" }.Select(TextOf));
 
             // Escape closes the whole menu and unpauses.
             Press(KeyCode.Escape);
@@ -468,7 +293,7 @@ namespace Game.Tests
         [Fact]
         public void UseThrowAndCustomCommandOnTheLastItemOfAGroup()
         {
-            StartGame();
+            NewGame();
             foreach (var name in new[] { "GreenTea", "GreenTea", "Lantern" }) Items.AddItem(name, 1, false);
             Player.PlayerHP = 1;
             OpenItemPage();
@@ -524,57 +349,15 @@ namespace Game.Tests
             Localizer.Initialize(streaming, GuidA, GuidA);
         }
 
-        private static LocalizedString Text(string key) => new LocalizedString("UI/Settings/" + key, key);
-
         /// <summary>
-        /// Settings screen: tabs entering the sound, graphics and gameplay pages (UISettings shows
-        /// the entered one), built inactive and then woken as a loaded scene is.
+        /// A new game, then the pause menu's settings page: Escape, then its fourth tab.
         /// </summary>
-        private static void BuildSettings()
+        private static void OpenSettings()
         {
-            var root = Node("Settings");
-            root.SetActive(false);
-            var t = root.transform;
-            Add<LocalizationManager>(Node("Localization", t), "DefaultPackGuid", JapanesePack, "InitializeOnAwake", true);
-            Events(t);
-            var tabs = Group("SettingsTabs", t);
-            Add<SkeuManager>(Node("SkeuManager", t), "defaultMenuGroup", tabs);
-
-            var sound = Group("Sound", t);
-            var volumes = new[] { "Master", "BGM", "SE" }.Select(n => Add<SkeuMenuItemVolume>(Node(n, sound.transform),
-                "hostMenuGroup", sound, "volumeIndicator", Img(n + "Fill", t))).ToArray();
-            var soundSettings = Add<SoundSettings>(Node("SoundSettings", t));
-            foreach (var n in new[] { "master", "bgm", "se" }) Get<AK.Wwise.RTPC>(soundSettings, n + "VolumeRtpc").Name = n;
-            Add<UISoundSettings>(Node("UISound", t), "soundSettings", soundSettings, "masterVolumeSlider", volumes[0],
-                "bgmVolumeSlider", volumes[1], "seVolumeSlider", volumes[2]);
-
-            var graphics = Group("Graphics", t, false);
-            SkeuMenuItemCombo Combo(string name, SkeuMenuGroup group) =>
-                Add<SkeuMenuItemCombo>(Node(name, group.transform), "hostMenuGroup", group, "label", Label(name + "Label", t));
-            Add<UIGraphicsSettings>(Node("UIGraphics", t), "menuGroup", graphics, "fullScreenModeMenuItem", Combo("Mode", graphics),
-                "resolutionMenuItem", Combo("Resolution", graphics), "applyMenuItem", MenuItem("Apply", graphics), "dialog", Dialog("Dialog", t),
-                "applyDialogTitle", Text("Apply"), "applyDialogMessage", Text("Keep"), "applyDialogApplyLabel", Text("Keep"),
-                "applyDialogRevertLabel", Text("Revert"), "cancelDialogTitle", Text("Discard"), "cancelDialogMessage", Text("Discard"),
-                "cancelDialogApplyLabel", Text("Leave"), "cancelDialogRevertLabel", Text("Stay"));
-
-            var gameplay = Group("Gameplay", t);
-            Add<UIGameplaySettings>(Node("UIGameplay", t), "languageMenuItem", Combo("Language", gameplay),
-                "languageDetailText", Label("LanguageDetail", t), "languageDetailFormat", "{0} {1}");
-
-            var pages = new[] { sound, graphics, gameplay };
-            var settings = Add<UISettings>(Node("UISettings", t), "pages", pages.Cast<SkeuAnimatableElement>().ToArray());
-            for (int i = 0; i < pages.Length; i++)
-            {
-                var page = i;
-                MenuItem(pages[i].name + "Tab", tabs).OnSubmitObservable.Subscribe(_ =>
-                {
-                    settings.ShowPage(page);
-                    pages[page].EnterMenuGroup();
-                });
-            }
-
-            root.SetActive(true);
-            Engine.Step(30);
+            NewGame();
+            Press(KeyCode.Escape);
+            Choose(3);
+            Assert.Equal("SettingsTabs", Active);
         }
 
         private static float Rtpc(string name) =>
@@ -588,7 +371,7 @@ namespace Game.Tests
         public void J34_SettingsPagesSetVolumesDisplayAndLanguageKeptAcrossARestart()
         {
             UseTwoPacks();
-            BuildSettings();
+            OpenSettings();
 
             // Sound: master down one step, BGM down two.
             Press(KeyCode.Return);
@@ -625,14 +408,12 @@ namespace Game.Tests
             NoErrors();
 
             // Restart: a new process on the same data folder, its screen and sound engine at defaults.
-            Engine.Reset();
+            EndGame();
             Screen.SetResolution(640, 360, FullScreenMode.Windowed);
             new AK.Wwise.RTPC { Name = "bgm" }.SetGlobalValue(0f);
             Register();
-            Boot();
-            Engine.Step(2);
+            OpenSettings();
             Assert.Equal((1280, 720, FullScreenMode.FullScreenWindow), (Screen.width, Screen.height, Screen.fullScreenMode));
-            BuildSettings();
             Assert.Equal(new[] { 0.9f, 0.8f, 1f }, new[] { "Master", "BGM", "SE" }.Select(v => (float)Math.Round(Find<SkeuMenuItemVolume>(v).Volume, 4)));
             Assert.Equal(0.8f, Rtpc("bgm"), 4);
             Assert.Equal("1280x720", TextOf("ResolutionLabel"));
@@ -642,7 +423,7 @@ namespace Game.Tests
         public void RevertedDisplayIsNotKeptAndLeavingUnsavedChangesAsksFirst()
         {
             Screen.SetResolution(1920, 1080, FullScreenMode.FullScreenWindow);
-            BuildSettings();
+            OpenSettings();
 
             // Nothing changed: cancel leaves at once.
             Choose(1);
@@ -656,7 +437,7 @@ namespace Game.Tests
             Assert.Equal(1280, Screen.width);
             Choose(1);
             Assert.Equal(1920, Screen.width);
-            Assert.False(PlayerPrefs.HasKey("JalneNix.GraphicsSettings.DisplaySettingsSet.Width"));
+            Assert.Equal(1920, Display("Width"));
 
             // Cancel with 1280x720 unsaved: "Stay" keeps the page, "Leave" leaves it.
             Press(KeyCode.X);
@@ -715,7 +496,7 @@ namespace Game.Tests
         [Fact]
         public void J35_HudStickersGlyphsPanelsAndProgress()
         {
-            StartGame();
+            NewGame();
             var hud = MainSystem.Instance.HUDManagerInstance;
             Player.PlayerMaxSP = 4;
             Player.PlayerMaxHP = 5;
@@ -764,7 +545,7 @@ namespace Game.Tests
         [Fact]
         public void PossessedBodyInfoAndGuideTutorialAreaAndOpeningAnimation()
         {
-            StartGame();
+            NewGame();
             var players = Players;
 
             // Liberated, then possessing a Mu: its name, icon and operation guide show.

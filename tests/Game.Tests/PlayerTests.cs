@@ -26,9 +26,7 @@ using Random = UnityEngine.Random;
 namespace Game.Tests
 {
     /// <summary>
-    /// J16-J20: the player in the first area after a new game, as the host starts it. The scene
-    /// parts the host's game lacks (ground, the body's layer, slash, soul tip collector) are added
-    /// as the editor would have set them.
+    /// J16-J20: the player in the first area after a new game, as the host starts it.
     /// </summary>
     public class PlayerTests : IDisposable
     {
@@ -39,7 +37,6 @@ namespace Game.Tests
             this.output = output;
             FreshGame();
             NewGame();
-            Rig();
         }
 
         public void Dispose()
@@ -58,25 +55,6 @@ namespace Game.Tests
             var collider = go.AddComponent<T>();
             collider.isTrigger = trigger;
             return collider;
-        }
-
-        /// <summary>
-        /// Ground under the save point; the body on the Physical layer, its slash, forces and soul tip
-        /// collector.
-        /// </summary>
-        private static void Rig()
-        {
-            var ground = Node("Ground", null, At + new Vector3(0f, -1f, 1.5f));
-            Collider<BoxCollider2D>(ground, "Ground").size = new Vector2(40f, 1f);
-
-            var slash = Node("Slash", Get<GameObject>(Players, "DefaultBodyPrefab").transform.parent);
-            Add<AttackUnit>(slash, "_Animator", slash.AddComponent<Animator>());
-            var yokaze = Players.Yokaze;
-            yokaze.gameObject.layer = LayerMask.NameToLayer("Physical");
-            Set(yokaze, "SlashEffects", new[] { slash }, "SpeedForce", 10f, "JumpForce", 5f);
-            var collector = Node("SoulTipCollector", yokaze.transform);
-            Collider<CircleCollider2D>(collector, "Default", true).radius = 2f;
-            collector.AddComponent<SoulTipCollector>();
         }
 
         /// <summary>
@@ -181,7 +159,7 @@ namespace Game.Tests
             Assert.False(item);
             Assert.Equal(3, items.Items.Single(g => g.ItemTemplete.Name == "Screw").Count);
             Assert.Null(Subject.CurrentActionInfo);
-            Assert.Equal("Screw x3", Object.FindObjectOfType<ItemGetElement>().GetComponentInChildren<Text>().text);
+            Assert.Equal("ネジ x3", Object.FindObjectOfType<ItemGetElement>().GetComponentInChildren<Text>().text);
         }
 
         [Fact]

@@ -74,7 +74,11 @@ namespace Game.Tests
             var slot = SaveUnitLoading.LatestActiveSaveSlot;
             Saves.GameContext.s_PlayerInfo.PlayerHP = 1;
 
-            Page().ButtonReload();
+            // Pause menu, system page, Reload.
+            Press(KeyCode.Escape);
+            Engine.Step(30);
+            Choose(1);
+            Choose(0);
             StepUntil(() => Initialized && MainSystem.Instance != first && !SceneManager.GetSceneByName("SaveUnitLoading").isLoaded);
 
             Assert.False(first);
@@ -84,21 +88,17 @@ namespace Game.Tests
             MainSystem.Instance.QuitGame();
             Assert.True(Engine.Quitting);
 
-            Page().ButtonReturnToTitle();
+            // Pause menu, system page, To title.
+            Engine.Step(30);
+            Press(KeyCode.Escape);
+            Engine.Step(30);
+            Choose(1);
+            Choose(1);
             StepUntil(() => SceneManager.GetActiveScene().name == "Title");
 
             Assert.False(MainSystem.Instance);
             Assert.False(SubsystemManager.IsInitialized);
             Assert.Single(SaveUnitIO.GetExistingSlots());
-        }
-
-        /// <summary>
-        /// The pause menu's system page with its fade.
-        /// </summary>
-        private static UISystemMenuSystemPage Page()
-        {
-            var page = Node("SystemPage", MainSystem.Instance.transform);
-            return Add<UISystemMenuSystemPage>(page, "fade", Fade(page));
         }
 
         [Fact]

@@ -164,7 +164,7 @@ namespace Game.Tests
             Build();
             var log = new List<string>();
             var item = mainItems[0];
-            TestUtil.Get<UnityEvent>(item, "onSubmit").AddListener(() => log.Add("event"));
+            Host.GameScenes.Get<UnityEvent>(item, "onSubmit").AddListener(() => log.Add("event"));
             item.OnSubmitObservable.Subscribe(new Observer(() => log.Add("observable")));
             item.gameObject.AddComponent<SubmitHandler>().Log = log;
 

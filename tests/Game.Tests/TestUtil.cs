@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -20,8 +21,6 @@ namespace Game.Tests
     public static class TestUtil
     {
         public static T Set<T>(T target, string field, object value) => GameScenes.Set(target, field, value);
-
-        public static TValue Get<TValue>(object target, string field) => (TValue)GameScenes.Field(target.GetType(), field).GetValue(target);
 
         /// <summary>
         /// Resets the engine and the game's static state that an earlier test may have left
@@ -46,7 +45,7 @@ namespace Game.Tests
             AssetRegistry.Clear();
             foreach (var locker in new[] { SaveUnitIO.IsBusyForSavingLocker, SaveUnitIO.IsBusyForLoadingLocker })
             {
-                foreach (var key in Get<List<object>>(locker, "Keys").ToArray()) locker.Unlock(key);
+                foreach (var key in GameScenes.Get<List<object>>(locker, "Keys").ToArray()) locker.Unlock(key);
             }
 
             // Engine.Reset drops the waits of a save left running, which would hold the queue.
@@ -54,7 +53,7 @@ namespace Game.Tests
             Set(queue, "IsRunning", false);
             foreach (var name in new[] { "Requests", "SavingRecords" })
             {
-                var records = Get<object>(queue, name);
+                var records = GameScenes.Get<object>(queue, name);
                 records.GetType().GetMethod("Clear").Invoke(records, null);
             }
 
@@ -85,11 +84,25 @@ namespace Game.Tests
             Engine.Reset();
         }
 
+        /// <summary>
+        /// The first loaded component of that type on an object of that name.
+        /// </summary>
+        public static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>().First(c => c.name == name);
+
         public static bool Initialized => MainSystem.Instance && MainSystem.Instance.Status.Value == MainSystemStatus.Initialized;
 
         public static PlayerSystem Players => SubsystemManager.GetSystem<PlayerSystem>();
 
         public static SaveSystem Saves => SubsystemManager.GetSystem<SaveSystem>();
+
+        /// <summary>
+        /// The exceptions logged, less those the first commit's own teardown logs when the game is
+        /// left, as in Unity: an Update in the frame of the unload, or an OnDestroy after it, asking
+        /// for MainSystem or a subsystem once they are gone.
+        /// </summary>
+        public static string[] Thrown => Engine.LogMessages.Where(m => m.Type == LogType.Exception).Select(m => m.Message)
+            .Where(m => !new[] { "PauseMenu.OnDestroy", "UIShop.OnDestroy", "PlayerSubject.Update", "UISoulGlyphsManager.Update" }.Any(m.Contains))
+            .ToArray();
 
         public static void NoErrors() => Assert.Equal("", string.Join("\n", Engine.LogMessages
             .Where(m => m.Type == LogType.Exception || m.Type == LogType.Error).Select(m => m.Message)));
@@ -110,6 +123,18 @@ namespace Game.Tests
         {
             StandInKeyboard.Press(key, frames);
             Engine.Step(frames + 1);
+        }
+
+        /// <summary>
+        /// Submits the item at index of the active menu group, moving there from its top, then
+        /// gives the menus half a second to move.
+        /// </summary>
+        public static void Choose(int index)
+        {
+            for (int i = 0; i < 4; i++) Press(KeyCode.UpArrow);
+            for (int i = 0; i < index; i++) Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Engine.Step(28);
         }
 
         /// <summary>

@@ -260,7 +260,7 @@ namespace Game.Tests
             var sub = Group<MenuGroup>("Sub", "S0");
             Set(sub, "CanGoBackByCancelButton", true);
             var canceled = 0;
-            Get<UnityEngine.Events.UnityEvent>(sub, "OnCanceledEvent").AddListener(() => canceled++);
+            GameScenes.Get<UnityEngine.Events.UnityEvent>(sub, "OnCanceledEvent").AddListener(() => canceled++);
             Engine.Step();
             ((DynamicMenuItemButton)root.ChildMenuNodes[1]).onClick.AddListener(() => sub.Activate(true));
             root.Activate(false);
@@ -499,6 +499,7 @@ namespace Game.Tests
         public void TFCDMoveToEnding_InGame_UnloadsMainSystemFirst()
         {
             var prefab = GameScenes.Register();
+            GameScenes.RunHooks(RuntimeInitializeLoadType.BeforeSplashScreen);
             SceneRegistry.Register("TFCD_Ending", () => new GameObject("Ending"));
             // As SaveUnitLoading starts a new game, without its save to a slot.
             var main = UnityEngine.Object.Instantiate(prefab).GetComponent<MainSystem>();
@@ -523,7 +524,7 @@ namespace Game.Tests
             Assert.True(unloaded);
             Assert.False(main);
             Assert.Equal("TFCD_Ending", SceneManager.GetActiveScene().name);
-            Assert.DoesNotContain(Engine.LogMessages, m => m.Type == LogType.Exception);
+            Assert.Empty(Thrown);
         }
     }
 }

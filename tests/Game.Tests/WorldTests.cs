@@ -34,6 +34,8 @@ namespace Game.Tests
         public WorldTests()
         {
             mainPrefab = FreshGame();
+            // As the process starts: the Discord client the prefab's activity updater uses.
+            RunHooks(RuntimeInitializeLoadType.BeforeSplashScreen);
             var layout = Get<AreaLayout>(mainPrefab.GetComponent<MainSystem>(), "areaLayout");
             for (int i = 0; i < Names.Length; i++)
             {
@@ -157,10 +159,7 @@ namespace Game.Tests
         [Fact]
         public void J11_AreaNameShowsTheReadyAreaAndATriggerNameAndDiscordGetsTheArea()
         {
-            var discord = typeof(JalneNix.DiscordIntegration.DiscordIntegration);
-            var client = discord.GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Static);
-            if (client.GetValue(null) == null) discord.GetMethod("InitializeClient", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-            new GameObject("Discord").AddComponent<DiscordActivityUpdater>();
+            var client = typeof(JalneNix.DiscordIntegration.DiscordIntegration).GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Static);
             StartAt("AreaA");
             var banner = Players.AreaName;
             var text = Get<Text>(banner, "areaNameText");
