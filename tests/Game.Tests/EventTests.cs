@@ -178,6 +178,8 @@ namespace Game.Tests
             Assert.Equal(5, Saves.GameContext.ScenarioStates.MainScenario.Phase);
             Assert.Equal(1, Saves.GameContext.ScenarioStates.MainScenario.Chapter);
             Assert.True(Saves.Current.IncrementalGameContext.BoolVariables["talked"]);
+            var saving = SaveUnitIO.SaveAsync(Saves.Current, SaveUnitLoading.LatestActiveSaveSlot);
+            StepUntil(() => saving.GetAwaiter().IsCompleted);
             SaveUnitIO.UpdateSaveSlotsFromFileSystem();
             var loading = SaveUnitIO.LoadAsync(SaveUnitIO.GetExistingSlots().Single());
             StepUntil(() => loading.GetAwaiter().IsCompleted);
@@ -197,6 +199,8 @@ namespace Game.Tests
             Engine.Step();
             var asset = Asset("Dialog",
                 Message("JalneNixRegular", "Hello there"),
+                Set(Message("JalneNixRegular", "Unset"), "settings", Set(new JalneNixRegularDialogShowMessageSettings(), "message", "Unset",
+                    "localizedMessage", new ORLL.Unity.LocalizedString("", ""))),
                 Set(new DialogShowMenuCommand(), "bifurcations", new[] { Choice("Action/Default/Pick", "pick"), Choice("Action/Default/Possess", "possess") }),
                 new DialogCloseCommand(),
                 Message("CutSubtitles", "Subtitle"),
@@ -207,6 +211,7 @@ namespace Game.Tests
             var context = player.CurrentContext;
 
             ReadAndAdvance(message, "Hello there");
+            ReadAndAdvance(message, "Unset");
             StepUntil(() => SkeuManager.Instance.FocusedMenuItem != null, 120);
             var labels = SkeuManager.Instance.ActiveMenuGroup.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
             Assert.Equal(new[] { "拾う", "憑依する" }, labels);
@@ -235,6 +240,7 @@ namespace Game.Tests
                 Command<OldCommands.ShowMessage>("_Speaker", "Guard", "_Message", "Hello"),
                 Command<OldCommands.EndMessaging>(),
                 Command<OldCommands.SetVariableBool>("TargetKey", "door", "Value", true, "VariableType", VariableType.EventVariable),
+                Command<OldCommands.Save>(),
                 Command<OldCommands.IfVariableBool>("Conditions", doorIsOpen,
                     "IsTrue", OldList(Command<OldCommands.HP>("ValueToAdd", -2)),
                     "IsFalse", OldList(Command<OldCommands.HP>("ValueToAdd", -5))),

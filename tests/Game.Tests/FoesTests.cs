@@ -363,6 +363,12 @@ namespace Game.Tests
             Engine.Step();
             Assert.Equal("Down", Phase(theta));
             Assert.NotNull(theta.ActionInfo);
+            // The ghost possesses the downed boss and V returns to the body.
+            Press(KeyCode.V);
+            theta.Act();
+            Assert.Same(theta, Players.CurrentPlayerSubject.CurrentBody);
+            Press(KeyCode.V);
+            Assert.Same(Players.Yokaze, Players.CurrentPlayerSubject.CurrentBody);
             Object.Destroy(theta.transform.Find("Core").GetChild(0).gameObject);
             Engine.Step();
             Assert.Equal(60f, theta.HP);

@@ -119,6 +119,14 @@ namespace Game.Tests
             Press(KeyCode.LeftArrow, 3);
             Assert.Equal(-1f, yokaze.transform.localScale.x);
 
+            // Off a ledge one press is one air jump.
+            var ground = yokaze.transform.position;
+            Set(yokaze, "doubleJumpEffect", yokaze.gameObject.AddComponent<ParticleSystem>());
+            yokaze.transform.position = ground + new Vector3(0f, 5f, 0f);
+            Press(KeyCode.Z);
+            Assert.Equal(1, Get<int>(yokaze, "jumpCount"));
+            yokaze.transform.position = ground;
+
             Press(KeyCode.Z);
             Assert.True(body.velocity.y > 4f);
             Assert.True(animator.GetBool("Jump"));

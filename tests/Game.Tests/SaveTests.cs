@@ -190,6 +190,7 @@ namespace Game.Tests
         public void J07_IncrementalFlagIsSetSavedAndRead()
         {
             NewGame();
+            Saves.GameContext.s_PlayerInfo.PlayerHP = 3;
 
             var context = Play(
                 Command<SetIncrementalGameContextFlag>("targetKey", "door", "value", Variable(VariableScope.Constant, null, true)),
@@ -201,6 +202,8 @@ namespace Game.Tests
             var saved = Run(SaveUnitIO.LoadAsync(Listed(SaveUnitLoading.LatestActiveSaveSlot)));
             Assert.True(saved.IncrementalGameContext.BoolVariables["door"]);
             Assert.False(saved.IncrementalGameContext.BoolVariables.ContainsKey("unset"));
+            // Only the incremental context is written: the unsaved HP stays out of the slot.
+            Assert.Equal(6, saved.GameContext.s_PlayerInfo.PlayerHP);
         }
 
         [Fact]

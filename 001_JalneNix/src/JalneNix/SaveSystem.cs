@@ -70,7 +70,7 @@ namespace JalneNix
                     Debug.LogWarning("[SaveSystem] Failed to save incremental game context because there is no active SaveSlot. This can be ignored playing on editor.");
                     return;
                 }
-                await SaveUnitIO.SaveAsync(Current, save);
+                await SaveUnitIO.SaveIncrementalAsync(Current, save);
                 SaveUnitLoading.SetActiveSaveSlot(save);
             }
         }

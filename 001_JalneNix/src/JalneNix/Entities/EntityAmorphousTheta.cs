@@ -124,6 +124,8 @@ namespace JalneNix.Entities
             if (this.CurrentSoul is null)
             {
                 this.currentSoul = soul;
+                soul.OnPossessed(this);
+                soul.OnAuthorityAcquired(this);
                 return true;
             }
 
@@ -135,6 +137,8 @@ namespace JalneNix.Entities
             if (this.CurrentSoul == soul)
             {
                 this.currentSoul = null;
+                soul.OnAuthorityLost(this);
+                soul.OnKicked(this);
                 return true;
             }
 

@@ -482,11 +482,11 @@ namespace JalneNix.Entities
             //着地した時にジャンプカウントを0にする
 
             //ジャンプボタン、コルーチンと状態フラグで書くより見やすい気がする。
+            var isJump = false;
             if (!isInCombo)
             {
                 //地面にいる時ならどんな時でもジャンプ可
                 //maximumJumpCountを上回らない時もジャンプ可
-                var isJump = false;
                 // A press in the air sets the buffer to 0 below, so a press up to JumpGrace
                 // seconds before landing still jumps on touchdown.
                 if (timeSinceJumpButtonDown <= JumpGrace || _operation.Jump.ButtonDown)
@@ -531,8 +531,8 @@ namespace JalneNix.Entities
                     jumpCount++;
                 }
             }
-            // Buffered only in the air. A press on the ground already jumped above.
-            if (_operation.Jump.ButtonDown && !isGrounded) //地面にいない時は取り除く（地面接触時への対策にもなる）
+            // Buffered only in the air, for a press that did not jump above.
+            if (_operation.Jump.ButtonDown && !isGrounded && !isJump) //地面にいない時は取り除く（地面接触時への対策にもなる）
                 timeSinceJumpButtonDown = 0f;
 
             

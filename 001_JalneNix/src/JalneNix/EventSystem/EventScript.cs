@@ -86,11 +86,11 @@ namespace JalneNix.EventSystem
             {
                 case ExecutionModeType.Sync: //Sync commands are necessarily completed before proceeding to the next line.
                     var stream = this[Line].Execute(Context);
+                    Line++;
                     // The completion handler is what advances the list, so a Sync stream that
                     // never completes stops the list at that line.
                     stream.Subscribe(_ => { }, () => { NextLine(); });
                     AddToCommandStreams(stream);
-                    Line++;
                     break;
 
                 case ExecutionModeType.Async: //Async commands are not necesaarily completed before proceeding to the next line.

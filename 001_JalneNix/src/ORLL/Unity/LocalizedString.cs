@@ -48,7 +48,7 @@ namespace ORLL.Unity
         public string Text { get; private set; }
 
         /// <summary>
-        /// True from an Initialize that found the Localizer until Dispose.
+        /// True from an Initialize that found the Localizer and a path until Dispose.
         /// </summary>
         [IgnoreMember]
         public bool IsPrepared => subscription != null;
@@ -60,12 +60,12 @@ namespace ORLL.Unity
 
         /// <summary>
         /// Calls onTextChanged now with the text and again whenever the pack changes. Without a
-        /// Localizer nothing happens and IsPrepared stays false, so it can be called again later.
+        /// Localizer or a path nothing happens and IsPrepared stays false, so it can be called again later.
         /// </summary>
         public void Initialize(Action<string> onTextChanged)
         {
             var current = Localizer.Instance;
-            if (current == null) return;
+            if (current == null || string.IsNullOrEmpty(path)) return;
 
             Dispose();
             localizer = current;
@@ -76,6 +76,7 @@ namespace ORLL.Unity
 
         public string GetTextOneTime()
         {
+            if (string.IsNullOrEmpty(path)) throw new InvalidOperationException("LocalizedString has no path.");
             return GetTextOneTime(defaultText ?? path);
         }
 
