@@ -102,7 +102,8 @@ namespace Game.Tests
                 }),
                 Set(new WaitCommand(), "seconds", 1f),
                 Set(Set(new SetIncrementalGameContextFlag(), "targetKey", "talked"), "value",
-                    Variable(VariableScope.Constant, null, true)));
+                    Variable(VariableScope.Constant, null, true)),
+                new SaveCommand());
             var fieldEvent = PlaceActable<IxrolorFieldEvent>("FieldEvent");
             Set(Set(fieldEvent, "serializedAsset", asset), "initializeOnStart", true);
             Engine.Step(3);
@@ -123,10 +124,8 @@ namespace Game.Tests
             Assert.Equal(5, Saves.GameContext.ScenarioStates.MainScenario.Phase);
             Assert.Equal(1, Saves.GameContext.ScenarioStates.MainScenario.Chapter);
             Assert.True(Saves.Current.IncrementalGameContext.BoolVariables["talked"]);
-            var saving = SaveUnitIO.SaveAsync(Saves.Current, SaveUnitLoading.LatestActiveSaveSlot);
-            StepUntil(() => saving.GetAwaiter().IsCompleted);
             SaveUnitIO.UpdateSaveSlotsFromFileSystem();
-            var loading = SaveUnitIO.LoadAsync(SaveUnitIO.GetExistingSlots().Single());
+            var loading = SaveUnitIO.LoadAsync(SaveUnitIO.GetExistingSlots().OrderByDescending(s => s.Header.SavedTimeUtc).First());
             StepUntil(() => loading.GetAwaiter().IsCompleted);
             var loaded = loading.GetAwaiter().GetResult();
             var variables = loaded.GameContext.s_ScriptVariables.GetStore(asset);

@@ -99,7 +99,6 @@ namespace Game.Tests
 
             // Off a ledge one press is one air jump.
             var ground = yokaze.transform.position;
-            Set(yokaze, "doubleJumpEffect", yokaze.gameObject.AddComponent<ParticleSystem>());
             yokaze.transform.position = ground + new Vector3(0f, 5f, 0f);
             Press(KeyCode.Z);
             Assert.Equal(1, Get<int>(yokaze, "jumpCount"));
