@@ -212,38 +212,32 @@ namespace Game.Tests
         private static string Selected => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.name;
 
         /// <summary>
-        /// A standalone UIOperationManager; the root group's "Talk" opens a ProgrammableMenuGroup of
-        /// three buttons with two choices, as the dialog menus do; Down then Submit picks "No".
+        /// In game, MainSystem's UIOperationManager drives the old message window's choice menu, a
+        /// ProgrammableMenuGroup of four buttons: two choices show, Down then Submit picks the
+        /// second, and closing pops and hides the group.
         /// </summary>
         [Fact]
-        public void J37_ProgrammableMenuGroup_ChoiceBySubmitThenReturnsToParentGroup()
+        public void J37_ProgrammableMenuGroup_InGameChoiceBySubmitThenCloses()
         {
-            MenuSystem();
-            var root = Group<MenuGroup>("Root", "Talk", "Leave");
-            var choices = Group<ProgrammableMenuGroup>("Choices", "C0", "C1", "C2");
+            FreshGame();
+            NewGame();
+            var choices = GameScenes.Get<ProgrammableMenuGroup>(MainSystem.Instance.EventScriptPlayer.EventPlayingEnvironment.SmallWindowDialoguePlayer, "Switch");
             var picked = new List<int>();
+            choices.Open(i => { picked.Add(i); choices.Close(); }, "Yes", "No");
             Engine.Step();
-            ((DynamicMenuItemButton)root.ChildMenuNodes[0]).onClick.AddListener(() =>
-                choices.Open(i => { picked.Add(i); choices.Close(); }, "Yes", "No"));
-            root.Activate(false);
-            Engine.Step();
-            Assert.Equal("Talk", Selected);
-
-            Press(KeyCode.Return);
             Assert.Same(choices, UIOperationManager.Instance.ActiveMenuGroup);
-            Assert.Equal("C0", Selected);
+            Assert.Equal("Choice0", Selected);
             Assert.Equal("No", ((DynamicMenuItemButton)choices.ChildMenuNodes[1]).Text);
             Assert.False(choices.ChildMenuNodes[2].gameObject.activeSelf);
-            Assert.False(root.ChildMenuNodes[0].IsSelectable);
 
             Press(KeyCode.DownArrow);
-            Assert.Equal("C1", Selected);
+            Assert.Equal("Choice1", Selected);
             Press(KeyCode.Return);
 
             Assert.Equal(new[] { 1 }, picked);
             Assert.False(choices.gameObject.activeSelf);
-            Assert.Same(root, UIOperationManager.Instance.ActiveMenuGroup);
-            Assert.Equal("Talk", Selected);
+            Assert.Null(UIOperationManager.Instance.ActiveMenuGroup);
+            NoErrors();
         }
 
         /// <summary>
@@ -321,11 +315,32 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The title's focused entry shuffles in its description: the new game's, then a save
+        /// slot's, whose entry is cloned from the title's template with its focus call.
+        /// </summary>
+        [Fact]
+        public void J38_TitleShufflesInTheFocusedEntrysDescription()
+        {
+            FreshGame();
+            var saving = SaveUnitIO.SaveAsync(SaveUnit.CreateNewSaveUnit(), SaveUnitIO.GetAutoSaveSlot());
+            StepUntil(() => saving.Status != UniTaskStatus.Pending);
+            GameScenes.Boot();
+            StepUntil(() => Skeu.SkeuManager.Instance && Skeu.SkeuManager.Instance.FocusedMenuItem != null);
+            var description = Find<Text>("Description");
+            StepUntil(() => description.text == "新しくゲームを始めます", 60);
+
+            Press(KeyCode.DownArrow);
+            Engine.Step(5);
+            Assert.True(description.color.a < 1f);
+            StepUntil(() => description.text == "この記録から再開します" && description.color.a == 1f, 60);
+        }
+
+        /// <summary>
         /// A message revealed as the dialog windows do it (Hidden layout keeps the rest as clear
         /// text), its mesh moved by the Circle effect its mask enables, and a shuffled label.
         /// </summary>
         [Fact]
-        public void J38_RichTextScrollerReveal_TextEffectCircle_UITextShuffle()
+        public void RichTextScrollerReveal_TextEffectCircle_UITextShuffle()
         {
             var scroller = new RichTextScroller("<b>ab</b>c", TextScrollerLayoutingType.Hidden);
             Assert.Equal("<b>a</b><color=#00000000>bc</color>", scroller.Update(1f));
