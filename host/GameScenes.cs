@@ -102,8 +102,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The save-slot menu (new game first, then the slots UITitle adds from its template), the
-        /// fades, logo, version text and BGM source UITitle drives.
+        /// The save-slot menu (new game first, then the slots UITitle adds from its template, each
+        /// describing itself when focused), the fades, logo, version text, description, save preview
+        /// text and BGM source UITitle drives.
         /// </summary>
         public static void BuildTitle()
         {
