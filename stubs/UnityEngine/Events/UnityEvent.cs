@@ -74,10 +74,14 @@ namespace UnityEngine.Events
             Calls.Clear();
         }
 
-        protected Delegate[] Snapshot()
+        protected void InvokePersistentCalls()
         {
             foreach (var call in persistentCalls.ToArray())
                 call.Invoke();
+        }
+
+        protected Delegate[] Snapshot()
+        {
             return Calls.ToArray();
         }
     }
@@ -90,6 +94,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (var call in Snapshot())
                 ((UnityAction)call)();
         }
@@ -103,6 +108,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls();
             foreach (var call in Snapshot())
                 ((UnityAction<T0>)call)(arg0);
         }
