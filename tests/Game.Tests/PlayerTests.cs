@@ -49,12 +49,10 @@ namespace Game.Tests
         private static PlayerInfo Info => Saves.GameContext.s_PlayerInfo;
         private static Vector3 At => Players.Yokaze.transform.position;
 
-        private static T Collider<T>(GameObject go, string layer, bool trigger = false) where T : Collider2D
+        private static T Collider<T>(GameObject go, string layer) where T : Collider2D
         {
             go.layer = LayerMask.NameToLayer(layer);
-            var collider = go.AddComponent<T>();
-            collider.isTrigger = trigger;
-            return collider;
+            return go.AddComponent<T>();
         }
 
         /// <summary>
