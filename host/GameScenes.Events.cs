@@ -36,8 +36,9 @@ namespace Host
             var messageWindow = Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
                 "messageWindow", Add<Image>(window), "messageText", message,
                 "speakerNameText", Label("Speaker", window.transform), "faceImage", Img("Face", window.transform),
-                "scrollSoundSource", Add<AudioSource>(window), "cursor", Node("Cursor", window.transform),
-                "textEffect", Add<TextEffectHost>(message.gameObject));
+                "scrollSoundSource", Add<AudioSource>(window), "cursor", Hidden("Cursor", window.transform),
+                "textEffect", Add<TextEffectHost>(message.gameObject, "effects", new TextEffectSettings[] { Add<TextEffectCircleSettings>(message.gameObject),
+                    Add<TextEffectShakeSettings>(message.gameObject), Add<TextEffectFlipSettings>(message.gameObject) }));
             var item = Node("MenuItem", holder);
             Add<UICommandMenuItem>(item, "autoFindParentMenuGroupIfNeeded", true, "labelText", Label("Label", item.transform));
             var menu = Add<UICommandMenuGroup>(Node("SmallMenu", root), "menuItemPrefab", item, "showOnActivate", true);
@@ -45,10 +46,10 @@ namespace Host
                 "menuWindow", Add<SmallMenuWindow>(menu.gameObject, "commandMenuGroup", menu));
             var subtitle = Label("Subtitle", root);
             Add<CutSubtitlesDialogProvider>(subtitle.gameObject, "subtitle", subtitle, "scrollIcon",
-                Node("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+                Hidden("Icon", subtitle.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
             var simple = Label("SimpleText", root);
             Add<SimpleTextDialogProvider>(simple.gameObject, "label", simple, "scrollIcon",
-                Node("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
+                Hidden("Icon", simple.transform), "accelAction", KeyAction("x"), "skipAction", KeyAction("c"));
 
             var player = Add<Old.EventScriptPlayer>(main);
             var smallWindow = Node("SmallWindow", root);
@@ -59,11 +60,21 @@ namespace Host
             var fade = Img("OldFade", root);
             Set(player.EventPlayingEnvironment, "_SmallWindowDialoguePlayer", Add<Old.SmallWindowDialoguePlayer>(smallWindow,
                     "Window", Node("Frame", smallWindow.transform), "MessageText", Label("OldMessage", smallWindow.transform), "DefaultSpeed", 30f,
-                    "NextCursor", Node("OldCursor", smallWindow.transform), "Switch", choices, "SpeakerName", Label("OldSpeaker", smallWindow.transform),
+                    "NextCursor", Hidden("OldCursor", smallWindow.transform), "Switch", choices, "SpeakerName", Label("OldSpeaker", smallWindow.transform),
                     "SpeakerFace", Img("OldFace", smallWindow.transform), "ScrollSoundSource", Add<AudioSource>(smallWindow), "EventScriptPlayer", player),
                 "_Letterbox", letterbox, "_Fade", Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
                 "SpeakerInfoDictionary", ScriptableObject.CreateInstance<Old.SpeakerInfoDictionary>());
             return player;
+        }
+
+        /// <summary>
+        /// A cursor or icon, stored inactive: its window shows it once a message is complete.
+        /// </summary>
+        private static GameObject Hidden(string name, Transform parent)
+        {
+            var go = Node(name, parent);
+            go.SetActive(false);
+            return go;
         }
 
         private static InputActionReference KeyAction(string key) => InputActionReference.Create(new InputAction(binding: "<Keyboard>/" + key));

@@ -37,9 +37,12 @@ namespace Host
 
             var canvas = Ui("HUDCanvas", ui);
             Add<Canvas>(canvas.gameObject);
+            // The glyph template is stored hidden (transparent): a glyph shows when its SP is reached.
             var glyph = Ui("Glyph", holder).gameObject;
+            var glyphImage = Add<Image>(glyph);
+            glyphImage.color = Color.clear;
             var soul = Add<UISoulGlyphsManager>(Node("SoulGlyphs", canvas), "glyphsRoot", Ui("Glyphs", canvas), "glyphSprites", new[] { NewSprite() },
-                "glyphTemplate", Add<UISoulGlyph>(glyph, "glyphImage", Add<Image>(glyph), "glyphParticleSystem", Add<ParticleSystem>(glyph)));
+                "glyphTemplate", Add<UISoulGlyph>(glyph, "glyphImage", glyphImage, "glyphParticleSystem", Add<ParticleSystem>(glyph)));
             var info = Ui("InfoContainer", Node("PossessableInfo", ui).transform);
             Add<UIPossessableInfo>(info.parent.gameObject, "container", info, "displayNameText", Label("InfoName", info), "iconImage", Img("InfoIcon", info),
                 "uiOperationGuide", Add<UIOperationGuide>(Node("OperationGuide", ui), "guideText", Add<TextMeshProUGUI>(Node("GuideText", ui))));

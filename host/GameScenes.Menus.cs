@@ -7,6 +7,7 @@ using Skeu;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -17,7 +18,7 @@ namespace Host
         /// The pause menu PlayerSystem toggles: its tabs enter the item, system, shinen and
         /// settings pages; returns the item page, which holds the game context.
         /// </summary>
-        private static UISystemMenuItemPage BuildPauseMenu(HUDManager hud, Transform holder, PlayerSystem players)
+        private static UISystemMenuItemPage BuildPauseMenu(HUDManager hud, Transform holder, PlayerSystem players, MainSystem main)
         {
             var pause = Node("PauseMenu", hud.transform);
             var root = Node("PauseRoot", pause.transform).transform;
@@ -39,11 +40,12 @@ namespace Host
                 "itemDisplayNameText", Label("DetailName", root), "itemDescriptionText", Label("DetailDescription", root),
                 "updateMode", Seldemex.Utilities.Math.UpdateMode.Unscaled);
 
-            // System page: reload from the save, back to the title.
+            // System page: reload from the save, back to the title, quit.
             var system = Group("System", root);
             var systemPage = Add<UISystemMenuSystemPage>(Node("SystemPage", root), "fade", Fade(Node("SystemFade", root)));
             UnityEventTools.AddPersistentListener(Get<UnityEvent>(MenuItem("Reload", system), "onSubmit"), systemPage.ButtonReload);
             UnityEventTools.AddPersistentListener(Get<UnityEvent>(MenuItem("ToTitle", system), "onSubmit"), systemPage.ButtonReturnToTitle);
+            UnityEventTools.AddPersistentListener(Get<UnityEvent>(MenuItem("Quit", system), "onSubmit"), main.QuitGame);
 
             // Shinen page: the categories of MainSystem's shinen data.
             var shinen = Node("ShinenItem", holder).transform;
@@ -120,9 +122,13 @@ namespace Host
                 "itemPreviewer", Previewer("Preview", shopNode), "confirmDialog", Dialog("Confirm", shopNode));
             UnityEventTools.AddPersistentListener(listView.OnCancel, shop.CloseShop);
 
+            // The row's Button (with the EventTrigger DynamicMenuItem requires) selects it on submit.
             var legacyRow = Node("LegacyRow", holder);
-            Add<RegularItemListViewItem>(legacyRow, "itemNameLabel", Label("LegacyName", legacyRow.transform),
+            legacyRow.AddComponent<EventTrigger>();
+            var click = legacyRow.AddComponent<Button>().onClick;
+            var legacyItem = Add<RegularItemListViewItem>(legacyRow, "itemNameLabel", Label("LegacyName", legacyRow.transform),
                 "itemIconImage", Img("LegacyIcon", legacyRow.transform), "itemSubLabel", Label("LegacyPrice", legacyRow.transform));
+            UnityEventTools.AddPersistentListener(click, legacyItem.SelectItem);
             var legacy = Node("LegacyShop", ui).transform;
             var panel = Node("LegacyPanel", legacy).transform;
             var rows = Ui("LegacyRows", panel);

@@ -102,9 +102,9 @@ namespace Host
         }
 
         /// <summary>
-        /// The save-slot menu (new game first, then the slots UITitle adds from its template, each
-        /// describing itself when focused), the fades, logo, version text, description, save preview
-        /// text and BGM source UITitle drives.
+        /// The save-slot menu (the author's page and quit above new game, which is focused first,
+        /// then the slots UITitle adds from its template, each describing itself when focused), the
+        /// fades, logo, version text, description, save preview text and BGM source UITitle drives.
         /// </summary>
         public static void BuildTitle()
         {
@@ -113,7 +113,9 @@ namespace Host
             var canvas = Node("Canvas").transform;
             var slotsNode = Node("SaveSlots", canvas);
             var slots = slotsNode.AddComponent<RectTransform>();
-            var menu = Add<SkeuMenuGroup>(slotsNode, "showOnActivate", true);
+            var menu = Add<SkeuMenuGroup>(slotsNode, "showOnActivate", true, "defaultSelection", 2);
+            var author = Item("Author", menu, slots, "Author");
+            var quit = Item("Quit", menu, slots, "Quit");
             var newGame = Item("NewGame", menu, slots, "New Game");
             var templates = Node("Templates", canvas);
             templates.SetActive(false);
@@ -127,7 +129,11 @@ namespace Host
                 "initialMenu", menu, "saveSlotItemTemplate", slot.gameObject, "newGameSaveSlotItem", newGame, "saveSlotItemRoot", slots,
                 "bgmSource", Add<WwiseBGMSource>(Node("BGM")), "previewSaveUnitText", Label("Preview", canvas),
                 "actionDescription", Add<UITextShuffle>(description.gameObject, "target", description));
+            UnityEventTools.AddPersistentListener(Get<UnityEvent>(author, "onSubmit"), title.JumpToTwitter);
+            UnityEventTools.AddPersistentListener(Get<UnityEvent>(quit, "onSubmit"), title.Quit);
             // Each entry describes itself when focused.
+            UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(author, "onFocused"), title.UpdateActionDescription, "作者のページを開きます");
+            UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(quit, "onFocused"), title.UpdateActionDescription, "ゲームを終了します");
             UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(newGame, "onFocused"), title.UpdateActionDescription, "新しくゲームを始めます");
             UnityEventTools.AddStringPersistentListener(Get<UnityEvent>(slot, "onFocused"), title.UpdateActionDescription, "この記録から再開します");
         }
@@ -249,7 +255,7 @@ namespace Host
                 "evPlayBgmMain", new AK.Wwise.Event { Name = "Play_BGM" });
             var environment = Add<EnvironmentEffectSystem>(Node("EnvironmentEffects", t), "stNone", new AK.Wwise.State { GroupName = "Env", Name = "None" });
             var (soulGlyphs, tutorial) = BuildHud(hud, holder.transform, input);
-            var itemPage = BuildPauseMenu(hud, holder.transform, playerSystem);
+            var itemPage = BuildPauseMenu(hud, holder.transform, playerSystem, Add<MainSystem>(main));
             var shop = BuildShop(hud, holder.transform);
             var eventPlayer = BuildEventPlayers(main, holder.transform);
             Add<DiscordActivityUpdater>(Node("DiscordActivity", t));

@@ -42,6 +42,7 @@ namespace Host
                     Debug.Log($"[Host] Player at {player}, save point {SubsystemManager.GetSystem<SaveSystem>().GameContext.s_PlayerInfo.SavingPoint}.");
                 }
             }
+            if (Engine.Quitting) Debug.Log("[Host] The game quit.");
             Application.Quit();
         }
     }

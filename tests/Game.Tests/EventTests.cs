@@ -65,13 +65,16 @@ namespace Game.Tests
                     "target", Variable(VariableScope.Temporary, key))));
 
         /// <summary>
-        /// Waits until the text is fully shown, past the cursor delay, then presses the act key.
+        /// Waits until the text is fully shown, its cursor hidden until then and shown past the
+        /// cursor delay, then presses the act key.
         /// </summary>
-        private static void ReadAndAdvance(Text text, string expected)
+        private static void ReadAndAdvance(Text text, string expected, GameObject cursor)
         {
             // The regular window keeps the (empty) hidden rest of the scroller in a clear colour tag.
-            StepUntil(() => text.text.StartsWith(expected), 600);
+            StepUntil(() => text.text.StartsWith(expected) || cursor.activeSelf, 600);
+            Assert.False(cursor.activeSelf);
             Engine.Step(40);
+            Assert.True(cursor.activeSelf);
             Press(KeyCode.X);
         }
 
@@ -140,6 +143,8 @@ namespace Game.Tests
         {
             NewGame();
             var (message, subtitle, simple) = (Find<Text>("Message"), Find<Text>("Subtitle"), Find<Text>("SimpleText"));
+            var (cursor, subtitleIcon, simpleIcon) = (message.transform.parent.Find("Cursor").gameObject,
+                subtitle.transform.Find("Icon").gameObject, simple.transform.Find("Icon").gameObject);
             var asset = Asset("Dialog",
                 Message("JalneNixRegular", "Hello there"),
                 Set(Message("JalneNixRegular", "Unset"), "settings", Set(new JalneNixRegularDialogShowMessageSettings(), "message", "Unset",
@@ -153,15 +158,15 @@ namespace Game.Tests
             player.Play(new JalneNixEventPlayingOption(asset));
             var context = player.CurrentContext;
 
-            ReadAndAdvance(message, "Hello there");
-            ReadAndAdvance(message, "Unset");
+            ReadAndAdvance(message, "Hello there", cursor);
+            ReadAndAdvance(message, "Unset", cursor);
             StepUntil(() => SkeuManager.Instance.FocusedMenuItem != null, 120);
             var labels = SkeuManager.Instance.ActiveMenuGroup.GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
             Assert.Equal(new[] { "拾う", "憑依する" }, labels);
             Press(KeyCode.DownArrow);
             Press(KeyCode.Return);
-            ReadAndAdvance(subtitle, "Subtitle");
-            ReadAndAdvance(simple, "Plain");
+            ReadAndAdvance(subtitle, "Subtitle", subtitleIcon);
+            ReadAndAdvance(simple, "Plain", simpleIcon);
             StepUntil(() => player.CurrentContext == null, 120);
 
             Assert.True(context.TemporaryVariables.GetValue<bool>("possess"));
@@ -199,6 +204,7 @@ namespace Game.Tests
                 "InitializeOnStart", true);
             var hp = Saves.GameContext.s_PlayerInfo.PlayerHP;
             Engine.Step(3);
+            Assert.False(message.transform.parent.Find("OldCursor").gameObject.activeSelf);
 
             Press(KeyCode.X);
             var player = MainSystem.Instance.EventScriptPlayer;
@@ -241,7 +247,8 @@ namespace Game.Tests
             Press(KeyCode.X);
             var locker = Players.CurrentPlayerSubject.PlayerOperationLocker;
             // The host's shinen S01 speaks in the regular window while the game is frozen.
-            ReadAndAdvance(Find<Text>("Message"), "……遠い日の記憶。");
+            var message = Find<Text>("Message");
+            ReadAndAdvance(message, "……遠い日の記憶。", message.transform.parent.Find("Cursor").gameObject);
             Assert.Equal(0f, Time.timeScale);
             StepUntil(() => Saves.GameContext.s_ScriptVariables.GetStore(outro).HasKey("outro"), 600);
             Engine.Step(2);

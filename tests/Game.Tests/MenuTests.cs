@@ -224,9 +224,11 @@ namespace Game.Tests
             Assert.Equal("緑茶", TextOf("LegacyPreviewName"));
             Assert.Throws<InvalidOperationException>(() => shop.Show(new ShopEntry[0]));
 
-            // The row's submit trigger selects it; the shop's own handler closes the list first.
-            rows[1].SelectItem();
-            Engine.Step();
+            // Down moves to the lantern's row; Return clicks its button, which selects it and closes the list.
+            Press(KeyCode.DownArrow);
+            Assert.Equal("ランタン", TextOf("LegacyPreviewName"));
+            Press(KeyCode.Return);
+            Assert.Empty(Thrown);
             Assert.Equal("Lantern", Get<GeneralItemList>(shop, "itemList").Selected.Item.Name);
             Assert.True(closed);
             Assert.False(shop.InOperation || Find<Transform>("LegacyShop").Find("LegacyPanel").gameObject.activeSelf);
@@ -517,6 +519,11 @@ namespace Game.Tests
             var glyphs = Find<RectTransform>("Glyphs").GetComponentsInChildren<Image>();
             Assert.Equal(4, glyphs.Length);
             Assert.Equal((1f, 0f), (glyphs[0].color.a, glyphs[3].color.a));
+            // Glyphs added when max SP grows stay hidden above SP.
+            Player.PlayerMaxSP = 6;
+            Engine.Step();
+            glyphs = Find<RectTransform>("Glyphs").GetComponentsInChildren<Image>();
+            Assert.Equal((6, 0f, 0f), (glyphs.Length, glyphs[4].color.a, glyphs[5].color.a));
 
             // HUD components hide while locked; panels switch by name.
             var sticker = Find<RectTransform>("HpSticker");

@@ -85,14 +85,12 @@ namespace Game.Tests
             Assert.Equal(slot.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
             Assert.Equal(6, Saves.GameContext.s_PlayerInfo.PlayerHP);
 
-            MainSystem.Instance.QuitGame();
-            Assert.True(Engine.Quitting);
-
-            // Pause menu, system page, To title.
-            Engine.Step(30);
+            // Pause menu, system page, Quit; then To title from the same page.
             Press(KeyCode.Escape);
             Engine.Step(30);
             Choose(1);
+            Choose(2);
+            Assert.True(Engine.Quitting);
             Choose(1);
             StepUntil(() => SceneManager.GetActiveScene().name == "Title");
 

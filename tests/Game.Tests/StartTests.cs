@@ -76,10 +76,10 @@ namespace Game.Tests
 
             var labels = GameObject.Find("SaveSlots").GetComponentsInChildren<SkeuMenuItem>()
                 .Select(i => i.GetComponentInChildren<Text>().text).ToArray();
-            Assert.Equal(3, labels.Length);
-            Assert.Equal("New Game", labels[0]);
-            Assert.EndsWith("newer", labels[1]);
-            Assert.EndsWith("older", labels[2]);
+            Assert.Equal(new[] { "Author", "Quit", "New Game" }, labels.Take(3));
+            Assert.EndsWith("newer", labels[3]);
+            Assert.EndsWith("older", labels[4]);
+            Assert.Equal(5, labels.Length);
 
             Press(KeyCode.DownArrow);
             Press(KeyCode.Return);
@@ -89,6 +89,25 @@ namespace Game.Tests
             Assert.Equal(newer.Id, SaveUnitLoading.LatestActiveSaveSlot.Id);
             Assert.Equal(3, Saves.GameContext.s_PlayerInfo.PlayerHP);
             Assert.Equal(2, SaveUnitIO.GetExistingSlots().Count());
+        }
+
+        /// <summary>
+        /// The entries above new game: the author's page opens, then quit ends the game.
+        /// </summary>
+        [Fact]
+        public void TitleAuthorEntryOpensItsPageAndQuitEndsTheGame()
+        {
+            BootToMenu();
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.UpArrow);
+            Press(KeyCode.Return);
+            Assert.Contains(Engine.LogMessages, m => m.Message == "OpenURL: https://twitter.com/game_author");
+            Assert.False(Engine.Quitting);
+
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            Assert.True(Engine.Quitting);
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
         }
 
         [Fact]

@@ -5,7 +5,10 @@ using System.Linq;
 using System.Reflection;
 using Cysharp.Threading.Tasks;
 using Host;
+using Ixrolor;
+using Ixrolor.Dialog;
 using JalneNix;
+using JalneNix.Ixrolor;
 using JalneNix.Localization;
 using JalneNix.MainSystems.Save;
 using JalneNix.TFCD;
@@ -303,15 +306,49 @@ namespace Game.Tests
             return stream.Select(v => v.position).ToList();
         }
 
-        private static TextEffectHost EffectHost()
+        private static DialogShowMessageCommand Message(int effects) => GameScenes.Set(new DialogShowMessageCommand(), "providerName", "JalneNixRegular",
+            "settings", GameScenes.Set(new JalneNixRegularDialogShowMessageSettings(), "message", "ab", "textEffect", new TextEffectMask { Value = effects }));
+
+        /// <summary>
+        /// The regular message window's text effects: a message asking for Circle and Flip moves
+        /// each letter by the window's settings (a circle of radius 2 a turn a second, a flip at
+        /// half a turn a second, each letter 0.1 turn behind); the next, asking for none, leaves
+        /// them.
+        /// </summary>
+        [Fact]
+        public void J38_MessageWindowMovesItsLettersByTheEffectsItsMessageAsks()
         {
-            var go = new GameObject("Message");
-            go.AddComponent<Text>();
-            var host = go.AddComponent<TextEffectHost>();
-            Set(host, "effects", new TextEffectSettings[]
-                { go.AddComponent<TextEffectFlipSettings>(), go.AddComponent<TextEffectCircleSettings>() });
-            Engine.Step();
-            return host;
+            FreshGame();
+            NewGame();
+            var message = Find<Text>("Message");
+            var host = message.GetComponent<TextEffectHost>();
+            JalneNixEventScriptPlayer.Instance.Play(new JalneNixEventPlayingOption(new EventScript
+                { CommandList = List(Message(TextEffectMask.GetMask("Circle", "Flip")), Message(0), new DialogCloseCommand()) }));
+            StepUntil(() => message.text.StartsWith("ab"), 600);
+
+            var mesh = TwoQuads();
+            var before = Positions(mesh);
+            host.ModifyMesh(mesh);
+            var after = Positions(mesh);
+            var t = Time.unscaledTime;
+            for (var i = 0; i < after.Count; i++)
+            {
+                var c = i / 6;
+                var scale = Mathf.Cos(2f * Mathf.PI * (t * 0.5f - c * 0.1f));
+                var angle = 2f * Mathf.PI * (t - c * 0.1f);
+                var centerX = 2f * c + 0.5f;
+                var expected = new Vector3(centerX + (before[i].x - centerX) * scale, before[i].y, 0f)
+                               + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 2f;
+                Assert.True((after[i] - expected).magnitude < 1e-4f, $"vertex {i}: {after[i]} != {expected}");
+            }
+
+            Engine.Step(40);
+            Press(KeyCode.X);
+            Engine.Step(5);
+            mesh = TwoQuads();
+            host.ModifyMesh(mesh);
+            Assert.Equal(before, Positions(mesh));
+            NoErrors();
         }
 
         /// <summary>
@@ -319,7 +356,7 @@ namespace Game.Tests
         /// slot's, whose entry is cloned from the title's template with its focus call.
         /// </summary>
         [Fact]
-        public void J38_TitleShufflesInTheFocusedEntrysDescription()
+        public void TitleShufflesInTheFocusedEntrysDescription()
         {
             FreshGame();
             var saving = SaveUnitIO.SaveAsync(SaveUnit.CreateNewSaveUnit(), SaveUnitIO.GetAutoSaveSlot());
@@ -337,10 +374,10 @@ namespace Game.Tests
 
         /// <summary>
         /// A message revealed as the dialog windows do it (Hidden layout keeps the rest as clear
-        /// text), its mesh moved by the Circle effect its mask enables, and a shuffled label.
+        /// text), and a shuffled label.
         /// </summary>
         [Fact]
-        public void RichTextScrollerReveal_TextEffectCircle_UITextShuffle()
+        public void RichTextScrollerReveal_UITextShuffle()
         {
             var scroller = new RichTextScroller("<b>ab</b>c", TextScrollerLayoutingType.Hidden);
             Assert.Equal("<b>a</b><color=#00000000>bc</color>", scroller.Update(1f));
@@ -348,19 +385,6 @@ namespace Game.Tests
             Assert.False(scroller.IsCompleted);
             Assert.Equal("<b>ab</b>c<color=#00000000></color>", scroller.Update(1f));
             Assert.True(scroller.IsCompleted);
-
-            var host = EffectHost();
-            host.SetEffectMask(new TextEffectMask { Value = TextEffectMask.GetMask("Circle") });
-            var mesh = TwoQuads();
-            var before = Positions(mesh);
-            host.ModifyMesh(mesh);
-            var after = Positions(mesh);
-            for (var i = 0; i < after.Count; i++)
-            {
-                var angle = 2f * Mathf.PI * (Time.unscaledTime - i / 6 * 0.1f);
-                var expected = before[i] + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 2f;
-                Assert.True((after[i] - expected).magnitude < 1e-4f, $"vertex {i}: {after[i]} != {expected}");
-            }
 
             var label = new GameObject("Label");
             label.SetActive(false);
@@ -399,9 +423,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Mask bits follow the registration order (Circle 0, Shake 1, Flip 2); only masked effects
-        /// run, in the host's array order (Flip before Circle here); mask 0 leaves the mesh as it
-        /// is; Shake moves each quad as a whole within its amplitude; wrong settings change nothing.
+        /// Mask bits follow the registration order (Circle 0, Shake 1, Flip 2); Shake moves each
+        /// quad as a whole within its amplitude; wrong settings change nothing.
         /// </summary>
         [Fact]
         public void TextEffectMask_SelectsEffectsByBit()
@@ -411,27 +434,7 @@ namespace Game.Tests
             Assert.Equal(0, TextEffectMask.GetMask());
             Assert.Throws<ArgumentNullException>(() => TextEffectMask.GetMask(null));
 
-            var host = EffectHost();
-            var mesh = TwoQuads();
-            var before = Positions(mesh);
-            host.ModifyMesh(mesh);
-            Assert.Equal(before, Positions(mesh));
-
-            host.SetEffectMask(new TextEffectMask { Value = 0b101 });
-            host.ModifyMesh(mesh);
-            var after = Positions(mesh);
-            var t = Time.unscaledTime;
-            for (var i = 0; i < after.Count; i++)
-            {
-                var c = i / 6;
-                var scale = Mathf.Cos(2f * Mathf.PI * (t * 0.5f - c * 0.1f));
-                var angle = 2f * Mathf.PI * (t - c * 0.1f);
-                var centerX = 2f * c + 0.5f;
-                var expected = new Vector3(centerX + (before[i].x - centerX) * scale, before[i].y, 0f)
-                               + new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0f) * 2f;
-                Assert.True((after[i] - expected).magnitude < 1e-4f, $"vertex {i}: {after[i]} != {expected}");
-            }
-
+            var before = Positions(TwoQuads());
             var shakeSettings = new GameObject("Shake").AddComponent<TextEffectShakeSettings>();
             var shake = TextEffectMask.EffectDictionary[typeof(TextEffectShakeSettings)];
             var stream = new List<UIVertex>();
@@ -445,7 +448,7 @@ namespace Game.Tests
             }
 
             var moved = stream.Select(v => v.position).ToList();
-            shake.DoEffect(host.GetComponent<TextEffectCircleSettings>(), stream);
+            shake.DoEffect(shakeSettings.gameObject.AddComponent<TextEffectCircleSettings>(), stream);
             Assert.Equal(moved, stream.Select(v => v.position).ToList());
             Assert.Contains(Engine.LogMessages, m => m.Type == LogType.Warning && m.Message.Contains("TSettings mismatch"));
         }
