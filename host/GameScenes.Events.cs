@@ -31,6 +31,7 @@ namespace Host
             var module = Add<DialogModule>(root.gameObject, "defaultProviderName", "JalneNixRegular");
             Set(Get<DialogFade>(module, "fade"), "target", Img("DialogFade", root));
 
+            // Each cursor or icon is stored hidden: its window shows it once a message is complete.
             var window = Node("SmallMessageWindow", root);
             var message = Label("Message", window.transform);
             var messageWindow = Add<SmallMessageWindow>(window, "accelAction", KeyAction("x"), "skipAction", KeyAction("c"),
@@ -65,16 +66,6 @@ namespace Host
                 "_Letterbox", letterbox, "_Fade", Add<Old.Fade>(fade.gameObject, "Target", new Graphic[] { fade }),
                 "SpeakerInfoDictionary", ScriptableObject.CreateInstance<Old.SpeakerInfoDictionary>());
             return player;
-        }
-
-        /// <summary>
-        /// A cursor or icon, stored inactive: its window shows it once a message is complete.
-        /// </summary>
-        private static GameObject Hidden(string name, Transform parent)
-        {
-            var go = Node(name, parent);
-            go.SetActive(false);
-            return go;
         }
 
         private static InputActionReference KeyAction(string key) => InputActionReference.Create(new InputAction(binding: "<Keyboard>/" + key));

@@ -117,8 +117,7 @@ namespace Host
             var author = Item("Author", menu, slots, "Author");
             var quit = Item("Quit", menu, slots, "Quit");
             var newGame = Item("NewGame", menu, slots, "New Game");
-            var templates = Node("Templates", canvas);
-            templates.SetActive(false);
+            var templates = Hidden("Templates", canvas);
             var slot = Item("SaveSlot", menu, templates.transform, "");
             var logo = Node("Logo", canvas);
             // The logo's own material, whose _Cutout the dissolve drives.
@@ -177,8 +176,7 @@ namespace Host
         /// </summary>
         public static GameObject BuildMainSystemPrefab()
         {
-            var holder = Node("Prefabs");
-            holder.SetActive(false);
+            var holder = Hidden("Prefabs");
             Object.DontDestroyOnLoad(holder);
             var main = Node("MainSystem", holder.transform);
             var t = main.transform;
@@ -198,8 +196,7 @@ namespace Host
             var hudRect = hudNode.AddComponent<RectTransform>();
             var hud = Add<HUDManager>(hudNode);
             var waitingNode = Node("WaitingPanel", hudRect);
-            var panel = Node("Panel", waitingNode.transform);
-            panel.SetActive(false);
+            var panel = Hidden("Panel", waitingNode.transform);
             var waiting = Add<UIWaitingPanel>(waitingNode, "fadeBlack", Fade(Node("Black", waitingNode.transform)), "activationTarget", panel);
             var areaNameNode = Node("AreaName", hudRect);
             var areaName = Add<AreaName>(areaNameNode, "areaNameText", Add<Text>(Node("Name", areaNameNode.transform)),
@@ -207,8 +204,7 @@ namespace Host
             var box = Node("NavigationBox", hudRect);
             var boxRect = box.AddComponent<RectTransform>();
             Add<Image>(box);
-            var gameOver = Node("GameOverPanel", hudRect);
-            gameOver.SetActive(false);
+            var gameOver = Hidden("GameOverPanel", hudRect);
             var progressNode = Node("ProgressPanel", hudRect);
             var progress = Add<UIProgressPanel>(progressNode, "fade", Fade(Node("ProgressFade", progressNode.transform)),
                 "label", Add<Text>(Node("ProgressLabel", progressNode.transform)));
@@ -291,7 +287,7 @@ namespace Host
             reach.isTrigger = true;
             reach.radius = 2f;
             Add<SoulTipCollector>(collector);
-            Node("ItemLanternLight", yokaze.transform).SetActive(false);
+            Hidden("ItemLanternLight", yokaze.transform);
             Add<EntityYokaze>(yokaze, "DamageSoundSource", Add<AudioSource>(yokaze), "SlashEffects", new[] { slash },
                 "doubleJumpEffect", Add<ParticleSystem>(Node("DoubleJumpEffect", yokaze.transform)), "SpeedForce", 10f, "JumpForce", 5f);
             return yokaze;
@@ -398,6 +394,17 @@ namespace Host
             var go = new GameObject(name);
             if (parent) go.transform.SetParent(parent, false);
             go.transform.localPosition = position;
+            return go;
+        }
+
+        /// <summary>
+        /// A new GameObject under parent, stored inactive (a template, a panel or a cursor shown
+        /// later).
+        /// </summary>
+        public static GameObject Hidden(string name, Transform parent = null)
+        {
+            var go = Node(name, parent);
+            go.SetActive(false);
             return go;
         }
 
