@@ -39,6 +39,7 @@ namespace Ixrolor.Dialog
 
         protected void OnDestroy()
         {
+            cancelLastOperation?.Cancel();
             accelAction.action.Disable();
             skipAction.action.Disable();
         }
