@@ -54,8 +54,7 @@ namespace JalneNix
                     // The until source is subscribed only when it differs from the after source,
                     // so one change does not cause two evaluations.
                     if (activateAfterState == null ||
-                        (activateAfterState.SourceInGameContext != null &&
-                         activateAfterState.SourceInGameContext != activateUntilState.SourceInGameContext))
+                        activateAfterState.SourceInGameContext != activateUntilState.SourceInGameContext)
                     {
                         ScenarioState source = activateUntilState.SourceInGameContext;
                         if (source != null)
