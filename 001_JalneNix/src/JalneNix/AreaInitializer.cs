@@ -98,7 +98,7 @@ namespace JalneNix
                 return null;
             }
 
-            GameObject savePoint = InternalSavePoints.FirstOrDefault(x => x.name == id);
+            GameObject savePoint = InternalSavePoints.FirstOrDefault(x => x != null && x.name == id);
             // Unity's bool check treats destroyed save point objects as missing too.
             if (!savePoint)
             {
