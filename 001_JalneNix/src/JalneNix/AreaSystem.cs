@@ -101,7 +101,9 @@ namespace JalneNix
         public async UniTask SetPrimaryAreaAsync(string areaName)
         {
             AreaLayoutNode targetAreaNode = Layout.Areas.FirstOrDefault(a => a.AreaName == areaName);
-            AreaEntry primary = GetAreaEntry(targetAreaNode);
+            AreaEntry primary = targetAreaNode != null
+                ? GetAreaEntry(targetAreaNode)
+                : GetUnregisteredAreaEntry(areaName);
 
             ODebug.Log(this, "SetPrimaryAreaAsync() issued for " + areaName);
 
@@ -360,6 +362,20 @@ namespace JalneNix
             return entry;
         }
 
+        private AreaEntry GetUnregisteredAreaEntry(string areaName)
+        {
+            AreaEntry entry = InternalAreaEntries.FirstOrDefault(a => a.Area == null && a.AreaName == areaName);
+
+            if (entry == null)
+            {
+                ODebug.LogWarning(this, "Attempt to add unregistered area: " + areaName);
+                entry = AreaEntry.CreateUnregisteredAreaEntry(areaName, AreaState.Unloaded);
+                InternalAreaEntries.Add(entry);
+            }
+
+            return entry;
+        }
+
         public Transform GetSavePoint(string areaName, string savePointId)
         {
             // First throws when no entry has that name.
@@ -606,44 +622,52 @@ namespace JalneNix
 
                 NextState = AreaState.WaitForActivation;
 
-                // Scenes in the build registry load through SceneManager; all others load from
-                // Addressables with the area name as key.
-                if (BuiltinSceneRegistry.Contains(AreaName))
+                try
                 {
-                    ODebug.Log(this, $"Loading scene from streamed...");
-
-                    SceneLoadSource = SceneLoadSourceType.Standard;
-
-                    AsyncOperation op = SceneManager.LoadSceneAsync(AreaName, LoadSceneMode.Additive);
-
-                    // With activation held back, Unity stops progress at 0.9 until activation is
-                    // allowed, so this loop ends at the waiting point, not at the fully loaded
-                    // scene.
-                    op.allowSceneActivation = false;
-
-                    while (op.progress < 0.9f)
+                    // Scenes in the build registry load through SceneManager; all others load from
+                    // Addressables with the area name as key.
+                    if (BuiltinSceneRegistry.Contains(AreaName))
                     {
-                        await UniTask.Yield();
+                        ODebug.Log(this, $"Loading scene from streamed...");
+
+                        SceneLoadSource = SceneLoadSourceType.Standard;
+
+                        AsyncOperation op = SceneManager.LoadSceneAsync(AreaName, LoadSceneMode.Additive);
+
+                        // With activation held back, Unity stops progress at 0.9 until activation is
+                        // allowed, so this loop ends at the waiting point, not at the fully loaded
+                        // scene.
+                        op.allowSceneActivation = false;
+
+                        while (op.progress < 0.9f)
+                        {
+                            await UniTask.Yield();
+                        }
+
+                        ODebug.Log(this, $"Loaded.");
+                        standardSceneLoadOperation = op;
                     }
+                    else
+                    {
+                        ODebug.Log(this, $"Loading scene from addressables...");
 
-                    ODebug.Log(this, $"Loaded.");
-                    standardSceneLoadOperation = op;
+                        SceneLoadSource = SceneLoadSourceType.Addressable;
+
+                        AsyncOperationHandle<SceneInstance> op =
+                            Addressables.LoadSceneAsync(AreaName, LoadSceneMode.Additive, false);
+
+                        // Stored before the await so the handle exists for activation and unloading.
+                        addressableSceneLoadOperation = op;
+
+                        await op;
+
+                        ODebug.Log(this, $"Loaded. Status: {op.Status}");
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    ODebug.Log(this, $"Loading scene from addressables...");
-
-                    SceneLoadSource = SceneLoadSourceType.Addressable;
-
-                    AsyncOperationHandle<SceneInstance> op =
-                        Addressables.LoadSceneAsync(AreaName, LoadSceneMode.Additive, false);
-
-                    // Stored before the await so the handle exists for activation and unloading.
-                    addressableSceneLoadOperation = op;
-
-                    await op;
-
-                    ODebug.Log(this, $"Loaded. Status: {op.Status}");
+                    NextState = CurrentState;
+                    throw;
                 }
 
                 CurrentState = NextState;
@@ -754,7 +778,7 @@ namespace JalneNix
 
                 if (setEnvironment)
                 {
-                    if (Initializer.Environment)
+                    if (Initializer && Initializer.Environment)
                     {
                         EnvironmentManager environmentManager = SubsystemManager.GetSystem<EnvironmentManager>();
                         environmentManager.SetEnvironment(Initializer.Environment);

@@ -37,7 +37,7 @@ namespace JalneNix
             }
             areaSystem.OnPrimaryAreaReady.Subscribe((e) =>
             {
-                SetArea(e.Initializer.AreaName, e.Initializer.AreaNameCaption);
+                if (e.Initializer) SetArea(e.Initializer.AreaName, e.Initializer.AreaNameCaption);
             });
         }
 
