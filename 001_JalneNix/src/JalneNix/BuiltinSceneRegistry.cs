@@ -24,7 +24,7 @@ namespace JalneNix
             registeredScenes = new string[sceneCount];
             for (var i = 0; i < sceneCount; i++)
             {
-                registeredScenes[i] = SceneManager.GetSceneByBuildIndex(i).name;
+                registeredScenes[i] = System.IO.Path.GetFileNameWithoutExtension(SceneUtility.GetScenePathByBuildIndex(i));
             }
         }
 

@@ -166,6 +166,15 @@ namespace UnityEngine.SceneManagement
     }
 }
 
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneUtility
+    {
+        public static string GetScenePathByBuildIndex(int buildIndex)
+            => buildIndex >= 0 && buildIndex < SceneRegistry.Count ? $"Assets/Scenes/{SceneRegistry.NameAt(buildIndex)}.unity" : string.Empty;
+    }
+}
+
 namespace UnityEngine.StandIn
 {
     // Scene contents by name: the builder creates the scene's GameObjects when it loads.
