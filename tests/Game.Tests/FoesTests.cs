@@ -244,10 +244,14 @@ namespace Game.Tests
         [Fact]
         public void J21_EpsilonAndMuSoulsCloseOnThePlayerAndTheirBlastsHurtIt()
         {
-            AmorphousEpsilon epsilon = null;
+            AmorphousEpsilon epsilon = null, idle = null;
             AmorphousMu mu = null;
             NewGame(() =>
             {
+                // Out of its soul's 20-unit reach of the player.
+                var far = Body("IdleEpsilon", 60f, -2f);
+                idle = Add<AmorphousEpsilon>(far, "rigidbody2D", far.GetComponent<Rigidbody2D>(), "spriteRenderer", far.GetComponent<SpriteRenderer>(),
+                    "footPosition", far.transform.Find("Foot"), "involvedLayer", Solid, "horizontalSpeed", 3f, "movementForce", 10f);
                 var go = Body("Epsilon", 20f, -2f);
                 epsilon = Add<AmorphousEpsilon>(go, "rigidbody2D", go.GetComponent<Rigidbody2D>(), "spriteRenderer", go.GetComponent<SpriteRenderer>(),
                     "footPosition", go.transform.Find("Foot"), "involvedLayer", Solid, "horizontalSpeed", 3f, "movementForce", 10f);
@@ -255,7 +259,8 @@ namespace Game.Tests
                 mu = Add<AmorphousMu>(go, "rigidbody2D", go.GetComponent<Rigidbody2D>(), "spriteRenderer", go.GetComponent<SpriteRenderer>(),
                     "involvedLayer", Solid, "accelForce", 5f, "maxAngularVelocity", 0.1f);
                 return new Component[] { epsilon, mu, Add<AmorphousMuSoul>(Node("MuSoul"), "defaultBody", mu),
-                    Add<AmorphousEpsilonSoul>(Node("EpsilonSoul", 20f, -2f), "defaultBody", epsilon, "playerLayer", Solid, "maxLifeTime", 60f) };
+                    Add<AmorphousEpsilonSoul>(Node("EpsilonSoul", 20f, -2f), "defaultBody", epsilon, "playerLayer", Solid, "maxLifeTime", 60f),
+                    idle, Add<AmorphousEpsilonSoul>(Node("IdleSoul", 60f, -2f), "defaultBody", idle, "playerLayer", Solid, "maxLifeTime", 60f) };
             });
 
             // Epsilon pushes toward the player, charges within 2 units and blows up 2 s later.
@@ -263,6 +268,12 @@ namespace Game.Tests
             var hp = HP;
             Engine.Step(3);
             Assert.True(epsilon.GetComponent<Rigidbody2D>().velocity.x < 0f);
+            // The one out of reach gets no input and stays still, not pushed back and forth.
+            for (int i = 0; i < 2; i++)
+            {
+                Engine.Step();
+                Assert.Equal(0f, idle.GetComponent<Rigidbody2D>().velocity.x);
+            }
             MoveTo(epsilon.gameObject, 5.5f, -2f);
             Engine.Step(127);
             Assert.False(epsilon);

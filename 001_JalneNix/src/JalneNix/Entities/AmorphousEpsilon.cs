@@ -159,7 +159,7 @@ namespace JalneNix.Entities
             float currentVelocity = rigidbody2D.velocity.x;
             // Only the direction is used. The full movementForce is pushed toward targetVelocity
             // however small the gap is.
-            float force = (targetVelocity - currentVelocity) > 0 ? 1 : -1;
+            float force = Math.Sign(targetVelocity - currentVelocity);
             // Stored rather than applied here, because forces belong in FixedUpdate. Later frames
             // overwrite it, so they do not add up.
             UpdateForce = Vector2.right * (movementForce * force);
