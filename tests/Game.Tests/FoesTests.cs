@@ -450,6 +450,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ThetaDashHandThrowsTheBallOntoItsTarget()
+        {
+            var hand = Child(Node("Anchor", 0f, 6f), "RightHand");
+            var thrower = Add<AmorphousThetaDashHand>(hand, "handType", AmorphousThetaDashHand.AmorphousThetaDashHandType.Right,
+                "grabAnchor", Child(hand, "Grab").transform);
+            var ball = Node("Ball");
+            var body = Add<Rigidbody2D>(ball);
+            var target = Node("Target", 8f, 0f).transform;
+            Engine.Step();
+
+            var throwing = thrower.ThrowAsync(ball, target, default);
+            StepUntil(() => throwing.Status != UniTaskStatus.Pending, 120);
+
+            // Where the arc from the release point reaches the target's x, it is at the target's height.
+            var from = (Vector2)ball.transform.position;
+            var time = (target.position.x - from.x) / body.velocity.x;
+            Assert.Equal(target.position.y, from.y + body.velocity.y * time + 0.5f * Physics2D.gravity.y * time * time, 2);
+        }
+
+        [Fact]
         public void J23_SwitchesAndZoneDriveCircuitsThatBreakTheBridgeAndAct()
         {
             CircuitUnityEventInvoker gate = null;

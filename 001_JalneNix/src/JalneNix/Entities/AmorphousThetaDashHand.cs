@@ -199,8 +199,8 @@ namespace JalneNix.Entities
                         // Launch speed for a ballistic arc at angle theta toward the target.
                         // Absolute distances keep the denominator positive. Example: direction (1,
                         // 0.2) gives sin 2θ ≈ 0.385 and cos²θ ≈ 0.962, so with g = 9.81, dx = 4
-                        // and dy = 1, v0 ≈ sqrt(156.96 / 2.308) ≈ 8.25.
-                        var v0 = UnityEngine.Mathf.Sqrt(grav * dx * dx / (UnityEngine.Mathf.Sin(2 * theta) +
+                        // and dy = 1, v0 ≈ sqrt(156.96 / 3.464) ≈ 6.73.
+                        var v0 = UnityEngine.Mathf.Sqrt(grav * dx * dx / (dx * UnityEngine.Mathf.Sin(2 * theta) +
                                                                           2 * dy * cos * cos));
                         
                         rigidbody.velocity = direction * v0;
