@@ -94,6 +94,11 @@ namespace JalneNix.Entities
             ApplyOperation();
         }
         
+        private void OnDisable()
+        {
+            StopLogic();
+        }
+        
         private void ApplyOperation()
         {
             // Re-evaluated on enable and on every possession change. Either condition failing
@@ -163,6 +168,7 @@ namespace JalneNix.Entities
                 // Kicking, disabling or destroying the boss ends here, so minions are cleared
                 // whenever the loop stops.
                 DestroyEnemies();
+                defaultBody.EnableGravity();
             }
             catch (Exception e)
             {
