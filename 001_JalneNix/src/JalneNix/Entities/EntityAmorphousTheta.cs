@@ -303,7 +303,7 @@ namespace JalneNix.Entities
             Observable.Interval(TimeSpan.FromSeconds(this.EnemySpawnInterval), Scheduler.MainThread).Subscribe(_ =>
             {
                 this.OpenAgo();
-            });
+            }).AddTo(this.gameObject);
         }
 
         private Vector2 Rigidbody2DUpdateForce = Vector2.zero;
