@@ -47,7 +47,8 @@ namespace JalneNix.Environment
             }
 
 
-            sum /= a;
+            if (a != 0f)
+                sum /= a;
 
             // The camera is written only when the blend changes. The background alpha is always 0.
             if (sum != tempColor)
