@@ -35,6 +35,7 @@ namespace JalneNix.EventSystem
 
         private TimeManager timeManager;
         private PlayerSystem playerSystem;
+        private IDisposable playingSubscription;
 
         public static EventScriptPlayer Instance => MainSystem.Instance.EventScriptPlayer;
 
@@ -69,7 +70,7 @@ namespace JalneNix.EventSystem
             context.PlayingEnvironment = _EventPlayingEnvironment;
 
 
-            Script.Commands.Play(context).Subscribe(_ => { },
+            playingSubscription = Script.Commands.Play(context).Subscribe(_ => { },
                 _ => { },
                 () =>
                 {
@@ -90,7 +91,16 @@ namespace JalneNix.EventSystem
 
         public void ForceStop()
         {
-            // Only clears Script, which makes IsRunning false and lets Play accept a new script.
+            if (!IsRunning) return;
+
+            // Stops the commands, releases the lock and freeze, then clears Script, which makes
+            // IsRunning false and lets Play accept a new script.
+            playingSubscription?.Dispose();
+            playingSubscription = null;
+
+            PlayerSystem.CurrentPlayerSubject.PlayerOperationLocker.Unlock(playerOperationLockKey);
+
+            TimeManager.UnfreezeGameSequence("EventScriptPlayer", false);
             Script = null;
         }
 
