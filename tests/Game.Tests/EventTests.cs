@@ -225,6 +225,7 @@ namespace Game.Tests
             Assert.Equal(hp - 2, Saves.GameContext.s_PlayerInfo.PlayerHP);
             Assert.True(fieldEvent.GetEventVariableBool("door"));
             Assert.True(Saves.GameContext.GetBool("go"));
+            Assert.False(message.transform.parent.Find("Frame").gameObject.activeSelf);
             Assert.False(fieldEvent.IsFirstTimeInGameContext);
             Assert.Equal(0f, fade.color.a);
             Assert.Equal(0f, bar.color.a);

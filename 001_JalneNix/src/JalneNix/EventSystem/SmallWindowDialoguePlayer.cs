@@ -87,6 +87,10 @@ namespace JalneNix.EventSystem
             }
             else
             {
+                if (IsOpened)
+                {
+                    OnClosedWithAnimation();
+                }
                 return Observable.NextFrame(FrameCountType.EndOfFrame);
             }
         }
