@@ -18,12 +18,14 @@ namespace JalneNix.InputSystem
 
         private void OnEnable()
         {
+            anyInputAction.performed += onAnyInputActionPerformed.OnNext;
             anyInputAction.Enable();
         }
 
         private void OnDisable()
         {
             anyInputAction.Disable();
+            anyInputAction.performed -= onAnyInputActionPerformed.OnNext;
         }
 
         private void OnDestroy()
