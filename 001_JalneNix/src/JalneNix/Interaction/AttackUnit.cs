@@ -102,6 +102,7 @@ namespace JalneNix.Interaction
             if(HitBox)
             {
                 DefaultContactFilter.layerMask = _Target;
+                DefaultContactFilter.useLayerMask = true;
                 DefaultContactFilter.useTriggers = true;
                 count = Physics2D.OverlapCollider(HitBox, DefaultContactFilter, OverlapResult);
 
