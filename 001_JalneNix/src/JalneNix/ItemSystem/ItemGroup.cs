@@ -59,9 +59,10 @@ namespace JalneNix.ItemSystem
 
         public void Use()
         {
-            // With Count 1, this drops to 0 and raises OnVanished before OnUse runs, even when the
-            // item is then returned.
-            PickItem(1, false);
+            // Count drops by one while OnUse runs; OnVanished is raised only afterwards, if the
+            // item is consumed.
+            if (Count < 1) throw new InvalidOperationException();
+            Count--;
             ItemUsingContext context = new ItemUsingContext();
             ItemTemplete.OnUse(ref context);
             if (!context.DoConsume) AddItem();
