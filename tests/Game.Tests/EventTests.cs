@@ -176,6 +176,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AMenuOpenedByTheChosenBranchTakesTheNextChoice()
+        {
+            NewGame();
+            var inner = Set(new DialogShowMenuCommand(), "bifurcations", new[] { Choice("Action/Default/Pick", "pick"), Choice("Action/Default/Possess", "possess") });
+            var outer = Set(Set(new DialogMenuBifurcation(), "label", new ORLL.Unity.LocalizedString("Action/Default/Pick")), "commandList", List(inner));
+            var player = JalneNixEventScriptPlayer.Instance;
+            player.Play(new JalneNixEventPlayingOption(Asset("Menus", Set(new DialogShowMenuCommand(), "bifurcations", new[] { outer }), new DialogCloseCommand())));
+            var context = player.CurrentContext;
+
+            StepUntil(() => SkeuManager.Instance.FocusedMenuItem != null, 120);
+            Press(KeyCode.Return);
+            StepUntil(() => SkeuManager.Instance.FocusedMenuItem != null, 120);
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.Return);
+            StepUntil(() => player.CurrentContext == null, 120);
+            Assert.True(context.TemporaryVariables.GetValue<bool>("possess"));
+        }
+
+        [Fact]
         public void J29_ActedFieldEventRunsTheOldCommandsInOrder()
         {
             NewGame();

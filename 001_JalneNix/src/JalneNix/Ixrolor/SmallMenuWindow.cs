@@ -47,16 +47,17 @@ namespace JalneNix.Ixrolor
         }
 
         /// <summary>
-        /// The menu returns to its parent before the choice is reported. The callback is then
-        /// cleared, so a later Select does nothing until Open sets a new one.
+        /// The menu returns to its parent before the choice is reported. The callback is cleared
+        /// when a choice is made, so a later Select does nothing until Open sets a new one.
         /// </summary>
         private async UniTaskVoid SelectAsync(int index)
         {
             if (currentOnSelected != null)
             {
-                await commandMenuGroup.ReturnToParentAsync();
-                currentOnSelected.Invoke(index);
+                var onSelected = currentOnSelected;
                 currentOnSelected = default;
+                await commandMenuGroup.ReturnToParentAsync();
+                onSelected.Invoke(index);
             }
         }
     }
