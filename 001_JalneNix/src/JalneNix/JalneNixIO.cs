@@ -75,9 +75,15 @@ namespace JalneNix
 				// The directory is created and the file written on the thread pool. The method
 				// returns to the main thread before the caller's task completes.
 				await UniTask.SwitchToThreadPool();
-				new FileInfo(request.Path).Directory?.Create();
-				File.WriteAllBytes(request.Path, request.Data);
-				await UniTask.SwitchToMainThread();
+				try
+				{
+					new FileInfo(request.Path).Directory?.Create();
+					File.WriteAllBytes(request.Path, request.Data);
+				}
+				finally
+				{
+					await UniTask.SwitchToMainThread();
+				}
 
 				return true;
 			}
