@@ -742,14 +742,15 @@ namespace JalneNix
 
                 GameObject areaRoot = null;
 
-                // Polls every frame until the scene has a root object named "AreaRoot". A scene
-                // without one keeps this step waiting.
+                // Polls every frame until the scene has a root object named "AreaRoot" or has
+                // finished loading without one.
                 while (true)
                 {
-                    SceneManager.GetSceneByName(AreaName).GetRootGameObjects(tempGameObjects);
+                    Scene scene = SceneManager.GetSceneByName(AreaName);
+                    scene.GetRootGameObjects(tempGameObjects);
                     areaRoot = tempGameObjects.FirstOrDefault(go => go.name == "AreaRoot");
 
-                    if (areaRoot != null)
+                    if (areaRoot != null || scene.isLoaded)
                     {
                         break;
                     }
@@ -757,9 +758,9 @@ namespace JalneNix
                     await UniTask.Yield();
                 }
 
-                // With no AreaInitializer the area still becomes Ready, but Initializer stays
-                // null.
-                Initializer = areaRoot.GetComponentInChildren<AreaInitializer>();
+                // With no AreaRoot or AreaInitializer the area still becomes Ready, but Initializer
+                // stays null.
+                Initializer = areaRoot ? areaRoot.GetComponentInChildren<AreaInitializer>() : null;
 
                 if (Initializer)
                 {
@@ -810,7 +811,7 @@ namespace JalneNix
                         scene.GetRootGameObjects(tempGameObjects);
                         GameObject areaRoot = tempGameObjects.FirstOrDefault(go => go.name == "AreaRoot");
 
-                        if (areaRoot != null)
+                        if (areaRoot != null || scene.isLoaded)
                         {
                             break;
                         }

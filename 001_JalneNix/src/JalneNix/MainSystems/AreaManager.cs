@@ -252,14 +252,16 @@ namespace JalneNix.MainSystems
         {
             IEnumerable<GameObject> roots;
             // The scene's roots may not be available right after loading, so this polls every
-            // frame until one named "AreaRoot" exists.
+            // frame until the scene has finished loading.
             while (true)
             {
-                roots = UnityEngine.SceneManagement.SceneManager.GetSceneByName(node.AreaName).GetRootGameObjects()
-                       .Where(x => x.name == "AreaRoot");
-                
-                if (roots.Count() > 0)
+                var scene = UnityEngine.SceneManagement.SceneManager.GetSceneByName(node.AreaName);
+                if (scene.isLoaded)
+                {
+                    roots = scene.GetRootGameObjects()
+                           .Where(x => x.name == "AreaRoot");
                     break;
+                }
                 
                 yield return null;
             }
