@@ -111,6 +111,12 @@ namespace Cysharp.Threading.Tasks
             return Wait(LoopRunner.ToStage(timing), cancellationToken, predicate);
         }
 
+        public static UniTask WaitWhile(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update,
+            CancellationToken cancellationToken = default)
+        {
+            return WaitUntil(() => !predicate(), timing, cancellationToken);
+        }
+
         public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false,
             PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
         {

@@ -129,7 +129,7 @@ namespace JalneNix.Objects
             // then never sets CurrentHost or calls OnArrived.
             cancelMovement?.Cancel();
             cancelMovement = new CancellationTokenSource();
-            currentMovement = MoveAsync(goal, omitProcess, cancelMovement.Token);
+            currentMovement = MoveAsync(goal, omitProcess, cancelMovement.Token).Preserve();
             CurrentTarget = target;
             await currentMovement.Preserve();
             // CurrentHost changes only after a completed move.
@@ -142,7 +142,7 @@ namespace JalneNix.Objects
             if (IsMoving && IsLocked)
             {
                 Debug.LogWarning("Elevator is already moving.");
-                return;
+                await UniTask.WaitWhile(() => IsMoving, cancellationToken: ct);
             }
             
             // The floor is solid only for locked rides. Called cars travel with it disabled.
