@@ -36,8 +36,8 @@ namespace JalneNix.Operation.Automation
 
                 if (h && v) break;
 
-                var h2 = horizontal ? (horizontalSign ? 1 : -1) : 0;
-                var v2 = vertical ? (verticalSign ? 1 : -1) : 0;
+                var h2 = !h ? (horizontalSign ? 1 : -1) : 0;
+                var v2 = !v ? (verticalSign ? 1 : -1) : 0;
 
                 var input = context.Input;
 
