@@ -165,6 +165,8 @@ namespace JalneNix.Operation
                 if (isNeutralized)
                 {
                     isNeutralized = false;
+                    buttonDown = false;
+                    buttonUp = false;
                     return;
                 }
 
