@@ -207,8 +207,9 @@ namespace Game.Tests
                 var betaNode = Node("Beta", -12f, -5.5f);
                 Add<BoxCollider2D>(betaNode).size = new Vector2(0.4f, 0.2f);
                 beta = Add<EntityAmorphousBeta>(betaNode);
+                // Without a drop attack, its button is left unset.
                 return new Component[] { alpha, slammer, beta, Add<StandardEnemySoul>(Node("AlphaSoul"), "_DefaultBody", alpha,
-                    "GroundLayerMask", GroundMask, "SpeedMultiplier", 1f, "DropAttackButton", 1) };
+                    "GroundLayerMask", GroundMask, "SpeedMultiplier", 1f) };
             });
 
             // The Alpha walks right at 1.5 units/s (a velocity); past the floor's end it turns.

@@ -142,8 +142,8 @@ namespace JalneNix.Operation
                 // after it; being a second update in the same frame, a true act always reads as
                 // ButtonDown.
                 inputPool.UpdateInput(jump, false, false, false, horizontal, 0);
-                // DropAttackButton must be 1 to 3, otherwise GetActButton throws.
-                inputPool.GetActButton(DropAttackButton).UpdateButton(act);
+                // With DropAttack on, DropAttackButton must be 1 to 3, otherwise GetActButton throws.
+                if (DropAttack) inputPool.GetActButton(DropAttackButton).UpdateButton(act);
                 
                 CurrentBody.OperatePossessable(this, inputPool);
             }
