@@ -187,7 +187,6 @@ namespace JalneNix
                 // The input is neutralized rather than dropped, so the body is still operated with
                 // nothing pressed.
                 input.Neutralize();
-                return;
             }
             else
             {
