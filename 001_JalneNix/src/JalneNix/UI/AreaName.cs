@@ -65,8 +65,8 @@ namespace JalneNix.UI
             areaSystem.OnPrimaryAreaReady.Subscribe(e =>
             {
                 var initializer = e.Initializer;
-                SetArea(initializer.AreaName,initializer.AreaNameCaption).Forget();
-            });
+                if (initializer) SetArea(initializer.AreaName,initializer.AreaNameCaption).Forget();
+            }).AddTo(this);
         }
 
         public async UniTaskVoid SetArea(string name, string caption)
