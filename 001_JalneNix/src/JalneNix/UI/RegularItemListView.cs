@@ -320,6 +320,18 @@ namespace JalneNix.UI
 
         public virtual void Preview(ItemSystem.IItem item)
         {
+            if (item == null)
+            {
+                cancelShowItemIcon?.Cancel();
+                iconImage.sprite = null;
+                iconImage.color = Color.clear;
+                DisplayNameLocalization = null;
+                displayNameText.text = "";
+                DescriptionLocalization = null;
+                descriptionText.text = "";
+                return;
+            }
+
             //アイコン
             ShowItemIcon(item);
 
