@@ -84,7 +84,7 @@ namespace JalneNix.UI
             // When min equals preferred, heights stay at min and the division is skipped.
             if (GetTotalMinSize(1) != GetTotalPreferredSize(1))
                 normalizedSize = Mathf.Clamp01(
-                    (width - GetTotalMinSize(1)) / (GetTotalPreferredSize(1) - GetTotalMinSize(1)));
+                    (rectTransform.rect.size[1] - GetTotalMinSize(1)) / (GetTotalPreferredSize(1) - GetTotalMinSize(1)));
             
             float pos = 0f;
             for (int i = 0; i < rectChildren.Count; i++)
