@@ -30,7 +30,7 @@ namespace JalneNix.UI
         {
             UpdateScrewCount();
             // Refreshes on every pouch update.
-            SubsystemManager.GetSystem<ItemSystem.ItemSystem>().OnPouchUpdate.Subscribe(_ => UpdateScrewCount());
+            SubsystemManager.GetSystem<ItemSystem.ItemSystem>().OnPouchUpdate.Subscribe(_ => UpdateScrewCount()).AddTo(this);
         }
 
         private void UpdateScrewCount()
