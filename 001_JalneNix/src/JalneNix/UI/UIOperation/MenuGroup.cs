@@ -121,13 +121,13 @@ namespace JalneNix.UI.UIOperation {
 
         private void SetUnselectableAllNode() {
             foreach (var child in ChildMenuNodes) {
-                child.IsSelectable = false;
+                if (child) child.IsSelectable = false;
             }
         }
 
         private void SetSelectableAllNode() {
             foreach (var child in ChildMenuNodes) {
-                child.IsSelectable = true;
+                if (child) child.IsSelectable = true;
             }
         }
 
@@ -143,7 +143,7 @@ namespace JalneNix.UI.UIOperation {
                 if (child == item) {
                     child.IsSelected = true;
                 }
-                else {
+                else if (child) {
                     child.IsSelected = false;
                 }
             }
