@@ -50,7 +50,7 @@ namespace JalneNix.UI
 
         private void OnDestroy()
         {
-            currentEntry?.messageFormat?.Dispose();
+            currentMessage?.Dispose();
         }
 
         public void SetEntry(TutorialEntry entry)
@@ -142,7 +142,7 @@ namespace JalneNix.UI
                 PlayerSystem.CurrentPlayerSubject.PlayerOperationLocker.OnLockStateChanged.Subscribe(l =>
                 {
                     UpdateMessageAsync().Forget();
-                });
+                }).AddTo(this);
             });
 
             // Key sprites depend on the input device, so the text is rebuilt when the device
