@@ -20,7 +20,7 @@ namespace Seldemex.Utilities
         [Key(0)]
         public string AssetGuid
         {
-            get => _AssetReference.RuntimeKey as string;
+            get => _AssetReference?.RuntimeKey as string;
             set => _AssetReference = new AssetReferenceT<T>(value);
         }
 
@@ -72,7 +72,7 @@ namespace Seldemex.Utilities
         private async UniTask LoadAddressableAsset()
         {
             isLoading = true;
-            LoadedAsset = await _AssetReference.LoadAssetAsync();
+            LoadedAsset = _AssetReference != null ? await _AssetReference.LoadAssetAsync() : null;
             isLoading = false;
         }
     }
