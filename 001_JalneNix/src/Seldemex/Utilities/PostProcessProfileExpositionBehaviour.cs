@@ -72,6 +72,7 @@ namespace Seldemex.Utilities
                     {
                         // retrieve profile value
                         tempProfileValue = GetValue(settings);
+                        return tempProfileValue;
                     }
                 }
             }
