@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using Cysharp.Threading.Tasks;
 using UniRx;
 using UnityEngine;
@@ -17,7 +18,7 @@ namespace Seldemex.Utilities
 
         private readonly Queue<CreateTask> taskCreatorQueue = new Queue<CreateTask>();
         private CreateTask currentTask;
-        private readonly Subject<CreateTask> onTaskCompleted = new Subject<CreateTask>();
+        private readonly Subject<Tuple<CreateTask, Exception>> onTaskCompleted = new Subject<Tuple<CreateTask, Exception>>();
 
         public async UniTask DoAsync(CreateTask createUniTask)
         {
@@ -25,11 +26,12 @@ namespace Seldemex.Utilities
             // Subscribed before the consumer starts, so a task that finishes synchronously still
             // reaches this waiter. Matching is by delegate reference: the same instance queued
             // twice resumes both callers after its first run.
-            var completion = onTaskCompleted.Where(t => t == createUniTask).ToUniTask(true);
+            var completion = onTaskCompleted.Where(t => t.Item1 == createUniTask).ToUniTask(true);
             // A null currentTask means no consumer loop is running. The new loop runs
             // synchronously up to its first await.
             if (currentTask == null) ConsumeQueuedTasks();
-            await completion;
+            var done = await completion;
+            if (done.Item2 != null) ExceptionDispatchInfo.Capture(done.Item2).Throw();
         }
 
         private async UniTaskVoid ConsumeQueuedTasks()
@@ -39,8 +41,16 @@ namespace Seldemex.Utilities
             while (taskCreatorQueue.Any())
             {
                 currentTask = taskCreatorQueue.Dequeue();
-                await currentTask();
-                onTaskCompleted.OnNext(currentTask);
+                Exception error = null;
+                try
+                {
+                    await currentTask();
+                }
+                catch (System.Exception e)
+                {
+                    error = e;
+                }
+                onTaskCompleted.OnNext(new Tuple<CreateTask, Exception>(currentTask, error));
             }
 
             // Cleared only after the queue is empty, so the next DoAsync starts a new consumer.
@@ -54,14 +64,15 @@ namespace Seldemex.Utilities
 
         private readonly Queue<CreateTask> taskCreatorQueue = new Queue<CreateTask>();
         private CreateTask currentTask;
-        private readonly Subject<Tuple<CreateTask, T>> onTaskCompleted = new Subject<Tuple<CreateTask, T>>();
+        private readonly Subject<Tuple<CreateTask, T, Exception>> onTaskCompleted = new Subject<Tuple<CreateTask, T, Exception>>();
 
         public async UniTask DoAsync(CreateTask createUniTask)
         {
             taskCreatorQueue.Enqueue(createUniTask);
             var completion = onTaskCompleted.Where(t => t.Item1 == createUniTask).ToUniTask(true);
             if (currentTask == null) ConsumeQueuedTasks();
-            await completion;
+            var done = await completion;
+            if (done.Item3 != null) ExceptionDispatchInfo.Capture(done.Item3).Throw();
         }
 
         private async UniTaskVoid ConsumeQueuedTasks()
@@ -79,13 +90,14 @@ namespace Seldemex.Utilities
                 {
                     var result = await currentTask();
                     Debug.Log("Completed");
-                    onTaskCompleted.OnNext(new Tuple<CreateTask, T>(currentTask, result));
+                    onTaskCompleted.OnNext(new Tuple<CreateTask, T, Exception>(currentTask, result, null));
                 }
                 catch (System.Exception e)
                 {
-                    // A failed task is logged, and the loop goes on to the next one without
-                    // emitting its completion.
+                    // A failed task is logged and its error is passed to its waiter; the loop
+                    // goes on to the next one.
                     Debug.LogException(e);
+                    onTaskCompleted.OnNext(new Tuple<CreateTask, T, Exception>(currentTask, default(T), e));
                 }
             }
 
