@@ -115,7 +115,7 @@ namespace Seldemex.Utilities.UITweaks
 
         public override void OnMove(AxisEventData eventData)
         {
-            // Only left and right change the selection; every direction still goes on to the base
+            // Only left and right change the selection; the other directions go on to the base
             // navigation.
             switch (eventData.moveDir)
             {
@@ -127,10 +127,10 @@ namespace Seldemex.Utilities.UITweaks
                     break;
                 case MoveDirection.Left:
                     GoLeft();
-                    break;
+                    return;
                 case MoveDirection.Right:
                     GoRight();
-                    break;
+                    return;
 
 
                 default:
