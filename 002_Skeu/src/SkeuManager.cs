@@ -94,7 +94,8 @@ namespace Skeu
         {
             // Waits for the previous enter so activations run one at a time. Preserve allows this
             // repeated await.
-            await currentActivationTask;
+            while (currentActivationTask.Status == UniTaskStatus.Pending)
+                await currentActivationTask;
 
             // Checked after waiting, since the previous activation may have changed it.
             if (!menuGroup.CanBeActivated)
@@ -161,6 +162,7 @@ namespace Skeu
             }
             else
             {
+                SetFocusedMenuItem(null);
                 using (var factory = new CompositeUniTaskFactory())
                 {
                     // Unity's bool conversion treats a destroyed group as null. Groups are removed
