@@ -42,10 +42,11 @@ namespace Skeu
                 var ct = cancel.Token;
                 if (delay > 0f)
                 {
-                    await UniTask
+                    if (await UniTask
                           .Delay(TimeSpan.FromSeconds(delay),
                                  UpdateMode == SkeuAnimationModuleUpdateMode.Unscaled,
-                                 cancellationToken: ct).SuppressCancellationThrow();
+                                 cancellationToken: ct).SuppressCancellationThrow())
+                        return;
                 }
 
                 gameObject.SetActive(active);
