@@ -66,9 +66,9 @@ namespace LogicGraphs
             var fallActivate = respondToFall && prevActivate.Value && !activate;
             var fallDeactivate = respondToFall && prevDeactivate.Value && !deactivate;
 
-            if (trigActivate || fallDeactivate) v = true;
+            if (trigActivate || fallActivate) v = true;
             // Applied after the set rule, so when both fire in one pass the output ends false.
-            if (trigDeactivate || fallActivate) v = false;
+            if (trigDeactivate || fallDeactivate) v = false;
 
             // Without saveState, the previous inputs start false, so an input already high on the
             // first pass counts as a rising edge.

@@ -197,8 +197,8 @@ namespace Game.Tests
         [Theory]
         // Each step sets (activate, deactivate); the latch value after that pass is expected.
         [InlineData(true, false, "10 10 11 00 10 00 11", "1 1 0 0 1 1 0")]
-        [InlineData(false, true, "10 00 01 00 10 00", "0 0 0 1 1 0")]
-        [InlineData(true, true, "10 00 01 00", "1 0 0 1")]
+        [InlineData(false, true, "10 00 01 00 10 00", "0 1 1 0 0 1")]
+        [InlineData(true, true, "10 00 01 00", "1 1 0 0")]
         public void ToggleRespondsToEdges(bool rise, bool fall, string inputs, string expected)
         {
             var activate = In("activate");
