@@ -30,11 +30,11 @@ namespace JalneNix.UI
 
             // Holds the magnitude, so width grows the same whichever way the slant leans. Tilt 0.5
             // with preferred height 200 adds 100 to preferred width.
-            var tiltSign = Mathf.Abs(tilt);
+            var tiltMagnitude = Mathf.Abs(tilt);
             SetLayoutInputForAxis(
-                minWidth +  tiltSign * minHeight,
-                preferredWidth + tiltSign * preferredHeight, 
-                flexibleWidth + tiltSign * flexibleHeight, 
+                minWidth +  tiltMagnitude * minHeight,
+                preferredWidth + tiltMagnitude * preferredHeight, 
+                flexibleWidth + tiltMagnitude * flexibleHeight, 
                 0);
         }
 
@@ -69,15 +69,15 @@ namespace JalneNix.UI
             // slant is anchored where the child alignment puts it.
             float totalSkewWidth = GetTotalPreferredSize(1) * tilt;
 
-            float normalizedSkewWidth = 0f;
+            float flexibleHeightMultiplier = 0f;
             // Leftover vertical space is shared among flexible children, so pos includes the extra
             // height each one receives.
-            var remainingWidth = rectTransform.rect.size[1] - GetTotalPreferredSize(1);
-            if (remainingWidth > 0)
+            var remainingHeight = rectTransform.rect.size[1] - GetTotalPreferredSize(1);
+            if (remainingHeight > 0)
             {
                 // Zero total flexibility leaves the factor at 0 instead of dividing.
                 if (GetTotalFlexibleSize(1) != 0 && GetTotalFlexibleSize(1) > 0)
-                    normalizedSkewWidth = remainingWidth / GetTotalFlexibleSize(1);
+                    flexibleHeightMultiplier = remainingHeight / GetTotalFlexibleSize(1);
             }
 
             float normalizedSize = 0f;
@@ -104,7 +104,7 @@ namespace JalneNix.UI
                 // on height.
                 GetChildSizes(child, 1, m_ChildControlHeight, m_ChildForceExpandHeight, out min, out preferred, out flexible);
                 float size = Mathf.Lerp(min, preferred, normalizedSize);
-                size += flexible * normalizedSkewWidth;
+                size += flexible * flexibleHeightMultiplier;
                 if (controlSize)
                 {
                     float childStartOffset = totalSkewWidth * alignmentOnAxis;
