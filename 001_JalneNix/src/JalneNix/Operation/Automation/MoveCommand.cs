@@ -31,18 +31,18 @@ namespace JalneNix.Operation.Automation
 
                 // A disabled axis always counts as arrived. For example, from x=0 to destination
                 // x=2, Horizontal stays at +1 until x is 2 or more.
-                bool h = !(horizontal && ((deltaPosition.x > 0) == horizontalSign));
-                bool v = !(vertical && ((deltaPosition.y > 0) == verticalSign));
+                bool horizontalArrived = !(horizontal && ((deltaPosition.x > 0) == horizontalSign));
+                bool verticalArrived = !(vertical && ((deltaPosition.y > 0) == verticalSign));
 
-                if (h && v) break;
+                if (horizontalArrived && verticalArrived) break;
 
-                var h2 = !h ? (horizontalSign ? 1 : -1) : 0;
-                var v2 = !v ? (verticalSign ? 1 : -1) : 0;
+                var horizontalInput = !horizontalArrived ? (horizontalSign ? 1 : -1) : 0;
+                var verticalInput = !verticalArrived ? (verticalSign ? 1 : -1) : 0;
 
                 var input = context.Input;
 
-                input.Horizontal = h2;
-                input.Vertical = v2;
+                input.Horizontal = horizontalInput;
+                input.Vertical = verticalInput;
 
                 context.Input = input;
 
