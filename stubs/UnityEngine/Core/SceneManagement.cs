@@ -164,10 +164,7 @@ namespace UnityEngine.SceneManagement
             }
         }
     }
-}
 
-namespace UnityEngine.SceneManagement
-{
     public static class SceneUtility
     {
         public static string GetScenePathByBuildIndex(int buildIndex)
@@ -256,7 +253,7 @@ namespace UnityEngine.StandIn
             {
                 m_Handle = ++s_NextHandle,
                 m_Name = name,
-                m_Path = index >= 0 ? $"Assets/Scenes/{name}.unity" : string.Empty,
+                m_Path = SceneManagement.SceneUtility.GetScenePathByBuildIndex(index),
                 m_BuildIndex = index,
                 m_IsLoaded = loaded
             };
