@@ -117,10 +117,10 @@ namespace JalneNix.Objects
         public async UniTask MoveToHostAsync(ElevatorHost target, bool omitProcess = false)
         {
             // A request for the host already targeted joins the running move instead of restarting
-            // it. Preserve lets that UniTask be awaited again.
+            // it. currentMovement is preserved when it starts, so it can be awaited again.
             if (target == CurrentTarget)
             {
-                await currentMovement.Preserve();
+                await currentMovement;
                 return;
             }
 
@@ -131,7 +131,7 @@ namespace JalneNix.Objects
             cancelMovement = new CancellationTokenSource();
             currentMovement = MoveAsync(goal, omitProcess, cancelMovement.Token).Preserve();
             CurrentTarget = target;
-            await currentMovement.Preserve();
+            await currentMovement;
             // CurrentHost changes only after a completed move.
             CurrentHost = target;
             target.OnArrived();
