@@ -657,6 +657,13 @@ namespace Game.Tests
             Engine.Step(5);
             Assert.True(target.IsActive);
             Assert.Equal(hp - 1, HP);
+
+            // A beam shown with the default duration and fade burns the body it crosses.
+            var beam = Beam(Node("Beam", 2f, -2f));
+            Engine.Step();
+            beam.ShowLaser(Vector2.zero, new Vector2(4f, 0f), true, false, false);
+            Engine.Step(5);
+            Assert.Equal(hp - 2, HP);
         }
 
         private static T Graph<T>(LogicGraphAsset asset, params object[] fields) where T : LogicGraphNode, new()

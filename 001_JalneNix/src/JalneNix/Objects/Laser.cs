@@ -189,7 +189,8 @@ namespace JalneNix.Objects
             }
         }
 
-        private static readonly float DefaultDuration = 1f;
+        // The default beam is lit for 0.5 s before its 1 s fade, which also ends its damage.
+        private static readonly float DefaultDuration = 1.5f;
         private static readonly float DefaultFade = 1f;
 
         public void ShowLaser()
