@@ -283,6 +283,9 @@ namespace Game.Tests
             Assert.False(Frozen || Sys<BGMSystem>().SuppressionEffect.IsLocked);
             NoErrors();
 
+            // Clearing the page's context leaves it as it is.
+            Object.FindObjectOfType<UISystemMenuItemPage>(true).CurrentContext = null;
+
             // System page: back to the title.
             Press(KeyCode.Escape);
             Choose(1);

@@ -57,6 +57,7 @@ namespace JalneNix.UI
         /// </summary>
         private void UpdatePage()
         {
+            if (CurrentContext is null) return;
             var itemList = CurrentContext.s_ItemPouch.ItemList;
             var numItems = itemList.Count;
             for (var i = 0; i < Mathf.Max(numItems, itemsMenuItems.Count); i++)
@@ -141,7 +142,7 @@ namespace JalneNix.UI
 
 
             commandsList.Add(new UICommandMenuCommand<Unit>("もどる",
-                _ => { SkeuManager.Instance.ReturnToParentMenuGroupAsync().Forget(); }, item.ItemTemplete.IsThrowable,
+                _ => { SkeuManager.Instance.ReturnToParentMenuGroupAsync().Forget(); }, true,
                 Unit.Default));
 
             commandsMenuGroup.SetCommands(commandsList);
