@@ -15,13 +15,15 @@ namespace Skeu
         [SerializeField]
         SkeuAnimatableElement[] children;
 
-        protected virtual void Start()
+        protected override void Start()
         {
-            // autoShow takes precedence over autoHide.
+            // autoShow takes precedence over autoHide; with neither, the initial state applies.
             if (autoShow)
                 ShowAsync().Forget();
             else if (autoHide)
                 HideAsync().Forget();
+            else
+                base.Start();
         }
 
         /// <summary>

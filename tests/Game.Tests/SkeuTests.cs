@@ -127,7 +127,12 @@ namespace Game.Tests
         [Fact]
         public void J40_EnterSubmenuBySubmit_CancelReturns_AnimationsReachEnds()
         {
+            // An animatable group that neither shows nor hides itself applies its initial state.
+            var statusPanel = new GameObject("StatusPanel");
+            TestUtil.Set(new GameObject("Status").AddComponent<SkeuAnimatableGroup>(), "animations",
+                new SkeuAnimationModule[] { statusPanel.AddComponent<SwitchActiveState>() });
             Build();
+            Assert.False(statusPanel.activeSelf);
             Assert.Same(main, manager.ActiveMenuGroup);
             Assert.Same(mainItems[0], manager.FocusedMenuItem);
             Assert.Same(mainItems[0].gameObject, EventSystem.current.currentSelectedGameObject);
